@@ -1,0 +1,7 @@
+[System.Serializable]
+public class AccountQuestObj
+{
+	public string id;
+	public string type;
+	public int sequenceClaimed;
+}

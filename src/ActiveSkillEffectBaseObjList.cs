@@ -1,0 +1,5 @@
+[System.Serializable]
+public class ActiveSkillEffectBaseObjList
+{
+	public ActiveSkillEffectBaseObj[] items;
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System;
+using System.Collections.Generic;
+
+using UnityEngine;
+using UnityEngine.Networking;
+
+[System.Serializable]
+public class GetMarketplaceItemBidsResponse
+{
+    public string resultCode;
+    public string resultMessage;
+    public List<MarketplaceItemBidObj> data;
+    public MarketplaceItemObj marketplaceItem;
+}

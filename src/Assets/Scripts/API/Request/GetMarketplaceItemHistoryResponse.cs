@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System;
+using System.Collections.Generic;
+
+using UnityEngine;
+using UnityEngine.Networking;
+
+[System.Serializable]
+public class GetMarketplaceItemHistoryResponse
+{
+    public string resultCode;
+    public string resultMessage;
+    public List<MarketplaceItemAuditObj> data;
+}

@@ -1,0 +1,6 @@
+public interface BattleEventBase
+{
+    public bool StartEvent(AxieBattleController controller);
+    public bool ProgressEvent(AxieBattleController controller);
+    public void EndEvent(AxieBattleController controller);
+}

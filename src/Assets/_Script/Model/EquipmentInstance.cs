@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class EquipmentInstance
+{
+    public string slot;
+    public string @alias;
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+[Serializable]
+public class EventHolder
+{
+    public string type;
+    public IdentifyEvent data;
+}
+
+[Serializable]
+public class EventRequest
+{
+    public List<EventHolder> events;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class ExploreLootObj
+{
+    public string itemName;
+    public int quantity;
+}

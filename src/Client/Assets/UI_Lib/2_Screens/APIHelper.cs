@@ -1,0 +1,859 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using System;
+using System.Text;
+using UnityEngine.Networking;
+
+public partial class APIHelper : MonoBehaviour
+{
+    IEnumerator CallInitiateExplore(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_EXPLORE_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                InitiateExploreResponse explorationResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        explorationResponse = new InitiateExploreResponse();
+                        explorationResponse.resultCode = "1";
+                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.initiateExploreResponse = explorationResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            explorationResponse = JsonUtility.FromJson<InitiateExploreResponse>(result);
+                            instance.initiateExploreResponse = explorationResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            explorationResponse = new InitiateExploreResponse();
+                            explorationResponse.resultCode = "1";
+                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.initiateExploreResponse = explorationResponse;
+                        }
+
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void MoveExplore(MoveExploreRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineMoveExplore(request, callbackAction);
+    }
+
+    public void StartCoroutineMoveExplore(MoveExploreRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallMoveExplore(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallMoveExplore(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + MOVE_EXPLORE_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                MoveExploreResponse explorationResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        explorationResponse = new MoveExploreResponse();
+                        explorationResponse.resultCode = "1";
+                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.moveExploreResponse = explorationResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            explorationResponse = JsonUtility.FromJson<MoveExploreResponse>(result);
+                            instance.moveExploreResponse = explorationResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            explorationResponse = new MoveExploreResponse();
+                            explorationResponse.resultCode = "1";
+                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.moveExploreResponse = explorationResponse;
+                        }
+
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void CampExplore(GenericExploreRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineCampExplore(request, callbackAction);
+    }
+
+    public void StartCoroutineCampExplore(GenericExploreRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallCampExplore(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallCampExplore(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CAMP_EXPLORE_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericExploreResponse explorationResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        explorationResponse = new GenericExploreResponse();
+                        explorationResponse.resultCode = "1";
+                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.campExploreResponse = explorationResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            explorationResponse = JsonUtility.FromJson<GenericExploreResponse>(result);
+                            instance.campExploreResponse = explorationResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            explorationResponse = new GenericExploreResponse();
+                            explorationResponse.resultCode = "1";
+                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.campExploreResponse = explorationResponse;
+                        }
+
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void HarvestExplore(HarvestExploreRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineHarvestExplore(request, callbackAction);
+    }
+
+    public void StartCoroutineHarvestExplore(HarvestExploreRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallHarvestExplore(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallHarvestExplore(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + HARVEST_EXPLORE_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericItemResponse explorationResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        explorationResponse = new GenericItemResponse();
+                        explorationResponse.resultCode = "1";
+                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.harvestExploreResponse = explorationResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            explorationResponse = JsonUtility.FromJson<GenericItemResponse>(result);
+                            instance.harvestExploreResponse = explorationResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            explorationResponse = new GenericItemResponse();
+                            explorationResponse.resultCode = "1";
+                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.harvestExploreResponse = explorationResponse;
+                        }
+
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void RemoveEquip(GenericItemRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineRemoveEquip(request, callbackAction);
+    }
+
+    public void StartCoroutineRemoveEquip(GenericItemRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallRemoveEquip(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallRemoveEquip(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + REMOVE_EQUIP_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericItemResponse explorationResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        explorationResponse = new GenericItemResponse();
+                        explorationResponse.resultCode = "1";
+                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.removeEquipResponse = explorationResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            explorationResponse = JsonUtility.FromJson<GenericItemResponse>(result);
+                            instance.removeEquipResponse = explorationResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            explorationResponse = new GenericItemResponse();
+                            explorationResponse.resultCode = "1";
+                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.removeEquipResponse = explorationResponse;
+                        }
+
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void CreateTeam(CreateTeamRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineCreateTeam(request, callbackAction);
+    }
+
+    public void StartCoroutineCreateTeam(CreateTeamRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallCreateTeam(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallCreateTeam(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CREATE_TEAM_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericTeamResponse battleItemResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        battleItemResponse = new GenericTeamResponse();
+                        battleItemResponse.resultCode = "1";
+                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.createTeamResponse = battleItemResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            battleItemResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
+                            instance.createTeamResponse = battleItemResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            battleItemResponse = new GenericTeamResponse();
+                            battleItemResponse.resultCode = "1";
+                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.createTeamResponse = battleItemResponse;
+                        }
+
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void UpdateTeam(UpdateTeamRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineUpdateTeam(request, callbackAction);
+    }
+
+    public void StartCoroutineUpdateTeam(UpdateTeamRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallUpdateTeam(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallUpdateTeam(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + UPDATE_TEAM_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericTeamResponse battleItemResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        battleItemResponse = new GenericTeamResponse();
+                        battleItemResponse.resultCode = "1";
+                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.updateTeamResponse = battleItemResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            battleItemResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
+                            instance.updateTeamResponse = battleItemResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            battleItemResponse = new GenericTeamResponse();
+                            battleItemResponse.resultCode = "1";
+                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.updateTeamResponse = battleItemResponse;
+                        }
+
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void SetDefaultTeam(SetTeamRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineSetDefaultTeam(request, callbackAction);
+    }
+
+    public void StartCoroutineSetDefaultTeam(SetTeamRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallSetDefaultTeam(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallSetDefaultTeam(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_DEFAULT_TEAM_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericResponse battleItemResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        battleItemResponse = new GenericResponse();
+                        battleItemResponse.resultCode = "1";
+                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.setDefaultTeamResponse = battleItemResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setDefaultTeamResponse = battleItemResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            battleItemResponse = new GenericResponse();
+                            battleItemResponse.resultCode = "1";
+                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setDefaultTeamResponse = battleItemResponse;
+                        }
+
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void SetArenaDefTeam(SetTeamRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineSetArenaDefTeam(request, callbackAction);
+    }
+
+    public void StartCoroutineSetArenaDefTeam(SetTeamRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallSetArenaDefTeam(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallSetArenaDefTeam(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_ARENA_DEF_TEAM_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericResponse battleItemResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        battleItemResponse = new GenericResponse();
+                        battleItemResponse.resultCode = "1";
+                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.setArenaDefTeamResponse = battleItemResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setArenaDefTeamResponse = battleItemResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            battleItemResponse = new GenericResponse();
+                            battleItemResponse.resultCode = "1";
+                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setArenaDefTeamResponse = battleItemResponse;
+                        }
+
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void SetTeamName(SetTeamNameRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineSetTeamName(request, callbackAction);
+    }
+
+    public void StartCoroutineSetTeamName(SetTeamNameRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallSetTeamName(JsonUtility.ToJson(request), callbackAction));
+    }
+
+    IEnumerator CallSetTeamName(string payload, UnityAction callbackAction)
+    {
+        int tryCount = 0;
+        bool success = false;
+
+        do
+        {
+            tryCount++;
+
+            if (tryCount > 1)
+            {
+                yield return new WaitForSecondsRealtime(3f);
+            }
+
+            using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_TEAM_NAME_SERVICE_NAME, "POST"))
+            {
+                SetRequestHeaders(webRequest);
+
+                byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
+                webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+
+                LogApiCall(webRequest);
+
+                yield return webRequest.SendWebRequest();
+                GenericResponse battleItemResponse = null;
+
+                switch (webRequest.result)
+                {
+                    case UnityWebRequest.Result.ConnectionError:
+                    case UnityWebRequest.Result.DataProcessingError:
+                    case UnityWebRequest.Result.ProtocolError:
+                        battleItemResponse = new GenericResponse();
+                        battleItemResponse.resultCode = "1";
+                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                            "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
+                            "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
+                        instance.setTeamNameResponse = battleItemResponse;
+                        break;
+
+                    case UnityWebRequest.Result.Success:
+                        try
+                        {
+                            string result = webRequest.downloadHandler.text;
+
+                            ReadResponseHeaders(webRequest);
+                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setTeamNameResponse = battleItemResponse;
+                            success = true;
+                        }
+                        catch (Exception e)
+                        {
+                            battleItemResponse = new GenericResponse();
+                            battleItemResponse.resultCode = "1";
+                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setTeamNameResponse = battleItemResponse;
+                        }
+
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        {
+                            success = false;
+                            yield return RefreshSessionIfExpired();
+                        }
+                        break;
+
+                    default:
+                        break;
+                }
+            }
+        } while (success == false && tryCount < MAX_RETRY);
+
+        callbackAction?.Invoke();
+    }
+
+    public static void DeleteTeam(DeleteTeamRequest request, UnityAction callbackAction)
+    {
+        instance.StartCoroutineDeleteTeam(request, callbackAction);
+    }
+
+    public void StartCoroutineDeleteTeam(DeleteTeamRequest request, UnityAction callbackAction)
+    {
+        StartCoroutine(instance.CallDeleteTeam(JsonUtility.ToJson(request), callbackAction));
+    }
+}

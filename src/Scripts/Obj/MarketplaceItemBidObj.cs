@@ -1,0 +1,13 @@
+using System;
+
+[Serializable]
+public class MarketplaceItemBidObj
+{
+    public string id;
+    public int price;
+    public int status;
+    public long timestamp;
+    public string accountWalletId;
+    public AccountWalletMiniObj AccountWallet;
+    public MarketplaceItemMiniObj MarketplaceItem;
+}

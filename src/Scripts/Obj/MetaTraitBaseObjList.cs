@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class MetaTraitBaseObjList
+{
+    public MetaTraitBaseObj[] items;
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class ModeBaseObj
+{
+    public string name;
+    public string type;
+    public string desc;
+    public float factor;
+    public int weight;
+}

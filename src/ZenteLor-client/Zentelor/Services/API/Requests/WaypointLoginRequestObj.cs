@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class WaypointLoginRequestObj {
+	public string idToken;
+
+    public WaypointLoginRequestObj(string idToken)
+    {
+        this.idToken = idToken;
+    }
+}

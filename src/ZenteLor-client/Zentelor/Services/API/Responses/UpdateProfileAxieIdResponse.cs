@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class UpdateProfileAxieIdResponse
+{
+    public string resultCode;
+    public string resultMessage;
+}

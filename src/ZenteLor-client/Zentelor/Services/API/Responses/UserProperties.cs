@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class UserProperties
+{
+  public string shortId;
+  public string accountWalletId;
+  public string username;
+  public string nickname;
+  public string roninAddress;
+}
