@@ -82,7 +82,7 @@ public class AxieDetailsController : MonoBehaviour
 
   public void PopulateAxieUI(int index, bool selectable)
   {
-    List<Axie> starterAxies = AxieDatabaseHelper.GetStarterAxies();
+    List<StarterAxieObj> starterAxies = AxieDatabaseHelper.GetStarterAxies();
 
     this.isSelectable = selectable;
     this.axieIndex = index;

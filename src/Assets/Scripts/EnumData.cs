@@ -265,6 +265,18 @@ public enum MixerType
     Chimera,
 }
 
+public enum SpecialPartType
+{
+    Chimera,
+}
+
+public enum AbilityStage
+{
+    None,
+    First,
+    Second,
+}
+
 public enum ManaCoreEffectType
 {
     None,
@@ -361,6 +373,13 @@ public enum BlockAIType
     High
 }
 
+public enum AIType
+{
+    Easy,
+    Normal,
+    Hard,
+}
+
 public enum BattleStatus
 {
     NotStarted,
@@ -399,6 +418,14 @@ public enum BattleType
     ChallengeDojo,
     SparDojo,
     SparArena,
+}
+
+public enum CompetitionSection
+{
+    ROUND1,
+    ROUND2,
+    ROUND3,
+    FINAL_ROUND,
 }
 
 public enum BossRaidTab
@@ -507,6 +534,21 @@ public enum PriceType
 {
     Shard,
     Gem,
+}
+
+public enum MarketplaceItemStatus
+{
+    ONGOING = 1,
+}
+
+public enum SoundName
+{
+    ButtonClick,
+}
+
+public enum AudioName
+{
+    ButtonClick,
 }
 
 public enum QuestBaseType

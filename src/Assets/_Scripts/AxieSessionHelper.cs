@@ -18,6 +18,7 @@ public class AxieSessionHelper : MonoBehaviour
 
    public int newsSequence = 0;
    public bool loggedIn = false;
+   public bool hasNewAccount = false;
    public bool shake;
    public bool fastMode = false;
    public bool autoBattle = false;
@@ -2902,6 +2903,16 @@ public class AxieSessionHelper : MonoBehaviour
    public static void SetLoggedIn(bool isLoggedIn)
    {
       instance.loggedIn = isLoggedIn;
+   }
+
+   public static bool GetLoggedIn()
+   {
+      return instance.loggedIn;
+   }
+
+   public static void SetHasNewAccount(bool hasNewAccount)
+   {
+      instance.hasNewAccount = hasNewAccount;
    }
 
    public static string GetAccessToken()

@@ -628,7 +628,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetArenaLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetArenaLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.GetArenaLeaderboardCoroutine(accountWalletId, callbackAction));
 	}
 
 	public static void GetExploreLeaderboard(UnityAction callbackAction, string accountWalletId)
@@ -638,7 +638,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetExploreLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetExploreLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.GetExploreLeaderboardCoroutine(accountWalletId, callbackAction));
 	}
 
 	public static void GetArenaHistory(UnityAction callbackAction, string accountWalletId)
@@ -731,7 +731,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetDojoLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetDojoLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.GetDojoLeaderboardCoroutine(accountWalletId, callbackAction));
 	}
 
 	public static void GetHunterLeaderboard(UnityAction callbackAction, string accountWalletId, bool force = false)
@@ -741,7 +741,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetHunterLeaderboard(UnityAction callbackAction, string accountWalletId, bool force)
 	{
-		StartCoroutine(instance.CallGetHunterLeaderboard(callbackAction, accountWalletId, force));
+		StartCoroutine(instance.DoGetHunterLeaderboardApi(accountWalletId, force, callbackAction));
 	}
 
 	public static void GetAirdropLeaderboard(UnityAction callbackAction, string accountWalletId)
@@ -751,7 +751,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetAirdropLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetAirdropLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.GetAirdropLeaderboardCoroutine(accountWalletId, callbackAction));
 	}
 
 	public static void GetValorLeaderboard(UnityAction callbackAction, string accountWalletId)
@@ -761,7 +761,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetValorLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetValorLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.DoGetLeaderboardValorApi(accountWalletId, callbackAction));
 	}
 
 	public static void GetLeaderboard(UnityAction callbackAction, string accountWalletId)
@@ -771,7 +771,7 @@ public partial class APIHelper : MonoBehaviour
 
 	public void StartCoroutineGetLeaderboard(UnityAction callbackAction, string accountWalletId)
 	{
-		StartCoroutine(instance.CallGetLeaderboard(callbackAction, accountWalletId));
+		StartCoroutine(instance.DoGetLeaderboardApi(accountWalletId, callbackAction));
 	}
 
 	public static void UpdateProfileIconId(string walletId, string iconId, UnityAction callbackAction)

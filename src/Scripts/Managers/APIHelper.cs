@@ -88,25 +88,6 @@ public partial class APIHelper : MonoBehaviour
         StartCoroutine(instance.CallListSettings(callbackAction));
     }
 
-    IEnumerator CallListSettings(UnityAction callbackAction)
-    {
-        yield return GrabListSettingsFromApi((trackerSettingsObject, formulaSettingsObject) =>
-        {
-            if (trackerSettingsObject.body != null)
-            {
-                StoreClientSettings(trackerSettingsObject.body);
-            }
-            if (formulaSettingsObject.body != null)
-            {
-                StoreFormulaSettings(formulaSettingsObject.body);
-            }
-            if (callbackAction != null)
-            {
-                callbackAction();
-            }
-        });
-    }    
-
     public void StoreClientSettings(SettingList clientSettings)
     {
         string tracker = clientSettings.GetStringValue(ClientSettingConstants.TRACKER);
@@ -136,25 +117,15 @@ public partial class APIHelper : MonoBehaviour
     }
     public void StartCoroutineGetAll(UnityAction callbackAction, UnityAction<float> callbackProgress)
     {
-        StartCoroutine(instance.CallGetAll(callbackAction, callbackProgress));
-    }
-
-    IEnumerator CallGetAll(UnityAction callbackAction, UnityAction<float> callbackProgress)
-    {                                                            
-        yield return null;
-        
-        if(callbackAction != null)
-        {
-            callbackAction();
-        }
+        StartCoroutine(instance.LoadCoroutine(callbackProgress, callbackAction));
     }
    
 
-    public static void GetAccountWallet(string accountWalletId, bool full, UnityAction callbackAction, UnityAction<float> callbackProgress)
+    public static void GetAccountWallet(string accountWalletId, bool full, UnityAction callbackAction, UnityAction<float> callbackProgress = null)
     {
         GetAccountWallet(accountWalletId, full, false, callbackAction, callbackProgress);
     }
-    public static void GetAccountWallet(string accountWalletId, bool full, bool forceRefresh, UnityAction callbackAction, UnityAction<float> callbackProgress)
+    public static void GetAccountWallet(string accountWalletId, bool full, bool forceRefresh, UnityAction callbackAction, UnityAction<float> callbackProgress = null)
     {
         instance.StartCoroutineGetAccountWallet(accountWalletId, full, forceRefresh, callbackAction, callbackProgress);
     }

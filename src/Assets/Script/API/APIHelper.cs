@@ -1,4 +1,3 @@
-using Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -470,13 +469,13 @@ public partial class APIHelper : MonoBehaviour
     {
         if (AxieSessionHelper.GetLoggedIn())
         {
-            StartCoroutineCallGetAccountByAccessToken(AxieSessionHelper.GetAccessToken(), callbackAction);
+            yield return CallSessionCheckRequest(callbackAction);
         }
         else
         {
-            getAccountTokenResponse = new GetAccountTokenResponse();
-            getAccountTokenResponse.resultCode = "5";
-            getAccountTokenResponse.resultMessage = "User is not logged in.";
+            sessionCheckResponse = new SessionCheckResponseObj();
+            sessionCheckResponse.resultCode = "5";
+            sessionCheckResponse.resultMessage = "User is not logged in.";
             if (callbackAction != null)
             {
                 callbackAction();
@@ -514,6 +513,7 @@ public partial class APIHelper : MonoBehaviour
             {
                 ReadResponseHeaders(webRequest);
                 CreateWebHandoffResponse response = JsonUtility.FromJson<CreateWebHandoffResponse>(webRequest.downloadHandler.text);
+                webHandoffResponse = response;
                 Debug.Log("[WebHandoff] create body | length=" + (webRequest.downloadHandler.text != null ? webRequest.downloadHandler.text.Length.ToString() : "0") + " | result=" + response.resultCode + " | " + response.resultMessage + " | ref=" + response.reference_id);
                 if (response != null && response.resultCode == "0")
                 {
@@ -585,6 +585,7 @@ public partial class APIHelper : MonoBehaviour
 
                 ConsumeWebHandoffResponse handoffResponse =
                     JsonUtility.FromJson<ConsumeWebHandoffResponse>(responseText);
+                getAccountTokenResponse = handoffResponse;
 
                 Debug.Log("[WebHandoff] consume body | length=" + (responseText != null ? responseText.Length.ToString() : "0") + " | result=" + handoffResponse.resultCode + " | " + handoffResponse.resultMessage + " | eventPresent=" + (handoffResponse.eventHolder != null ? "1" : "0"));
 
@@ -681,6 +682,7 @@ public partial class APIHelper : MonoBehaviour
                 ReadResponseHeaders(webRequest);
 
                 ConsumeWebHandoffResponse response = JsonUtility.FromJson<ConsumeWebHandoffResponse>(responseText);
+                getAccountTokenResponse = response;
 
                 if (response.resultCode == "0")
                 {

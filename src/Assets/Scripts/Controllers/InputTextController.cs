@@ -37,7 +37,7 @@ public class InputTextController : MonoBehaviour
         LobbyUiTransitionUtility.Hide(inputTextPanel);
     }
 
-    public void GetInputText(string prepopulatedText, UnityAction<string> callbackYes, UnityAction callbackNo)
+    public void GetInputText(string prepopulatedText, UnityAction<string> callbackYes, UnityAction callbackNo = null)
     {
         this.callbackYes = callbackYes;
         this.callbackNo = callbackNo;

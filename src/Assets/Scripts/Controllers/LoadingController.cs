@@ -53,7 +53,7 @@ public class LoadingController : MonoBehaviour
         SyncLoadingUI();
     }
 
-    public void HideProgress(float downloadProgress)
+    public void HideProgress(float downloadProgress = 1f)
     {
         if(downloadRoot != null)
         {

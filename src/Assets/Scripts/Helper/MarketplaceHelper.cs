@@ -1,7 +1,6 @@
 using System;
 using Spine;
 using Spine.Unity;
-using SpineSpace;
 using UnityEngine;
 
 public class MarketplaceHelper : MonoBehaviour

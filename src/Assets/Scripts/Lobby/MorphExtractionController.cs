@@ -1,5 +1,4 @@
 using System;
-using CustomExtensions;
 using DarkTonic.MasterAudio;
 using TMPro;
 using UnityEngine;

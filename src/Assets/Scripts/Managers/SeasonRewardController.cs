@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System;
-using Axie.Utils;
 
 public class SeasonRewardController : MonoBehaviour {
 

@@ -272,7 +272,7 @@ public class MarketplaceSellController : MonoBehaviour {
             ShowDisabledSellButton("MAXED LISTING");
         } else {
             string type = accountItem.ItemBase.type;
-            int hash = accountItem.ItemBase.category;
+            string hash = accountItem.ItemBase.category;
             if (accountItem.IsOnSale()) {
                 ShowDisabledSellButton("ON SALE");
             } else {
@@ -554,7 +554,7 @@ public class MarketplaceSellController : MonoBehaviour {
                     PrimalEffectBaseObj primalEffectBaseObj = primalEffectBaseObjList[i];
 
                     PrimalEffectType primalEffectType = primalEffectBaseObj.GetEffectType();
-                    int factor = primalEffectBaseObj.factor;
+                    float factor = primalEffectBaseObj.factor;
 
                     statNameTexts[i].text = PrimalCoreDescHelper.GetPrimalCoreDesc(primalEffectBaseObj.GetEffectType());
                     statImages[i].sprite = ResourceHelper.LoadEffectSprite(primalEffectType.ToString());
@@ -977,7 +977,7 @@ public class MarketplaceSellController : MonoBehaviour {
 
         for (int i = 0; i < skillBase.activeEffects.Count; i++) {
             ActiveSkillEffectBase activeSkillEffectBase = skillBase.activeEffects[i];
-            if (activeSkillEffectBase == null || activeSkillEffectBase.activeEffectType == ActiveSkillEffectType.none) {
+            if (activeSkillEffectBase == null || activeSkillEffectBase.activeEffectType == ActiveSkillEffectType.None) {
                 continue;
             }
 
@@ -993,7 +993,7 @@ public class MarketplaceSellController : MonoBehaviour {
 
         for (int i = 0; i < skillBase.passiveEffects.Count; i++) {
             PassiveSkillEffectBase passiveSkillEffectBase = skillBase.passiveEffects[i];
-            if (passiveSkillEffectBase == null || passiveSkillEffectBase.passiveEffectType == PassiveSkillEffectType.none) {
+            if (passiveSkillEffectBase == null || passiveSkillEffectBase.passiveEffectType == PassiveSkillEffectType.None) {
                 continue;
             }
 
@@ -1009,7 +1009,7 @@ public class MarketplaceSellController : MonoBehaviour {
 
         for (int i = 0; i < skillBase.triggerEffects.Count; i++) {
             TriggerSkillEffectBase triggerSkillEffectBase = skillBase.triggerEffects[i];
-            if (triggerSkillEffectBase == null || triggerSkillEffectBase.triggerEventType == TriggerSkillEventType.none || triggerSkillEffectBase.triggerEffectType == TriggerSkillEffectType.none) {
+            if (triggerSkillEffectBase == null || triggerSkillEffectBase.triggerEventType == TriggerEventType.None || triggerSkillEffectBase.triggerEffectType == ActiveSkillEffectType.None) {
                 continue;
             }
 

@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 
 public partial class APIHelper : MonoBehaviour
 {
-    public IEnumerator ListSettings(UnityAction callbackAction)
+    IEnumerator CallListSettings(UnityAction callbackAction)
     {
         var retryCount = 0;
         var requestSucceeded = false;
@@ -106,7 +106,7 @@ public partial class APIHelper : MonoBehaviour
         yield break;
     }
 
-    public IEnumerator SessionCheck(UnityAction callbackAction)
+    IEnumerator CallSessionCheckRequest(UnityAction callbackAction)
     {
         var content = JsonUtility.ToJson(new SessionCheckRequestObj(AxieSessionHelper.GetAccessToken()));
 

@@ -49,7 +49,7 @@ public class ConfirmationController : MonoBehaviour
         LobbyUiTransitionUtility.Hide(confirmationPanel);
     }
 
-    public void GetConfirmation(UnityAction callbackYes, UnityAction callbackNo)
+    public void GetConfirmation(UnityAction callbackYes, UnityAction callbackNo = null)
     {
         this.callbackYes = callbackYes;
         this.callbackNo = callbackNo;
@@ -58,7 +58,7 @@ public class ConfirmationController : MonoBehaviour
     }
 
 
-    public void GetConfirmation(string textMessage, UnityAction callbackYes, UnityAction callbackNo)
+    public void GetConfirmation(string textMessage, UnityAction callbackYes, UnityAction callbackNo = null)
     {
         this.callbackYes = callbackYes;
         this.callbackNo = callbackNo;

@@ -703,7 +703,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour
         for (int index = 0; index < skillBase.activeEffects.Count; index++)
         {
             ActiveSkillEffectBase skillEffect = skillBase.activeEffects[index];
-            if (skillEffect == null || skillEffect.activeEffectType == ActiveEffectType.NONE)
+            if (skillEffect == null || skillEffect.activeEffectType == ActiveSkillEffectType.None)
             {
                 continue;
             }
@@ -723,7 +723,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour
         for (int index = 0; index < skillBase.passiveEffects.Count; index++)
         {
             PassiveSkillEffectBase skillEffect = skillBase.passiveEffects[index];
-            if (skillEffect == null || skillEffect.passiveEffectType == PassiveEffectType.NONE)
+            if (skillEffect == null || skillEffect.passiveEffectType == PassiveSkillEffectType.None)
             {
                 continue;
             }
@@ -743,7 +743,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour
         for (int index = 0; index < skillBase.triggerEffects.Count; index++)
         {
             TriggerSkillEffectBase skillEffect = skillBase.triggerEffects[index];
-            if (skillEffect == null || skillEffect.triggerEventType == TriggerEventType.NONE || skillEffect.triggerEffectType == ActiveEffectType.NONE)
+            if (skillEffect == null || skillEffect.triggerEventType == TriggerEventType.None || skillEffect.triggerEffectType == ActiveSkillEffectType.None)
             {
                 continue;
             }

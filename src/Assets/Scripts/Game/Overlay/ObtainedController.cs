@@ -159,7 +159,7 @@ public class ObtainedController : MonoBehaviour
         InitializeObtainedList(data);
     }
 
-    public void SetEquipObtained(ItemBaseObj item, string gradeValue)
+    public void SetEquipObtained(ItemBaseObj item, string gradeValue = "")
     {
         equipRankFrame[obtainedEquipIndex].sprite = AxieDatabaseHelper.GetItemRankSprite(item.rank);
         equipImage[obtainedEquipIndex].sprite = ResourceHelper.LoadItemSprite(item.imageUrl);

@@ -35,7 +35,7 @@ public class DailyLoginController : MonoBehaviour
         MasterAudio.PlaySoundAndForget("ButtonClick");
         if (lobbyController.HasDirtyScope(LobbyUiScope.DailyLogin))
         {
-            lobbyController.RefreshUi(LobbyUiScope.DailyLogin, immediate: true);
+            lobbyController.RefreshUi(LobbyUiScope.DailyLogin, forceHidden: true);
         }
         LobbyUiTransitionUtility.Show(dailyLoginPanel);
     }
@@ -194,7 +194,7 @@ public class DailyLoginController : MonoBehaviour
             AxieSessionHelper.UpdateAccountQuestClaim(questBaseRef.type);
             lobbyController.RefreshUi(
                 LobbyUiScope.Header | LobbyUiScope.DailyLogin | LobbyUiScope.Quests | LobbyUiScope.Items | LobbyUiScope.Shop | LobbyUiScope.Forge | LobbyUiScope.Profile | LobbyUiScope.Season,
-                immediate: false);
+                forceHidden: false);
             lobbyController.EndInlineRequest(ClaimQuestRequestKey);
             obtainedController.SetObtainedList(genericItemResponseData);
             obtainedController.DisplayObtainedPanel();

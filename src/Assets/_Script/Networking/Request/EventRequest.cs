@@ -5,6 +5,8 @@ using System.Collections.Generic;
 public class EventHolder
 {
     public string type;
+    public string sessionToken;
+    public string sessionId;
     public IdentifyEvent data;
 }
 

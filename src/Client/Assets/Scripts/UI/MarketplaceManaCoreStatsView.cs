@@ -52,7 +52,7 @@ public class MarketplaceManaCoreStatsView : MonoBehaviour
         {
             for (int i = 0; i < sourceEffects.Count; i++)
             {
-                if (sourceEffects[i] != null && sourceEffects[i].GetEffectType() != ManaCoreEffectType.Unknown)
+                if (sourceEffects[i] != null && sourceEffects[i].GetEffectType() != ManaCoreEffectType.None)
                 {
                     visibleEffects.Add(sourceEffects[i]);
                 }

@@ -7,10 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using TMPro;
-using NativeIAPHelper;
-using NativeUIHelper;
 using System.Text;
-using DataConversionHelper;
 
 public partial class APIHelper : MonoBehaviour
 {
@@ -28,6 +25,159 @@ public partial class APIHelper : MonoBehaviour
     const string CONCURRENT_SESSION_RESULT_CODE = "5";
     const float API_RETRY_DELAY_SECONDS = 3f;
     const int API_REQUEST_TIMEOUT_SECONDS = 30;
+    const int MAX_RETRY = 3;
+    const int MAX_THREAD = 4;
+    const int MAX_LEADERBOARD = 50;
+    const int MAX_VALOR_LEADERBOARD = 100;
+    const int MAX_AIRDROP_LEADERBOARD = 100;
+    const int MAX_HISTORY = 50;
+
+    static string PREFIX;
+    public static string BASE_HOST_NAME;
+    public static string DEFAULT_BASE_BACKEND_GAME_SERVICES_URL;
+    static string DNS_QUERY_URL;
+    static bool endpointInitialized = false;
+    static bool apiDebugLogEnabled = false;
+    static readonly string[] SENSITIVE_API_LOG_QUERY_KEYS = { "accessToken", "sid", "code" };
+
+    static string BASE_RESOURCE_URL {
+        get {
+            InitializeEndpointConfiguration(true);
+            return PREFIX + BASE_HOST_NAME + "/resources/";
+        }
+    }
+
+    static string SM_TRACKING_API {
+        get {
+            InitializeEndpointConfiguration(true);
+            return PREFIX + BASE_HOST_NAME + "/tracking/identify";
+        }
+    }
+
+    const string CONTENT_TYPE = "Content-Type";
+    const string APPLICATION_JSON = "application/json";
+    const string ACCEPT_HEADER = "Accept";
+    const string AUTHORIZATION_HEADER = "Authorization";
+    const string PLATFORM_OS_HEADER = "X-Platform-OS";
+    const string DEVICE_MODEL_HEADER = "X-Device-Model";
+    const string CLIENT_TYPE_HEADER = "X-Client-Type";
+    const string CLIENT_VERSION_HEADER = "X-Client-Version";
+    const string SESSION_ID_HEADER = "X-Session-Id";
+    const string LAST_EVENT_HEADER = "X-Last-Event";
+    const string EVENT_COUNT_HEADER = "X-Event-Count";
+    const string USER_ID_HEADER = "X-User-Id";
+    const string IV_HEADER = "X-IV";
+
+    const string ABANDON_GYM_SERVICE_NAME = "abandon-gym";
+    const string BID_ITEM_SERVICE_NAME = "bid-item";
+    const string CAMP_EXPLORE_SERVICE_NAME = "camp-explore";
+    const string CANCEL_SESSION_SERVICE_NAME = "cancel-session";
+    const string CHALLENGE_DOJO_SERVICE_NAME = "challenge-dojo";
+    const string CLAIM_ALL_QUESTS_SERVICE_NAME = "claim-all-quests";
+    const string CLAIM_ALL_SEASON_QUESTS_SERVICE_NAME = "claim-all-season-quests";
+    const string CLAIM_BOSS_RAID_REWARD_SERVICE_NAME = "claim-boss-raid-reward";
+    const string CLAIM_PROGRESSION_QUEST_SERVICE_NAME = "claim-progression-quest";
+    const string CLAIM_QUEST_SERVICE_NAME = "claim-quest";
+    const string COLLECT_ALL_GYM_EARNING_SERVICE_NAME = "collect-all-gym-earning";
+    const string COLLECT_ALL_MAIL_SERVICE_NAME = "collect-all-mail";
+    const string COLLECT_BID_RETURN_SERVICE_NAME = "collect-bid-return";
+    const string COLLECT_BID_SALES_SERVICE_NAME = "collect-bid-sales";
+    const string COLLECT_GYM_EARNING_SERVICE_NAME = "collect-gym-earning";
+    const string COLLECT_ITEM_RETURN_SERVICE_NAME = "collect-item-return";
+    const string COLLECT_ITEM_SALES_SERVICE_NAME = "collect-item-sales";
+    const string COLLECT_MAIL_SERVICE_NAME = "collect-mail";
+    const string CRAFT_META_SERVICE_NAME = "craft-meta";
+    const string CRAFT_SCROLL_SERVICE_NAME = "craft-scroll";
+    const string CREATE_TEAM_SERVICE_NAME = "create-team";
+    const string DELETE_TEAM_SERVICE_NAME = "delete-team";
+    const string DISENCHANT_ITEM_SERVICE_NAME = "disenchant-item";
+    const string ENCHANT_ITEM_SERVICE_NAME = "enchant-item";
+    const string END_ARENA_SERVICE_NAME = "end-arena";
+    const string END_BATTLE_SERVICE_NAME = "end-battle";
+    const string END_BOSS_RAID_ATTACK_SERVICE_NAME = "end-boss-raid-attack";
+    const string END_CHALLENGE_SERVICE_NAME = "end-challenge";
+    const string GET_ACCOUNT_BY_ACCESS_TOKEN_SERVICE_NAME = "get-account-by-access-token";
+    const string GET_ACCOUNT_BY_TOKEN_SERVICE_NAME = "get-account-by-token";
+    const string GET_ACCOUNT_FULL_SERVICE_NAME = "get-account-full";
+    const string GET_ACCOUNT_ITEMS_SERVICE_NAME = "get-account-items";
+    const string GET_ACCOUNT_PVP_INFO_SERVICE_NAME = "get-account-pvp-info";
+    const string GET_ACCOUNT_SERVICE_NAME = "get-account";
+    const string GET_AIRDROP_LEADERBOARD_SERVICE_NAME = "get-airdrop-leaderboard";
+    const string GET_ALL_SERVICE_NAME = "get-all";
+    const string GET_ARENA_HISTORY_SERVICE_NAME = "get-arena-history";
+    const string GET_ARENA_LEADERBOARD_SERVICE_NAME = "get-arena-leaderboard";
+    const string GET_AXIE_BRIEF_LIST_SERVICE_NAME = "get-axie-brief-list";
+    const string GET_AXIE_DETAIL_SERVICE_NAME = "get-axie-detail";
+    const string GET_AXIE_LIST_SERVICE_NAME = "get-axie-list";
+    const string GET_BIDS_BY_ACCOUNT_SERVICE_NAME = "get-bids-by-account";
+    const string GET_BIDS_BY_ITEM_SERVICE_NAME = "get-bids-by-item";
+    const string GET_DOJO_LEADERBOARD_SERVICE_NAME = "get-dojo-leaderboard";
+    const string GET_ELIGIBLE_FREEBIES_SERVICE_NAME = "get-eligible-freebies";
+    const string GET_EXPLORE_LEADERBOARD_SERVICE_NAME = "get-explore-leaderboard";
+    const string GET_EXPLORE_SESSIONS_SERVICE_NAME = "get-explore-sessions";
+    const string GET_GYM_LIST_SERVICE_NAME = "get-gym-list";
+    const string GET_GYM_OWNER_SESSIONS_SERVICE_NAME = "get-gym-owner-sessions";
+    const string GET_HUNTER_LEADERBOARD_SERVICE_NAME = "get-hunter-leaderboard";
+    const string GET_ITEMS_BY_ACCOUNT_SERVICE_NAME = "get-items-by-account";
+    const string GET_ITEMS_BY_BASE_SERVICE_NAME = "get-items-by-base";
+    const string GET_ITEMS_BY_LIST_TYPE_SERVICE_NAME = "get-items-by-list-type";
+    const string GET_ITEMS_BY_TYPE_SERVICE_NAME = "get-items-by-type";
+    const string GET_LEADERBOARD_SERVICE_NAME = "get-leaderboard";
+    const string GET_PROGRESSION_QUESTS_SERVICE_NAME = "get-progression-quests";
+    const string GET_PROGRESSION_STATUS_SERVICE_NAME = "get-progression-status";
+    const string GET_TEAM_LIST_SERVICE_NAME = "get-team-list";
+    const string GET_TOKEN_ACCOUNT_SERVICE_NAME = "get-token-account";
+    const string GET_VALOR_LEADERBOARD_SERVICE_NAME = "get-valor-leaderboard";
+    const string HARVEST_EXPLORE_SERVICE_NAME = "harvest-explore";
+    const string INITIATE_ARENA_SERVICE_NAME = "initiate-arena";
+    const string INITIATE_BATTLE_SERVICE_NAME = "initiate-battle";
+    const string INITIATE_BOSS_RAID_ATTACK_SERVICE_NAME = "initiate-boss-raid-attack";
+    const string INITIATE_EXPLORE_SERVICE_NAME = "initiate-explore";
+    const string INITIATE_MASS_RESCOUTING_SERVICE_NAME = "initiate-mass-rescouting";
+    const string INITIATE_MASS_SPEED_SCOUT_SERVICE_NAME = "initiate-mass-speed-scout";
+    const string INITIATE_RESCOUTING_SERVICE_NAME = "initiate-rescouting";
+    const string INITIATE_SCOUTING_SERVICE_NAME = "initiate-scouting";
+    const string INITIATE_SPEED_SCOUT_SERVICE_NAME = "initiate-speed-scout";
+    const string INITIATE_TRAINING_SERVICE_NAME = "initiate-training";
+    const string LIST_ITEM_SERVICE_NAME = "list-item";
+    const string LIST_SETTINGS_SERVICE_NAME = "list-settings";
+    const string MERGE_SCROLL_SERVICE_NAME = "merge-scroll";
+    const string MOBILE_WALLET_AUTH_POLL_SERVICE_NAME = "mobile-wallet-auth-poll";
+    const string MOBILE_WALLET_AUTH_START_SERVICE_NAME = "mobile-wallet-auth-start";
+    const string MORPH_PART_SERVICE_NAME = "morph-part";
+    const string MOVE_EXPLORE_SERVICE_NAME = "move-explore";
+    const string OPEN_BOSS_RAID_SERVICE_NAME = "open-boss-raid";
+    const string PURCHASE_OFFER_SERVICE_NAME = "purchase-offer";
+    const string RECEIVE_BLESSING_SERVICE_NAME = "receive-blessing";
+    const string REFINE_SPIRIT_SERVICE_NAME = "refine-spirit";
+    const string REFRESH_BOSS_RAID_BOARD_SERVICE_NAME = "refresh-boss-raid-board";
+    const string REFRESH_BOSS_RAID_DETAIL_SERVICE_NAME = "refresh-boss-raid-detail";
+    const string REFRESH_BOSS_RAID_LOBBY_SERVICE_NAME = "refresh-boss-raid-lobby";
+    const string REFRESH_MY_BOSS_RAIDS_SERVICE_NAME = "refresh-my-boss-raids";
+    const string RELIST_ITEM_SERVICE_NAME = "relist-item";
+    const string REMOVE_EQUIP_SERVICE_NAME = "remove-equip";
+    const string REMOVE_MAIL_SERVICE_NAME = "remove-mail";
+    const string REORDER_TEAM_SERVICE_NAME = "reorder-team";
+    const string RESET_ITEM_SERVICE_NAME = "reset-item";
+    const string SALVAGE_ITEM_SERVICE_NAME = "salvage-item";
+    const string SALVAGE_META_SERVICE_NAME = "salvage-meta";
+    const string SALVAGE_SCROLL_SERVICE_NAME = "salvage-scroll";
+    const string SESSION_CHECK_SERVICE_NAME = "session-check";
+    const string SET_ARENA_DEF_TEAM_SERVICE_NAME = "set-arena-def-team";
+    const string SET_DEFAULT_TEAM_SERVICE_NAME = "set-default-team";
+    const string SET_DOJO_MASTER_SERVICE_NAME = "set-dojo-master";
+    const string SET_TEAM_NAME_SERVICE_NAME = "set-team-name";
+    const string SKY_MAVIS_QR_AUTH_SERVICE_NAME = "sky-mavis-qr-auth";
+    const string TRANSFER_EXP_SERVICE_NAME = "transfer-exp";
+    const string UPDATE_ENLIST_AXIE_SERVICE_NAME = "update-enlist-axie";
+    const string UPDATE_PROFILE_ICON_ID_SERVICE_NAME = "update-profile-icon-id";
+    const string UPDATE_TEAM_SERVICE_NAME = "update-team";
+    const string UPGRADE_ITEM_SERVICE_NAME = "upgrade-item";
+    const string UPGRADE_META_SERVICE_NAME = "upgrade-meta";
+    const string USE_ITEM_SERVICE_NAME = "use-item";
+    const string WALLET_AUTH_CHALLENGE_SERVICE_NAME = "wallet-auth-challenge";
+    const string WALLET_AUTH_COMPLETE_SERVICE_NAME = "wallet-auth-complete";
+    const string WAYPOINT_AUTH_SERVICE_NAME = "waypoint-auth";
 
     public int currThreadCount = 0;
 
@@ -48,6 +198,7 @@ public partial class APIHelper : MonoBehaviour
     public GetValorLeaderboardResponse getAirdropLeaderboardResponse;
     public GetExploreLeaderboardResponse getExploreLeaderboardResponse;
     public GetArenaHistoryResponse getArenaHistoryResponse;
+    public GetAccountPvpInfoResponse getAccountPvpInfoResponse;
     public GenericResponse updateProfileIconIdResponse;
     public ListSettingsResponse listSettingsResponse;
     public LoginResponse loginResponse;

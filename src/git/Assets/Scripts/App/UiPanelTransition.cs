@@ -1,14 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-public enum UiTransitionMode
-{
-    OverlayFade,
-    ModalPop,
-    ModalSlideUp,
-    PanelSlide
-}
-
 [DisallowMultipleComponent]
 public class UiPanelTransition : MonoBehaviour
 {

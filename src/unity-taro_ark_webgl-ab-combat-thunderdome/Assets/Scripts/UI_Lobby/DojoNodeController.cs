@@ -2,7 +2,6 @@ using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Spine_Unity_Extensions;
 
 public class DojoNodeController : MonoBehaviour
 {

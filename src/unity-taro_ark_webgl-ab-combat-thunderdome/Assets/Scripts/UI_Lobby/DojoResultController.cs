@@ -4,9 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 
 using Spine.Unity;
-using Spine_Unity_Extensions;
 
-using axie;
 using DarkTonic.MasterAudio;
 
 public class DojoResultController : MonoBehaviour

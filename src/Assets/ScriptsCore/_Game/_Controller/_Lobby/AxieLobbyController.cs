@@ -1577,7 +1577,7 @@ public class AxieLobbyController : MonoBehaviour {
         }
     }
 
-    public void DisplayErrorPanel(string errorMessage, bool showEnlist) {
+    public void DisplayErrorPanel(string errorMessage, bool showEnlist = false) {
         HideConnecting();
         errorText.text = errorMessage;
         LobbyUiTransitionUtility.Show(errorPanel);

@@ -27,7 +27,7 @@ public class ManaCoreSelectNodeController : MonoBehaviour
     public ManaCoreObj manaCoreRef;
     public ManaCoreSelectController manaCoreSelectController;
 
-    public void SetManaCore(ManaCoreSelectController manaCoreSelectController, ManaCoreObj manaCore, int manaCoreIndex)
+    public void SetManaCore(ManaCoreSelectController manaCoreSelectController, ManaCoreObj manaCore, int manaCoreIndex = 0)
     {
         ResetNode(manaCoreSelectController, manaCoreIndex);
 

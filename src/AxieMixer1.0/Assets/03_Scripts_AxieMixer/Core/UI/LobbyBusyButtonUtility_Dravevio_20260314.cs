@@ -9,7 +9,7 @@ public static class LobbyBusyButtonUtility
     private const string BUTTON_BUSY_OVERLAY_NAME = "__BusyButtonOverlay";
     private const string PANEL_BUSY_OVERLAY_NAME = "__BusyPanelOverlay";
 
-    public static InlineBusyTarget Prepare(CanvasGroup buttonGroup, string busyText, TMPro.TextMeshProUGUI label = null)
+    public static InlineBusyTarget Prepare(CanvasGroup buttonGroup, string busyText = BUTTON_BUSY_TEXT, TMPro.TextMeshProUGUI label = null)
     {
         if (buttonGroup == null)
             return null;
@@ -17,7 +17,7 @@ public static class LobbyBusyButtonUtility
         return Prepare(buttonGroup.gameObject, buttonGroup, busyText, label);
     }
 
-    public static InlineBusyTarget Prepare(GameObject buttonRoot, string busyText, TMPro.TextMeshProUGUI label = null)
+    public static InlineBusyTarget Prepare(GameObject buttonRoot, string busyText = BUTTON_BUSY_TEXT, TMPro.TextMeshProUGUI label = null)
     {
         if (buttonRoot == null)
             return null;

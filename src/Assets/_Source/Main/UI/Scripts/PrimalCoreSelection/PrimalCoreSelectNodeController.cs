@@ -30,7 +30,7 @@ public class PrimalCoreSelectNodeController : MonoBehaviour
     public PrimalCoreSelectController primalCoreSelectController;
 
     // Functions
-    public void SetPrimalCore(PrimalCoreSelectController primalCoreSelectController, PrimalCoreObj primalCore, int primalCoreIndex)
+    public void SetPrimalCore(PrimalCoreSelectController primalCoreSelectController, PrimalCoreObj primalCore, int primalCoreIndex = 0)
     {
         ResetNode(primalCoreSelectController, primalCoreIndex);
         if (primalCore == null)

@@ -46,7 +46,7 @@ public class MetaSelectNodeController : MonoBehaviour
 
     public MetaSelectController metaSelectController;
 
-    public void SetMeta(MetaSelectController metaSelectController, MetaObj meta, int metaIndex)
+    public void SetMeta(MetaSelectController metaSelectController, MetaObj meta, int metaIndex = 0)
     {
         ResetNode(metaSelectController, metaIndex);
         if (meta == null)

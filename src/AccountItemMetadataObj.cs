@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class AccountItemMetadataObj
+{
+    public string name;
+    public string value;
+    public float factor;
+}

@@ -1,0 +1,5 @@
+[System.Serializable]
+public class AccountPvpInfoObj
+{
+	public string versusApexGraphUrl;
+}

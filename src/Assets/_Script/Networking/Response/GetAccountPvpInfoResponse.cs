@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class GetAccountPvpInfoResponse : GenericResponse
+{
+    public AccountPvpInfoObj accountPvpInfo;
+}

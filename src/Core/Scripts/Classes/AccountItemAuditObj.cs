@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class AccountItemAuditObj
+{
+    public int quantity;
+    public AccountItemObj AccountItem;
+}

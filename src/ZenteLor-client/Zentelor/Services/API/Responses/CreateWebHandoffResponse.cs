@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class CreateWebHandoffResponse : WebHandoffResponseObj {
+    public string reference_id;
+    public long expiresIn;
+}

@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine's Vector4 (Unity engine): 4-component vector value type (used as TextMeshPro margins).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector4 : IEquatable<Vector4>
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+
+        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
+
+        public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
+
+        public static bool operator ==(Vector4 lhs, Vector4 rhs)
+        {
+            float dx = lhs.x - rhs.x;
+            float dy = lhs.y - rhs.y;
+            float dz = lhs.z - rhs.z;
+            float dw = lhs.w - rhs.w;
+            return dx * dx + dy * dy + dz * dz + dw * dw < Vector3.kEpsilon * Vector3.kEpsilon;
+        }
+
+        public static bool operator !=(Vector4 lhs, Vector4 rhs)
+        {
+            return !(lhs == rhs);
+        }
+
+        public bool Equals(Vector4 other)
+        {
+            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Vector4 && Equals((Vector4)other);
+        }
+
+        public override int GetHashCode()
+        {
+            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
+        }
+    }
+}
