@@ -246,6 +246,7 @@ public sealed partial class World
         }
         stat.loginCount++;
         stat.lastLoginDate = Now;
+        RefreshQuestClaims(account);
     }
 
     // The account without its lists (GET_ACCOUNT, and the account in sign-in answers).
