@@ -1,4 +1,4 @@
-// Not part of Unity: the host entry points of the engine stand-in (runs frames, loads scenes through a host callback, feeds the pointer, resets everything).
+// Stand-in for the Unity player's host side (not a Unity API): the entry points a host uses to run frames, load scenes through a callback, feed the pointer and reset everything.
 using System;
 using System.Diagnostics;
 using System.Reflection;
@@ -115,6 +115,12 @@ namespace UnityEngine
         public static bool IsSceneLoadPending
         {
             get { return Runtime.sceneLoadPending; }
+        }
+
+        // UnityWebRequests sent whose HTTP exchange has not finished yet.
+        public static int PendingWebRequestCount
+        {
+            get { return System.Threading.Volatile.Read(ref Networking.UnityWebRequest.s_InFlight); }
         }
 
         public static int PendingDestroyCount

@@ -42,6 +42,9 @@ namespace UnityEngine.Networking
             Timeout = Timeout.InfiniteTimeSpan
         };
 
+        // Sends whose HTTP exchange has not finished yet (EngineHost.PendingWebRequestCount).
+        internal static int s_InFlight;
+
         private readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
         private UnityWebRequestAsyncOperation operation;
         private CancellationTokenSource cancellation;
@@ -211,6 +214,7 @@ namespace UnityEngine.Networking
             byte[] body = uploadHandler != null ? uploadHandler.data : null;
             string bodyType = uploadHandler != null ? uploadHandler.contentType : null;
             CancellationToken token = cancellation.Token;
+            Interlocked.Increment(ref s_InFlight);
             sending = Task.Run(() => Send(requestUrl, requestMethod, headers, body, bodyType, token));
             return operation;
         }
@@ -381,6 +385,7 @@ namespace UnityEngine.Networking
             {
                 completion = new Completion { result = Result.ConnectionError, error = e.Message };
             }
+            Interlocked.Decrement(ref s_InFlight);
             return completion;
         }
 

@@ -1,0 +1,820 @@
+// The start's scenes: what Unity would load from the scene files, made in code (root controllers, their serialized fields, prefabs).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+#pragma warning disable SYSLIB0050
+
+namespace GameStart
+{
+    public static class Scenes
+    {
+        public const string MainMenu = "MainMenu";
+        public const string Lobby = "Lobby";
+        public const string Battle = "Battle";
+        public const string CraftLab = "CraftLab";
+
+        private static readonly Assembly Game = typeof(LoginController).Assembly;
+
+        // The root controllers each scene holds (one object each unless listed twice): those the jobs start from, and those
+        // that no field names but the code finds or a player reaches (settings, leaderboard and marketplace menus, ...).
+        private static readonly Dictionary<string, Type[]> Roots = new Dictionary<string, Type[]>
+        {
+            { MainMenu, new[] { typeof(LoginController), typeof(SSOController), typeof(MobileQrLoginScanner), typeof(DesktopQrLoginImporter), typeof(DebugController), typeof(KeyboardController),
+                typeof(MavisIdController), typeof(ResolveDNSController) } },
+            { Lobby, new[] { typeof(AxieLobbyController), typeof(AxieSettingController), typeof(LeaderboardSelectController), typeof(MarketplaceModeSelectController),
+                typeof(EventQuestController), typeof(QuestGuidanceController), typeof(SpeedController) } },
+            { Battle, new[] { typeof(AxieBattleController), typeof(AxieBattleUIController), typeof(BattleState), typeof(BoardState), typeof(PlayerState), typeof(PlayerState), typeof(AxieBattleInputController), typeof(AxieBattleInputController),
+                typeof(SpeedController) } },
+            { CraftLab, new[] { typeof(AxieCraftLabController), typeof(AxieSearchController), typeof(AxieCraftDetailsController), typeof(EnlistAxieController), typeof(SkillIndexController) } },
+        };
+
+        // Root controllers of one scene that another scene's fields name too (the Lobby has its own skill index).
+        private static readonly HashSet<Type> InMoreScenes = new HashSet<Type> { typeof(SkillIndexController) };
+
+        // Kept across scenes by their own DontDestroyOnLoad; placed in the first scene.
+        private static readonly Type[] Persistent = { typeof(APIHelper), typeof(AxieSessionHelper), typeof(AxieDatabaseHelper), typeof(ResourceHelper), typeof(AxieFormulaHelper) };
+
+        // What only the code tells. Prefab fields (named ...Prefab or ...Template, or listed here): the components the code takes
+        // from their clones.
+        private static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>
+        {
+            { "ArenaHistoryController.arenaHistoryNodePrefab", new[] { typeof(ArenaHistoryNodeController) } },
+            { "ArenaLeaderboardController.arenaLeaderboardNodePrefab", new[] { typeof(ArenaLeaderboardNodeController) } },
+            { "AxieStageSelectController.stageNodePrefab", new[] { typeof(AxieStageNodeController) } },
+            { "AxieStageSelectController.stageGroupNodePrefab", new[] { typeof(AxieStageGroupNodeController) } },
+            { "DailyLoginController.dailyLoginNodePrefab", new[] { typeof(DailyLoginNodeController) } },
+            { "DojoAxieSelectController.dojoAxieSelectNodePrefab", new[] { typeof(DojoAxieSelectNodeController) } },
+            { "DojoManageController.dojoManageNodePrefab", new[] { typeof(DojoManageNodeController) } },
+            { "EditTeamController.axieSelectionPrefab", new[] { typeof(AxieSelectionController) } },
+            { "EnlistAxieController.axieCraftSelectionPrefab", new[] { typeof(AxieCraftSelectionController) } },
+            { "HunterLeaderboardController.hunterLeaderboardNodePrefab", new[] { typeof(HunterLeaderboardNodeController) } },
+            { "LandExploreController.landExploreNodePrefab", new[] { typeof(LandExploreNodeController) } },
+            { "MailboxController.mailboxNodePrefab", new[] { typeof(MailboxNodeController) } },
+            { "MarketplaceBidHistoryController.bidHistoryNodePrefab", new[] { typeof(MarketplaceBidHistoryNodeController) } },
+            { "ObtainedController.obtainedNodePrefab", new[] { typeof(ObtainedNodeController) } },
+            { "PrimalEnchantController.primalEnchantNodePrefab", new[] { typeof(PrimalEnchantNodeController) } },
+            { "ProfileController.profileSelectPrefab", new[] { typeof(ProfileSelectController) } },
+            { "QuestController.questNodePrefab", new[] { typeof(QuestNodeController) } },
+            { "ShopController.shopNodePrefab", new[] { typeof(ShopNodeController) } },
+            { "TeamSelectController.teamSelectNodePrefab", new[] { typeof(TeamSelectNodeController) } },
+            { "ValorLeaderboardController.valorLeaderboardNodePrefab", new[] { typeof(ValorLeaderboardNodeController) } },
+            { "WildExploreLeaderboardController.wildExploreLeaderboardNodePrefab", new[] { typeof(WildExploreLeaderboardNodeController) } },
+            { "ForgeController.metaNodePrefab", new[] { typeof(MetaForgeNodeController) } },
+            { "ForgeController.metaCraftNodePrefab", new[] { typeof(MetaForgeNodeController) } },
+            { "ManaForgeController.manaCoreNodePrefab", new[] { typeof(ManaForgeNodeController) } },
+            { "PrimalForgeController.primalNodePrefab", new[] { typeof(PrimalForgeNodeController) } },
+            { "ScrollForgeController.scrollNodePrefab", new[] { typeof(ScrollForgeNodeController) } },
+            { "ScrollForgeController.scrollCraftNodePrefab", new[] { typeof(ScrollForgeNodeController) } },
+            { "InventoryController.inventoryNodePrefab", new[] { typeof(InventoryNodeController) } },
+            { "ManaCoreSelectController.manaCoreSelectPrefab", new[] { typeof(ManaCoreSelectNodeController) } },
+            { "PrimalCoreSelectController.primalCoreSelectPrefab", new[] { typeof(PrimalCoreSelectNodeController) } },
+            { "MetaSelectController.metaSelectPrefab", new[] { typeof(MetaSelectNodeController) } },
+            { "SkillSelectController.skillSelectPrefab", new[] { typeof(SkillSelectNodeController) } },
+            { "SkillIndexController.skillIndexPrefab", new[] { typeof(SkillIndexNodeController) } },
+            { "MarketplaceBuyController.marketplaceAuctionItemNodePrefab", new[] { typeof(MarketplaceAuctionItemNodeController) } },
+            { "MarketplaceBuyController.marketplaceItemBidNodePrefab", new[] { typeof(MarketplaceBidNodeController) } },
+            { "MarketplaceSellController.marketplaceSellItemNodePrefab", new[] { typeof(MarketplaceSellItemNodeController) } },
+            { "MarketplaceSellController.marketplaceListingItemNodePrefab", new[] { typeof(MarketplaceListingItemNodeController) } },
+            { "DojoChallengeController.dojoNodePrefab", new[] { typeof(DojoChallengeNodeController) } },
+            { "DojoSelectionController.dojoNodePrefab", new[] { typeof(DojoNodeController) } },
+            { "DojoChallengeLeaderboardController.dojoLeaderboardNodePrefab", new[] { typeof(DojoChallengeLeaderboardNodeController) } },
+            { "WildHuntLeaderboardController.leaderboardNodePrefab", new[] { typeof(WildHuntLeaderboardNodeController) } },
+            { "LandExploreMapController.mapNodePrefab", new[] { typeof(LandExploreMapNodeController), typeof(LandExploreLootNodeController) } },
+            { "LandExploreMapController.lootNodePrefab", new[] { typeof(LandExploreLootNodeController) } },
+            { "SeasonRewardController.freeRewardNodePrefab", new[] { typeof(SeasonRewardNodeController) } },
+            { "SeasonRewardController.eliteRewardNodePrefab", new[] { typeof(SeasonRewardNodeController) } },
+            { "SeasonRewardController.sliderCountNodePrefab", new[] { typeof(SeasonRewardCountNodeController) } },
+            { "SpiritForgeController.skillNodePrefab", new[] { typeof(SpiritForgeSkillNodeController) } },
+            { "TeamSelectController.teamSelectNewNodePrefab", new[] { typeof(TeamCreateController) } },
+            { "AxieBattleUIController.actionPrefab", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "AxieBattleUIController.comboPrefab", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.defTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.missTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.critTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.critTextNoShakeEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.damageTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.damageTextNoShakeEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.healTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.shieldTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.gainTextEffect", new[] { typeof(CartoonFX.CFXR_ParticleText_Runtime) } },
+            { "PlayerState.hitEffect", new Type[0] },
+            { "PlayerState.healEffect", new Type[0] },
+            { "PlayerState.shieldEffect", new Type[0] },
+            { "PlayerState.skillCastEffect", new Type[0] },
+            { "GemState.explodeEffects", new Type[0] },
+            { "BoardState.gemPrefabs", new[] { typeof(GemState), typeof(Rigidbody2D), typeof(BoxCollider2D) } },
+            { "BoardState.specialGemPrefabs", new[] { typeof(GemState), typeof(Rigidbody2D), typeof(BoxCollider2D) } },
+        };
+
+        // Components the code takes from an object a field names (for a ScrollRect: from its content) without adding them itself.
+        private static readonly Dictionary<string, Type[]> ExtraComponents = new Dictionary<string, Type[]>
+        {
+            { "ArenaHistoryController.scrollRect", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "AxieStageSelectController.scrollRect", new[] { typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "LandExploreController.scrollRect", new[] { typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "ObtainedController.scrollRect", new[] { typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "PartSelectController.skillScrollRect", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "ProfileController.scrollRect", new[] { typeof(GridLayoutGroup), typeof(ContentSizeFitter) } },
+            { "ShopController.scrollRect", new[] { typeof(GridLayoutGroup), typeof(ContentSizeFitter) } },
+            { "SkillIndexController.scrollRect", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "TeamSelectController.scrollRect", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "SpiritForgeController.skillContentRoot", new[] { typeof(GridLayoutGroup), typeof(ContentSizeFitter) } },
+            { "SpiritForgeController.skillPanelContentRoot", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "SpiritMorphController.skillScrollRoot", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "SpiritMorphController.manageMorphRoot", new[] { typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) } },
+            { "AxieBattleUIController.retryButton", new[] { typeof(CanvasGroup) } },
+            { "EditTeamController.editTeamRoot", new[] { typeof(CanvasGroup) } },
+            { "ForgeController.upgradeButtonRoot", new[] { typeof(CanvasGroup) } },
+            { "ManaForgeController.resetButtons", new[] { typeof(CanvasGroup) } },
+            { "ManaForgeController.salvageButtons", new[] { typeof(CanvasGroup) } },
+            { "SeasonInfoController.seasonPassOffRoot", new[] { typeof(Image) } },
+            { "SeasonInfoController.seasonPassOnRoot", new[] { typeof(Image) } },
+            { "LandScoutIndexPopupController.popupRoot", new[] { typeof(Button) } },
+        };
+
+        // Array lengths the code indexes (default: DefaultArrayLength for object arrays, empty for value arrays).
+        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>
+        {
+            { "BoardState.gemPrefabs", 4 },
+            { "BoardState.gemStats", 5 },
+            { "AxieBattleUIController.*", 6 },
+            { "PlayerState.resources", 4 },
+            { "PlayerState.axies", 3 },
+            { "GemState.explodeEffects", 1 },
+            { "QuestController.*", 4 },
+            { "PartSelectController.*", PartCount },
+            { "SpiritMorphController.morphEffectRoots", PartCount },
+            { "SpiritMorphController.scrollOnRoots", PartCount },
+            { "SpiritMorphController.scrollOffRoots", PartCount },
+        };
+
+        // Game components that are never the scene's shared object, though their names say "Controller".
+        private static readonly HashSet<Type> OwnTypes = new HashSet<Type>
+        {
+            typeof(AxieMixerController),
+        };
+
+        // Other objects a scene leaves hidden (overlays that block the board while shown).
+        private static readonly HashSet<string> StartHidden = new HashSet<string>
+        {
+            "AxieBattleInputController.tipsBlocker", "AxieBattleInputController.settingsBlocker", "AxieBattleInputController.cursorBox",
+        };
+
+        // Fields the code sets while playing (the selected gem, the current player...): a scene leaves them empty.
+        private static readonly HashSet<string> LeftEmpty = new HashSet<string>
+        {
+            "BoardState.postSwapGem", "AxieBattleInputController.selectedGem", "AxieBattleInputController.fromGem", "AxieBattleInputController.targetGem",
+            "AxieBattleInputController.selectedBox", "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie",
+            "AxieBattleController.loserPlayer", "AxieBattleUIController.currPopupAxie",
+        };
+
+        // A field that points at one particular object of a type the scene holds more than once: field -> index of that object.
+        // SameIndex: the one at the owner's own index (the second input controller drives the second player).
+        private const int SameIndex = -1;
+        private static readonly Dictionary<string, int> Pick = new Dictionary<string, int>
+        {
+            { "BattleState.player1", 0 },
+            { "BattleState.player2", 1 },
+            { "AxieBattleInputController.player", SameIndex },
+            { "PlayerState.inputController", SameIndex },
+            { "AxieBattleUIController.primaryInputController", 0 },
+        };
+
+        private const int DefaultArrayLength = 3;
+        private const int PartCount = 6;
+        private const int MaxDepth = 8;
+
+        private static bool s_PersistentMade;
+
+        // Forgets the persistent objects (a new boot makes them again in its first scene).
+        public static void Reset()
+        {
+            s_PersistentMade = false;
+        }
+
+        // EngineHost.SceneLoader: builds the named scene. Awake/OnEnable run once this returns, as after a scene file loads.
+        public static void Load(string sceneName)
+        {
+            new SceneBuild(sceneName).Build();
+        }
+
+        private sealed class SceneBuild
+        {
+            private readonly string m_Name;
+            private GameObject m_Root;
+            private readonly Dictionary<Type, List<Component>> m_Objects = new Dictionary<Type, List<Component>>();
+            private readonly Dictionary<string, GameObject> m_Prefabs = new Dictionary<string, GameObject>();
+            private readonly List<Component> m_ToFill = new List<Component>();
+            // Filling a plain [Serializable] class: its asset and script references are the data's own (set by the code), only UI is made.
+            private bool m_InData;
+
+            public SceneBuild(string name)
+            {
+                m_Name = name;
+            }
+
+            public void Build()
+            {
+                AxieDatabaseHelper databaseHelper = null;
+                if (!s_PersistentMade)
+                {
+                    s_PersistentMade = true;
+                    foreach (Type type in Persistent)
+                    {
+                        // Roots of their own, as DontDestroyOnLoad needs.
+                        Component singleton = new GameObject(type.Name).AddComponent(type);
+                        databaseHelper = singleton as AxieDatabaseHelper ?? databaseHelper;
+                        m_ToFill.Add(singleton);
+                    }
+                }
+                m_Root = new GameObject(m_Name);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Type[] roots;
+                if (!Roots.TryGetValue(m_Name, out roots))
+                {
+                    Debug.LogWarning("The start has no scene named '" + m_Name + "'; it is left empty.");
+                    roots = new Type[0];
+                }
+                foreach (Type type in roots)
+                {
+                    AddSceneObject(type);
+                }
+                // Components added while filling are queued too, so every game component gets its fields.
+                for (int i = 0; i < m_ToFill.Count; i++)
+                {
+                    Fill(m_ToFill[i], m_ToFill[i], 0);
+                }
+                if (m_Name == Battle)
+                {
+                    BuildBoard();
+                }
+                if (databaseHelper != null)
+                {
+                    SetUpDatabase(databaseHelper.database);
+                }
+            }
+
+            // The scene's object of a type: one GameObject under the scene root, named by the type (and its index when there are more).
+            private Component AddSceneObject(Type type)
+            {
+                List<Component> list;
+                if (!m_Objects.TryGetValue(type, out list))
+                {
+                    list = new List<Component>();
+                    m_Objects[type] = list;
+                }
+                string name = list.Count == 0 ? type.Name : type.Name + (list.Count + 1);
+                if (list.Count == 1 && list[0].gameObject.name == type.Name)
+                {
+                    list[0].gameObject.name = type.Name + "1";
+                    name = type.Name + "2";
+                }
+                GameObject go = NewChild(m_Root, name);
+                Component component = go.AddComponent(type);
+                list.Add(component);
+                m_ToFill.Add(component);
+                return component;
+            }
+
+            private Component SceneObject(Type type, string pickKey, Component owner = null)
+            {
+                List<Component> list;
+                if (!m_Objects.TryGetValue(type, out list) || list.Count == 0)
+                {
+                    return AddSceneObject(type);
+                }
+                int index;
+                if (pickKey != null && Pick.TryGetValue(pickKey, out index))
+                {
+                    List<Component> owners;
+                    if (index == SameIndex && owner != null && m_Objects.TryGetValue(owner.GetType(), out owners))
+                    {
+                        index = owners.IndexOf(owner);
+                    }
+                    if (index >= 0 && index < list.Count)
+                    {
+                        return list[index];
+                    }
+                }
+                return list[0];
+            }
+
+            // A UI object: under a canvas every object has a RectTransform.
+            private static GameObject NewChild(GameObject parent, string name)
+            {
+                GameObject go = new GameObject(name);
+                go.AddComponent<RectTransform>();
+                if (parent != null)
+                {
+                    go.transform.SetParent(parent.transform, false);
+                }
+                return go;
+            }
+
+            // ---- The filler: Unity's deserialization of a component's fields, guessed from the field types ----
+
+            // owner: the component whose object gets the created children; null inside an asset (a ScriptableObject), which holds no scene objects.
+            private void Fill(object target, Component owner, int depth)
+            {
+                bool inPrefab = owner != null && owner.gameObject.scene.handle == 0;
+                bool wasInData = m_InData;
+                m_InData = !(target is UnityEngine.Object);
+                // Panels first, so that the UI inside them can be put there.
+                List<FieldInfo> fields = new List<FieldInfo>(SerializedFields(target.GetType()));
+                List<FieldInfo> ordered = fields.FindAll(IsPanelField);
+                ordered.AddRange(fields.FindAll(f => !IsPanelField(f)));
+                foreach (FieldInfo field in ordered)
+                {
+                    object current = field.GetValue(target);
+                    object value = MakeValue(field, field.FieldType, current, owner, field.Name, depth, inPrefab, false);
+                    if (!ReferenceEquals(value, current))
+                    {
+                        field.SetValue(target, value);
+                    }
+                }
+                m_InData = wasInData;
+            }
+
+            private static bool IsPanelField(FieldInfo field)
+            {
+                return field.FieldType == typeof(GameObject) && IsPanelName(field.Name);
+            }
+
+            private static IEnumerable<FieldInfo> SerializedFields(Type type)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+                {
+                    foreach (FieldInfo field in t.GetFields(flags))
+                    {
+                        if (field.IsInitOnly || field.IsNotSerialized)
+                        {
+                            continue;
+                        }
+                        if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
+                        {
+                            yield return field;
+                        }
+                    }
+                }
+            }
+
+            private object MakeValue(FieldInfo field, Type type, object current, Component owner, string name, int depth, bool inPrefab, bool inCollection)
+            {
+                string key = field.DeclaringType.Name + "." + field.Name;
+                if (type == typeof(string))
+                {
+                    return current ?? "";
+                }
+                if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    if (current is UnityEngine.Object existing && existing != null || LeftEmpty.Contains(key))
+                    {
+                        return current;
+                    }
+                    return MakeObject(field, key, type, owner, name, depth, inPrefab, inCollection);
+                }
+                if (type.IsArray)
+                {
+                    Type element = type.GetElementType();
+                    Array array = current as Array;
+                    int length;
+                    bool listed = TryLength(key, out length);
+                    if (type.GetArrayRank() != 1 || array != null && array.Length > 0 && (!listed || array.Length == length))
+                    {
+                        return current;
+                    }
+                    if (element == typeof(string) && field.Name.IndexOf("filter", StringComparison.OrdinalIgnoreCase) >= 0 && !listed)
+                    {
+                        return FilterTexts(field.Name);
+                    }
+                    if (!listed)
+                    {
+                        length = typeof(GameObject) == element || typeof(Component).IsAssignableFrom(element) ? DefaultArrayLength : 0;
+                    }
+                    Array made = Array.CreateInstance(element, length);
+                    for (int i = 0; i < length; i++)
+                    {
+                        made.SetValue(array != null && i < array.Length ? array.GetValue(i) : MakeValue(field, element, null, owner, name + "[" + i + "]", depth, inPrefab, true), i);
+                    }
+                    return made;
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    if (current != null)
+                    {
+                        return current;
+                    }
+                    Type element = type.GetGenericArguments()[0];
+                    IList list = (IList)Activator.CreateInstance(type);
+                    int length;
+                    if (TryLength(key, out length) && (typeof(GameObject) == element || typeof(Component).IsAssignableFrom(element)))
+                    {
+                        for (int i = 0; i < length; i++)
+                        {
+                            list.Add(MakeValue(field, element, null, owner, name + "[" + i + "]", depth, inPrefab, true));
+                        }
+                    }
+                    return list;
+                }
+                if (IsSerializableClass(type))
+                {
+                    if (current == null)
+                    {
+                        current = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                            ? Activator.CreateInstance(type, true)
+                            : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                    }
+                    if (depth < MaxDepth && type.Assembly == Game)
+                    {
+                        Fill(current, owner, depth + 1);
+                    }
+                    return current;
+                }
+                return current;
+            }
+
+            // The table, then the owner type's entry ("Type.*"), then one slot per body part for fields named part... (an axie has 6).
+            private static bool TryLength(string key, out int length)
+            {
+                if (ArrayLengths.TryGetValue(key, out length) || ArrayLengths.TryGetValue(key.Substring(0, key.IndexOf('.') + 1) + "*", out length))
+                {
+                    return true;
+                }
+                length = PartCount;
+                return key.Substring(key.IndexOf('.') + 1).StartsWith("part", StringComparison.Ordinal);
+            }
+
+            private static bool IsSerializableClass(Type type)
+            {
+                return type.IsClass && !type.IsAbstract && !type.IsGenericTypeDefinition && type.IsSerializable
+                    && !typeof(Delegate).IsAssignableFrom(type)
+                    && (!type.IsGenericType || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type));
+            }
+
+            private UnityEngine.Object MakeObject(FieldInfo field, string key, Type type, Component owner, string name, int depth, bool inPrefab, bool inCollection)
+            {
+                if (depth >= MaxDepth || m_InData && (typeof(ScriptableObject).IsAssignableFrom(type) || type.Assembly == Game))
+                {
+                    return null;
+                }
+                if (typeof(ScriptableObject).IsAssignableFrom(type))
+                {
+                    if (type.IsAbstract)
+                    {
+                        return null;
+                    }
+                    ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                    if (type.Assembly == Game)
+                    {
+                        Fill(asset, null, depth + 1);
+                    }
+                    return asset;
+                }
+                if (owner == null)
+                {
+                    return null;
+                }
+                bool prefab = IsPrefabField(field);
+                if (type == typeof(GameObject))
+                {
+                    if (prefab)
+                    {
+                        return MakePrefab(field.DeclaringType.Name + "." + name, name, null);
+                    }
+                    GameObject go = NewChild(ParentFor(owner, name), name);
+                    AddExtras(key, go);
+                    // A scene controller's panels start hidden: the code shows them when wanted.
+                    if (!inCollection && IsPanelName(name) && m_Objects.ContainsKey(owner.GetType()) || StartHidden.Contains(key))
+                    {
+                        go.SetActive(false);
+                    }
+                    return go;
+                }
+                if (!typeof(Component).IsAssignableFrom(type))
+                {
+                    return null;
+                }
+                if (typeof(Transform).IsAssignableFrom(type))
+                {
+                    return NewChild(ParentFor(owner, name), name).transform;
+                }
+                if (type.Assembly == Game)
+                {
+                    if (prefab)
+                    {
+                        return MakePrefab(field.DeclaringType.Name + "." + name, name, type).GetComponent(type);
+                    }
+                    if (IsShared(type) && !inCollection)
+                    {
+                        if (IsOtherScenes(type))
+                        {
+                            return null;
+                        }
+                        return inPrefab ? null : SceneObject(type, key, owner);
+                    }
+                    GameObject go = NewChild(ParentFor(owner, name), name);
+                    Component own = go.AddComponent(type);
+                    Fill(own, own, depth + 1);
+                    return own;
+                }
+                // An engine component the owner's own object carries (a gem's Rigidbody2D) is the one meant.
+                Component onOwner = owner.GetComponent(type);
+                if (onOwner != null && !inCollection)
+                {
+                    return onOwner;
+                }
+                Type concrete = Concrete(type);
+                if (concrete == null)
+                {
+                    return null;
+                }
+                GameObject holder = NewChild(ParentFor(owner, name), name);
+                Component component = holder.AddComponent(concrete);
+                SetUpStandIn(component);
+                AddExtras(key, component is ScrollRect scrollRect ? scrollRect.content.gameObject : holder);
+                return component;
+            }
+
+            private static void AddExtras(string key, GameObject go)
+            {
+                Type[] extras;
+                if (ExtraComponents.TryGetValue(key, out extras))
+                {
+                    foreach (Type type in extras)
+                    {
+                        go.AddComponent(type);
+                    }
+                }
+            }
+
+            private static bool IsPrefabField(FieldInfo field)
+            {
+                string fieldName = field.Name;
+                return PrefabComponents.ContainsKey(field.DeclaringType.Name + "." + fieldName)
+                    || fieldName.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
+                    || fieldName.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
+            }
+
+            // A root controller of other scenes only: a field here naming it stays empty, as a scene cannot point into another.
+            private bool IsOtherScenes(Type type)
+            {
+                if (InMoreScenes.Contains(type) || Roots.TryGetValue(m_Name, out Type[] mine) && Array.IndexOf(mine, type) >= 0)
+                {
+                    return false;
+                }
+                foreach (Type[] roots in Roots.Values)
+                {
+                    if (Array.IndexOf(roots, type) >= 0)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+
+            // The scene's one object of the type (its root controllers, and panel controllers), rather than the owner's own part.
+            private bool IsShared(Type type)
+            {
+                Type[] roots;
+                if (Roots.TryGetValue(m_Name, out roots) && Array.IndexOf(roots, type) >= 0)
+                {
+                    return true;
+                }
+                return type.Name.EndsWith("Controller", StringComparison.Ordinal)
+                    && !type.Name.EndsWith("NodeController", StringComparison.Ordinal)
+                    && !OwnTypes.Contains(type);
+            }
+
+            // A UI field goes under its owner's panel when the panel's name starts the field's name (errorText under errorPanel).
+            // Otherwise a panel controller's UI (and its other panels) goes in its first panel; a root controller's stays on the scene's face.
+            private GameObject ParentFor(Component owner, string fieldName)
+            {
+                GameObject best = owner.gameObject;
+                GameObject firstPanel = null;
+                int bestLength = 0;
+                foreach (Transform child in owner.transform)
+                {
+                    string stem = PanelStem(child.name);
+                    if (stem != null && stem.Length > bestLength && fieldName.StartsWith(stem, StringComparison.Ordinal) && fieldName != child.name)
+                    {
+                        best = child.gameObject;
+                        bestLength = stem.Length;
+                    }
+                    if (firstPanel == null && IsPanelName(child.name))
+                    {
+                        firstPanel = child.gameObject;
+                    }
+                }
+                Type[] roots;
+                if (bestLength == 0 && firstPanel != null && m_Objects.ContainsKey(owner.GetType())
+                    && !(Roots.TryGetValue(m_Name, out roots) && Array.IndexOf(roots, owner.GetType()) >= 0))
+                {
+                    return firstPanel;
+                }
+                return best;
+            }
+
+            private static bool IsPanelName(string name)
+            {
+                return name.EndsWith("Panel", StringComparison.Ordinal) || name.EndsWith("Popup", StringComparison.Ordinal) || name.EndsWith("Modal", StringComparison.Ordinal);
+            }
+
+            private static string PanelStem(string name)
+            {
+                foreach (string suffix in new[] { "Panel", "Popup", "Modal", "Root" })
+                {
+                    if (name.EndsWith(suffix, StringComparison.Ordinal) && name.Length > suffix.Length)
+                    {
+                        return name.Substring(0, name.Length - suffix.Length);
+                    }
+                }
+                return null;
+            }
+
+            // A prefab: a template outside the scene carrying the components the code takes from its clones, filled like a scene object.
+            private GameObject MakePrefab(string key, string name, Type componentType)
+            {
+                GameObject prefab;
+                if (m_Prefabs.TryGetValue(key, out prefab))
+                {
+                    return prefab;
+                }
+                prefab = EngineHost.CreatePrefab(name);
+                prefab.AddComponent<RectTransform>();
+                m_Prefabs[key] = prefab;
+                Type[] components;
+                int index = key.IndexOf('[');
+                if (!PrefabComponents.TryGetValue(index < 0 ? key : key.Substring(0, index), out components))
+                {
+                    components = componentType != null ? new[] { componentType } : new Type[0];
+                }
+                foreach (Type type in components)
+                {
+                    Component component = prefab.GetComponent(type) ?? prefab.AddComponent(type);
+                    if (type.Assembly == Game)
+                    {
+                        Fill(component, component, 1);
+                    }
+                }
+                return prefab;
+            }
+
+            private static Type Concrete(Type type)
+            {
+                if (!type.IsAbstract)
+                {
+                    return type;
+                }
+                if (type == typeof(TMP_Text))
+                {
+                    return typeof(TextMeshProUGUI);
+                }
+                if (typeof(Graphic).IsAssignableFrom(type) && type.IsAssignableFrom(typeof(Image)))
+                {
+                    return typeof(Image);
+                }
+                if (type.IsAssignableFrom(typeof(BoxCollider2D)))
+                {
+                    return typeof(BoxCollider2D);
+                }
+                return null;
+            }
+
+            private static void SetUpStandIn(Component component)
+            {
+                if (component is ScrollRect scrollRect)
+                {
+                    GameObject viewport = NewChild(scrollRect.gameObject, "Viewport");
+                    GameObject content = NewChild(viewport, "Content");
+                    scrollRect.viewport = (RectTransform)viewport.transform;
+                    scrollRect.content = (RectTransform)content.transform;
+                }
+            }
+
+            // A filter's choices: first "All" (index 0 filters nothing, as the code reads it), then the classes for a class filter.
+            private static string[] FilterTexts(string fieldName)
+            {
+                List<string> texts = new List<string> { "All" };
+                if (fieldName.IndexOf("class", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    foreach (AxieClass axieClass in Enum.GetValues(typeof(AxieClass)))
+                    {
+                        if (axieClass != AxieClass.None)
+                        {
+                            texts.Add(axieClass.ToString());
+                        }
+                    }
+                }
+                return texts.ToArray();
+            }
+
+            // ---- The game database asset ----
+
+            // What the AxieDatabase asset holds that the server does not send: an AxieBase per class (the reference that the
+            // server's base stats are copied onto), a part gem (no picture) per class, and the per-level tables sized to the code's own maxima. Their numbers are
+            // not in the code, so they stay 0.
+            private static void SetUpDatabase(AxieDatabase database)
+            {
+                if (database == null)
+                {
+                    return;
+                }
+                foreach (AxieClass axieClass in Enum.GetValues(typeof(AxieClass)))
+                {
+                    if (axieClass != AxieClass.None)
+                    {
+                        AxieBase axieBase = ScriptableObject.CreateInstance<AxieBase>();
+                        axieBase.name = axieClass.ToString();
+                        axieBase.axieClass = axieClass;
+                        database.axieBaseList.Add(axieBase);
+                    }
+                    database.partGemClasses.Add(axieClass);
+                    database.partGemSprites.Add(null);
+                }
+                // Each filter's values beside its texts: "All" with None, then the members of the value's enum.
+                foreach (FieldInfo valueField in typeof(AxieDatabase).GetFields())
+                {
+                    FieldInfo textField = valueField.Name.EndsWith("FilterValue", StringComparison.Ordinal)
+                        ? typeof(AxieDatabase).GetField(valueField.Name.Substring(0, valueField.Name.Length - "Value".Length) + "Text") : null;
+                    if (textField == null || !valueField.FieldType.IsArray)
+                    {
+                        continue;
+                    }
+                    Type element = valueField.FieldType.GetElementType();
+                    List<string> texts = new List<string> { "All" };
+                    List<object> values = new List<object> { element == typeof(string) ? "" : Activator.CreateInstance(element) };
+                    if (element.IsEnum && Enum.IsDefined(element, "None"))
+                    {
+                        values[0] = Enum.Parse(element, "None");
+                        foreach (object member in Enum.GetValues(element))
+                        {
+                            if (!member.Equals(values[0]))
+                            {
+                                texts.Add(member.ToString());
+                                values.Add(member);
+                            }
+                        }
+                    }
+                    Array valueArray = Array.CreateInstance(element, values.Count);
+                    for (int i = 0; i < values.Count; i++)
+                    {
+                        valueArray.SetValue(values[i], i);
+                    }
+                    textField.SetValue(database, texts.ToArray());
+                    valueField.SetValue(database, valueArray);
+                }
+                // The quest tabs: the names QuestController tells apart, and the server's achievements.
+                database.questCategoryList.AddRange(new[] { "Daily", "Weekly", "Season", "Achievement" });
+                database.levelExpRequiredMap = new int[database.maxLevel + 1];
+                database.seasonExpRequiredMap = new int[database.maxSeasonLevel + 1];
+                int grades = database.maxSpiritGrade + 1;
+                database.spiritGradeShardRequired = new int[grades];
+                database.spiritGradeStoneRequiredTierNormal = new int[grades];
+                database.spiritGradeStoneRequiredTierMedium = new int[grades];
+                database.spiritGradeStoneRequiredTierHigh = new int[grades];
+                database.essenceRequiredBySpiritGrade = new int[grades];
+                database.morphCountBySpiritGrade = new int[grades];
+                database.primalGradeDustRequiredMap = new int[database.maxPrimalGrade + 1];
+                database.primalGradeDustObtainedMap = new int[database.maxPrimalGrade + 1];
+            }
+
+            // ---- The battle board ----
+
+            // The board's floor, which the falling gems land on, and gem prefabs of each colour (a 1-wide cell, a little narrower so
+            // that neighbours in a row do not touch). The gems are the board's children at local (x, y), and the camera maps screen
+            // points to world points one to one, so "tap x y" taps the gem at column x, row y of a board at the origin.
+            private void BuildBoard()
+            {
+                BoardState board = (BoardState)SceneObject(typeof(BoardState), null);
+                GameObject floor = new GameObject("BoardFloor");
+                floor.transform.SetParent(m_Root.transform, false);
+                floor.transform.position = board.transform.position + new Vector3((board.xCount - 1) / 2f, -1f, 0f);
+                floor.AddComponent<BoxCollider2D>().size = new Vector2(board.xCount, 1f);
+                AxieGemType[] colours = { AxieGemType.Moon, AxieGemType.Star, AxieGemType.Sun, AxieGemType.Power };
+                for (int i = 0; i < board.gemPrefabs.Length; i++)
+                {
+                    SetUpGem(board.gemPrefabs[i], colours[i % colours.Length]);
+                }
+                SetUpGem(board.specialGemPrefabs, AxieGemType.Rainbow);
+            }
+
+            private static void SetUpGem(GameObject prefab, AxieGemType colour)
+            {
+                if (prefab == null)
+                {
+                    return;
+                }
+                prefab.name = colour + "Gem";
+                prefab.GetComponent<GemState>().gemObject.gemType = colour;
+                prefab.GetComponent<BoxCollider2D>().size = new Vector2(0.9f, 1f);
+            }
+        }
+    }
+}
