@@ -68,6 +68,7 @@ namespace GameStart
                     case "--hosts": options.AddHosts(value); i++; break;
                     case "--fast": options.Fast = true; break;
                     case "--frame": options.FrameSeconds = float.Parse(value, CultureInfo.InvariantCulture); i++; break;
+                    case "-token": i++; break; // the launcher's argument, which the game reads itself (CommandLineUtil)
                     default: throw new ArgumentException("unknown option " + args[i] + " (options: --prefs FILE --scene MainMenu|CraftLab --version N --hosts a=b,c=d --fast --frame SECONDS)");
                 }
             }

@@ -146,9 +146,25 @@ namespace GameStart
             { "AxieBattleUIController.*", 6 },
             { "PlayerState.resources", 4 },
             { "PlayerState.axies", 3 },
+            { "EditTeamController.axieSelectedControllers", 3 },
+            { "AxieSelectedController.*", 3 },
+            { "PrimalCoreSelectNodeController.*", 3 },
+            { "MetaSelectNodeController.*", 3 },
+            { "SkillSelectController.levelSelectCanvasGroups", 7 },
+            { "SkillSelectController.levelSelectedRoots", 7 },
+            { "AxieEquipmentController.scrollOnRoots", PartCount },
+            { "AxieEquipmentController.scrollOffRoots", PartCount },
             { "GemState.explodeEffects", 1 },
+            { "ForgeController.traitRoots", 5 }, { "ForgeController.traitUpgradeRoots", 5 }, { "ForgeController.traitBorderImages", 5 },
+            { "ForgeController.traitTypeTexts", 5 }, { "ForgeController.traitValueTexts", 5 }, { "ForgeController.specialRoots", 5 },
+            { "ForgeController.specialUpgradeRoots", 5 }, { "ForgeController.specialBorderImages", 5 }, { "ForgeController.specialTypeTexts", 5 },
+            { "ForgeController.specialValueTexts", 5 },
+            { "PrimalForgeController.primalCoreEffectRoots", 3 }, { "PrimalForgeController.effectTypeImages", 3 }, { "PrimalForgeController.primalCoreFactorTexts", 3 },
+            { "PrimalEnchantController.primalCoreEffectRoots", 3 }, { "PrimalEnchantController.effectTypeImages", 3 }, { "PrimalEnchantController.primalCoreFactorTexts", 3 },
             { "QuestController.*", 4 },
             { "PartSelectController.*", PartCount },
+            { "DojoSelectionController.*", PartCount },
+            { "DojoNodeController.trainerStarImages", 4 },
             { "SpiritMorphController.morphEffectRoots", PartCount },
             { "SpiritMorphController.scrollOnRoots", PartCount },
             { "SpiritMorphController.scrollOffRoots", PartCount },
@@ -171,7 +187,42 @@ namespace GameStart
         {
             "BoardState.postSwapGem", "AxieBattleInputController.selectedGem", "AxieBattleInputController.fromGem", "AxieBattleInputController.targetGem",
             "AxieBattleInputController.selectedBox", "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie",
-            "AxieBattleController.loserPlayer", "AxieBattleUIController.currPopupAxie",
+            "AxieBattleController.loserPlayer", "AxieBattleUIController.currPopupAxie", "DojoManageController.pendingCollectNodeController",
+        };
+
+        // Fields that name their prefab's own root object (a node shown and hidden as a whole).
+        private static readonly HashSet<string> OwnRoot = new HashSet<string>
+        {
+            "DojoManageNodeController.rootPanel",
+        };
+
+        // Fields whose object sits under a child of the owner of that name, where the code looks for it by name.
+        private static readonly Dictionary<string, string> UnderNamed = new Dictionary<string, string>
+        {
+            { "DojoManageNodeController.axieMixer", "PlayerTag" },
+            { "AxieSelectedController.axieMixer", "axieRootPanel" }, { "AxieSelectedController.axieName", "axieRootPanel" },
+            { "AxieSelectedController.axieLevel", "axieRootPanel" }, { "AxieSelectedController.axieSpiritGrade", "axieRootPanel" },
+            { "AxieSelectionController.axieMixer", "rootObject" }, { "AxieSelectionController.axieName", "rootObject" },
+            { "AxieSelectionController.axieLevel", "rootObject" }, { "AxieSelectionController.axieSpiritGrade", "rootObject" },
+            { "SkillSelectController.levelSelectedRoots[]", "skillSelectRoot/levelSelectCanvasGroups[]" },
+            { "QuestController.claimableCountFocusedTexts[]", "questPanel/claimableCountFocusedRootObjects[]" },
+            { "QuestController.claimableCountUnfocusedTexts[]", "questPanel/claimableCountUnfocusedRootObjects[]" },
+        };
+
+        // Badges of the lobby's buttons that a panel controller keeps: on the scene's face, not in the panel the button opens.
+        private static readonly HashSet<string> OnFace = new HashSet<string>
+        {
+            "QuestController.questNotificationRoot", "DailyLoginController.dailyLoginNotificationRoot", "SeasonRewardController.seasonRewardNotificationRoot",
+        };
+
+        // Panels whose names do not say so (the root a controller shows and hides), and objects named ...Panel that are only
+        // content inside the panel: field -> whether it is a panel.
+        private static readonly Dictionary<string, bool> PanelFields = new Dictionary<string, bool>
+        {
+            { "EditTeamController.editTeamRoot", true }, { "EditTeamController.axieSelectionRootPanel", false },
+            { "PrimalCoreSelectController.primalCoreSelectRoot", true }, { "MetaSelectController.metaSelectRoot", true },
+            { "ManaCoreSelectController.manaCoreSelectRoot", true }, { "SkillSelectController.skillSelectRoot", true },
+            { "TeamSelectController.teamSelectRoot", true },
         };
 
         // A field that points at one particular object of a type the scene holds more than once: field -> index of that object.
@@ -184,6 +235,14 @@ namespace GameStart
             { "AxieBattleInputController.player", SameIndex },
             { "PlayerState.inputController", SameIndex },
             { "AxieBattleUIController.primaryInputController", 0 },
+        };
+
+        // Values a scene file sets on its objects: "Type.field" (each object of the type) or "Type#n.field" (the nth, from 1).
+        // The battle's second player is the AI, which plays by the axies' configs (the first plays so in auto-battle).
+        private static readonly Dictionary<string, object> Values = new Dictionary<string, object>
+        {
+            { "AxieBattleInputController.aiType", AIType.Hard },
+            { "AxieBattleInputController#2.isAuto", true },
         };
 
         private const int DefaultArrayLength = 3;
@@ -250,6 +309,7 @@ namespace GameStart
                 {
                     Fill(m_ToFill[i], m_ToFill[i], 0);
                 }
+                SetValues();
                 if (m_Name == Battle)
                 {
                     BuildBoard();
@@ -257,6 +317,28 @@ namespace GameStart
                 if (databaseHelper != null)
                 {
                     SetUpDatabase(databaseHelper.database);
+                }
+            }
+
+            // The values the scene file gives its objects (Values).
+            private void SetValues()
+            {
+                foreach (KeyValuePair<string, object> entry in Values)
+                {
+                    int dot = entry.Key.IndexOf('.');
+                    string[] typeAndIndex = entry.Key.Substring(0, dot).Split('#');
+                    List<Component> list;
+                    if (!m_Objects.TryGetValue(Game.GetType(typeAndIndex[0]), out list))
+                    {
+                        continue;
+                    }
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        if (typeAndIndex.Length == 1 || int.Parse(typeAndIndex[1]) == i + 1)
+                        {
+                            list[i].GetType().GetField(entry.Key.Substring(dot + 1)).SetValue(list[i], entry.Value);
+                        }
+                    }
                 }
             }
 
@@ -343,7 +425,7 @@ namespace GameStart
 
             private static bool IsPanelField(FieldInfo field)
             {
-                return field.FieldType == typeof(GameObject) && IsPanelName(field.Name);
+                return field.FieldType == typeof(GameObject) && IsPanel(field.DeclaringType.Name + "." + field.Name);
             }
 
             private static IEnumerable<FieldInfo> SerializedFields(Type type)
@@ -488,10 +570,14 @@ namespace GameStart
                     {
                         return MakePrefab(field.DeclaringType.Name + "." + name, name, null);
                     }
+                    if (OwnRoot.Contains(key))
+                    {
+                        return owner.gameObject;
+                    }
                     GameObject go = NewChild(ParentFor(owner, name), name);
                     AddExtras(key, go);
                     // A scene controller's panels start hidden: the code shows them when wanted.
-                    if (!inCollection && IsPanelName(name) && m_Objects.ContainsKey(owner.GetType()) || StartHidden.Contains(key))
+                    if (!inCollection && IsPanel(key) && m_Objects.ContainsKey(owner.GetType()) || StartHidden.Contains(key))
                     {
                         go.SetActive(false);
                     }
@@ -592,22 +678,30 @@ namespace GameStart
                     && !OwnTypes.Contains(type);
             }
 
-            // A UI field goes under its owner's panel when the panel's name starts the field's name (errorText under errorPanel).
+            // A UI field goes under the child UnderNamed names, or under its owner's panel when the panel's name starts the field's name (errorText under errorPanel).
             // Otherwise a panel controller's UI (and its other panels) goes in its first panel; a root controller's stays on the scene's face.
             private GameObject ParentFor(Component owner, string fieldName)
             {
-                GameObject best = owner.gameObject;
-                GameObject firstPanel = null;
+                string under;
+                int bracket = fieldName.IndexOf('[');
+                // An array's entries ("field[]" -> "child[]"): each under the child of its own index.
+                if (UnderNamed.TryGetValue(owner.GetType().Name + "." + fieldName, out under)
+                    || bracket > 0 && UnderNamed.TryGetValue(owner.GetType().Name + "." + fieldName.Substring(0, bracket) + "[]", out under))
+                {
+                    under = bracket > 0 ? under.Replace("[]", fieldName.Substring(bracket)) : under;
+                    Transform named = owner.transform.Find(under);
+                    return named != null ? named.gameObject : NewChild(owner.gameObject, under);
+                }
+                if (OnFace.Contains(owner.GetType().Name + "." + fieldName))
+                {
+                    return owner.gameObject;
+                }
                 int bestLength = 0;
+                GameObject best = Stemmed(owner.gameObject, fieldName, ref bestLength) ?? owner.gameObject;
+                GameObject firstPanel = null;
                 foreach (Transform child in owner.transform)
                 {
-                    string stem = PanelStem(child.name);
-                    if (stem != null && stem.Length > bestLength && fieldName.StartsWith(stem, StringComparison.Ordinal) && fieldName != child.name)
-                    {
-                        best = child.gameObject;
-                        bestLength = stem.Length;
-                    }
-                    if (firstPanel == null && IsPanelName(child.name))
+                    if (firstPanel == null && IsPanel(owner.GetType().Name + "." + child.name))
                     {
                         firstPanel = child.gameObject;
                     }
@@ -616,9 +710,44 @@ namespace GameStart
                 if (bestLength == 0 && firstPanel != null && m_Objects.ContainsKey(owner.GetType())
                     && !(Roots.TryGetValue(m_Name, out roots) && Array.IndexOf(roots, owner.GetType()) >= 0))
                 {
-                    return firstPanel;
+                    return Stemmed(firstPanel, fieldName, ref bestLength) ?? firstPanel;
                 }
                 return best;
+            }
+
+            // The child whose name's stem starts the field's name (the longest), or null. A plain object (a GameObject field) holds the
+            // UI named after it too (mailboxAlarmText under mailboxAlarm); an entry of an array, only the UI of its own index (itemQuantityText[0] under itemRoot[0]).
+            private static GameObject Stemmed(GameObject parent, string fieldName, ref int bestLength)
+            {
+                GameObject best = null;
+                foreach (Transform child in parent.transform)
+                {
+                    string name = child.name;
+                    int bracket = name.IndexOf('[');
+                    if (bracket > 0)
+                    {
+                        if (!fieldName.EndsWith(name.Substring(bracket), StringComparison.Ordinal))
+                        {
+                            continue;
+                        }
+                        name = name.Substring(0, bracket);
+                    }
+                    string stem = PanelStem(name) ?? (child.GetComponents<Component>().Length == 1 && fieldName.Length > name.Length
+                        && char.IsUpper(fieldName[name.Length]) ? name : null);
+                    if (stem != null && stem.Length > bestLength && fieldName.StartsWith(stem, StringComparison.Ordinal) && fieldName != child.name)
+                    {
+                        best = child.gameObject;
+                        bestLength = stem.Length;
+                    }
+                }
+                return best;
+            }
+
+            // A field's object is a panel when its name says so, unless PanelFields says otherwise.
+            private static bool IsPanel(string key)
+            {
+                bool panel;
+                return PanelFields.TryGetValue(key, out panel) ? panel : IsPanelName(key.Substring(key.IndexOf('.') + 1));
             }
 
             private static bool IsPanelName(string name)
@@ -684,6 +813,10 @@ namespace GameStart
                 {
                     return typeof(BoxCollider2D);
                 }
+                if (typeof(LayoutGroup).IsAssignableFrom(type) && type.IsAssignableFrom(typeof(VerticalLayoutGroup)))
+                {
+                    return typeof(VerticalLayoutGroup);
+                }
                 return null;
             }
 
@@ -694,6 +827,8 @@ namespace GameStart
                     GameObject viewport = NewChild(scrollRect.gameObject, "Viewport");
                     GameObject content = NewChild(viewport, "Content");
                     scrollRect.viewport = (RectTransform)viewport.transform;
+                    // As large as the screen, so that a virtualized list shows the rows a player would scroll through.
+                    scrollRect.viewport.sizeDelta = new Vector2(Screen.width, Screen.height);
                     scrollRect.content = (RectTransform)content.transform;
                 }
             }
@@ -717,15 +852,17 @@ namespace GameStart
 
             // ---- The game database asset ----
 
-            // What the AxieDatabase asset holds that the server does not send: an AxieBase per class (the reference that the
-            // server's base stats are copied onto), a part gem (no picture) per class, and the per-level tables sized to the code's own maxima. Their numbers are
-            // not in the code, so they stay 0.
+            // What the AxieDatabase asset holds that the server does not send: its configured values (the per-level tables and the
+            // category lists) from AxieDatabase.json beside the game's assembly, an AxieBase per class (the reference that the
+            // server's base stats are copied onto), and a part gem (no picture) per class.
             private static void SetUpDatabase(AxieDatabase database)
             {
                 if (database == null)
                 {
                     return;
                 }
+                string file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(AxieDatabase).Assembly.Location), "AxieDatabase.json");
+                JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), database);
                 foreach (AxieClass axieClass in Enum.GetValues(typeof(AxieClass)))
                 {
                     if (axieClass != AxieClass.None)
@@ -770,19 +907,6 @@ namespace GameStart
                     textField.SetValue(database, texts.ToArray());
                     valueField.SetValue(database, valueArray);
                 }
-                // The quest tabs: the names QuestController tells apart, and the server's achievements.
-                database.questCategoryList.AddRange(new[] { "Daily", "Weekly", "Season", "Achievement" });
-                database.levelExpRequiredMap = new int[database.maxLevel + 1];
-                database.seasonExpRequiredMap = new int[database.maxSeasonLevel + 1];
-                int grades = database.maxSpiritGrade + 1;
-                database.spiritGradeShardRequired = new int[grades];
-                database.spiritGradeStoneRequiredTierNormal = new int[grades];
-                database.spiritGradeStoneRequiredTierMedium = new int[grades];
-                database.spiritGradeStoneRequiredTierHigh = new int[grades];
-                database.essenceRequiredBySpiritGrade = new int[grades];
-                database.morphCountBySpiritGrade = new int[grades];
-                database.primalGradeDustRequiredMap = new int[database.maxPrimalGrade + 1];
-                database.primalGradeDustObtainedMap = new int[database.maxPrimalGrade + 1];
             }
 
             // ---- The battle board ----

@@ -54,6 +54,8 @@ public sealed partial class World
     public SettingList ClientSettings;
     public SettingList FormulaFactors;
     public GetAllResponseData Base;
+    // The game's AxieDatabase asset (AxieDatabase.json beside the game's assembly): its level tables, forge costs and defaults.
+    public AxieDatabase Database;
     public List<AccountWalletObj> Accounts;
     public string PlayerId;
     public readonly Dictionary<string, List<Axie>> WalletAxies = new Dictionary<string, List<Axie>>();
@@ -86,6 +88,7 @@ public sealed partial class World
         world.ClientSettings = new SettingList { items = seed.clientSettings };
         world.FormulaFactors = new SettingList { items = seed.formulaFactors };
         world.Base = seed.baseData;
+        world.Database = LoadDatabase();
         world.Accounts = seed.accounts;
         world.PlayerId = seed.playerId;
         foreach (SeedToken token in seed.accountTokens)
@@ -118,6 +121,16 @@ public sealed partial class World
             }
         }
         return world;
+    }
+
+    // The asset's configured values over the code's defaults, as the game reads them, and the essence of each axie class.
+    public static AxieDatabase LoadDatabase()
+    {
+        AxieDatabase database = new AxieDatabase();
+        string file = Path.Combine(Path.GetDirectoryName(typeof(AxieDatabase).Assembly.Location), "AxieDatabase.json");
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(file), database);
+        database.ResyncEssenceItemBaseTypeByAxieClassMap();
+        return database;
     }
 
     // A fresh unguessable token (account tokens, session ids, handoff and sign-in codes).

@@ -347,6 +347,11 @@ public class SSOController : MonoBehaviour
             return true;
         }
 
+        if (roninWalletPollingLoginController == null)
+        {
+            roninWalletPollingLoginController = gameObject.AddComponent<RoninWalletPollingLoginController>();
+        }
+        roninWalletPollingLoginController.SignIn(_state, loginController, Callback);
         return true;
     }
 

@@ -660,8 +660,6 @@ public sealed partial class World
     public sealed partial class Seed
     {
         public SeedBlessingReward blessingReward;
-        // Season points needed to go from each season level to the next (the game's seasonExpRequiredMap); its length is the top level.
-        public List<int> seasonExpRequired;
     }
 
     // "accountId/questType" -> the period of the type's last claim, in days since the epoch: the day (daily quests and the
@@ -720,19 +718,21 @@ public sealed partial class World
         return null;
     }
 
-    // Adds season points and goes up the season levels they reach, as the game's SeasonHelper does.
+    // Adds season points and goes up the season levels they reach, as the game's SeasonHelper does: the database's
+    // seasonExpRequiredMap holds the points from each season level to the next, up to its maxSeasonLevel.
     public void AddSeasonPoints(AccountStatObj stat, int points)
     {
-        List<int> required = SeedData.seasonExpRequired ?? new List<int>();
+        int[] required = Database.seasonExpRequiredMap;
+        int top = Database.maxSeasonLevel;
         stat.seasonPoint += points;
-        while (stat.seasonLevel < required.Count && stat.seasonPoint >= required[stat.seasonLevel])
+        while (stat.seasonLevel < top && stat.seasonPoint >= required[stat.seasonLevel])
         {
             stat.seasonPoint -= required[stat.seasonLevel];
             stat.seasonLevel++;
         }
-        if (required.Count > 0 && stat.seasonLevel >= required.Count)
+        if (stat.seasonLevel >= top)
         {
-            stat.seasonLevel = required.Count;
+            stat.seasonLevel = top;
             stat.seasonPoint = 0;
         }
     }

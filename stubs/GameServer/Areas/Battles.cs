@@ -11,10 +11,6 @@ public sealed partial class GameServer
 {
     // As long as the game's own spar battles last.
     const long BattleLifetimeMs = 20L * 60 * 1000;
-    // AxieDatabase.maxLevel.
-    const int MaxAxieLevel = 40;
-    // Exp an axie needs to leave a level: this many times the level.
-    const int ExpPerLevel = 100;
     // Arena points put at stake when a ranked battle starts (taken from the attacker, given to the defender), and
     // twice that moved from the defender to the attacker when the attacker wins.
     const int ArenaPointStake = 10;
@@ -921,16 +917,18 @@ public sealed partial class GameServer
         return Mathf.RoundToInt(total);
     }
 
-    // Adds exp within the level and levels up while it reaches ExpPerLevel times the level, up to MaxAxieLevel.
-    static void GainExp(Axie axie, int exp)
+    // Adds exp within the level and levels up while it reaches the level's exp (the database's levelExpRequiredMap, at index
+    // level - 1), up to its maxLevel.
+    void GainExp(Axie axie, int exp)
     {
+        AxieDatabase database = World.Database;
         axie.exp += exp;
-        while (axie.level < MaxAxieLevel && axie.exp >= axie.level * ExpPerLevel)
+        while (axie.level < database.maxLevel && axie.exp >= database.levelExpRequiredMap[axie.level - 1])
         {
-            axie.exp -= axie.level * ExpPerLevel;
+            axie.exp -= database.levelExpRequiredMap[axie.level - 1];
             axie.level++;
         }
-        if (axie.level >= MaxAxieLevel)
+        if (axie.level >= database.maxLevel)
         {
             axie.exp = 0;
         }

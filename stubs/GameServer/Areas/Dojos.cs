@@ -136,8 +136,9 @@ public sealed partial class GameServer
 
     // Trains one part of an enlisted axie. The request names no dojo: gemAmount 0 and shardAmount equal to a dojo level's
     // shard cost is training at a dojo of that level (under the trainer of the most stars that is not the axie itself), for
-    // the dojo's exp reward; anything else is the skill training upgrade, whose shards and gem top-up (1000 shards a gem)
-    // become skill exp at 2 a shard, spent on as many whole levels as they reach, the rest of the shards staying.
+    // the dojo's exp reward, unless those shards are exactly what some higher level of the part costs in the upgrade;
+    // anything else is the skill training upgrade, whose shards and gem top-up (1000 shards a gem) become skill exp at
+    // 2 a shard, spent on as many whole levels as they reach, the rest of the shards staying.
     [Service("POST", "INITIATE_TRAINING_SERVICE_NAME")]
     object InitiateTraining(Request request)
     {
@@ -204,9 +205,18 @@ public sealed partial class GameServer
         AxiePartExtDataObj oldPart = PartExtData(account, axie, part);
         int gemCost = 0;
 
+        // The upgrade's price of each higher level: its skill exp from here at 2 a shard, rounded up (PartTrainingUpgradeHelper).
+        bool upgradePrice = false;
+        int expToLevel = -part.exp;
+        for (int level = part.level; level < maxLevel; level++)
+        {
+            expToLevel += World.PartExpRequired(level);
+            upgradePrice |= (Math.Max(0, expToLevel) + PartTrainingUpgradePreview.ShardToSkillExpRate - 1) / PartTrainingUpgradePreview.ShardToSkillExpRate == data.shardAmount;
+        }
+
         GymObj gym = null;
         bool atDojo = false;
-        if (data.gemAmount == 0)
+        if (data.gemAmount == 0 && !upgradePrice)
         {
             int bestGrade = -1;
             foreach (GymObj candidate in World.Gyms)
@@ -333,8 +343,6 @@ public sealed partial class World
     public sealed partial class Seed
     {
         public List<SeedGym> gyms;
-        // Skill exp a part needs from level N to N+1, at index N-1 (the game's own table stays in its database asset).
-        public int[] partLevelExpRequired;
     }
 
     List<GymObj> gyms;
@@ -472,10 +480,10 @@ public sealed partial class World
         return Math.Max(1, Math.Min(maxSkillLevel, AxieFormulaHelper.SUPPORTED_MAX_SKILL_LEVEL));
     }
 
-    // Skill exp a part of the level needs for the next one.
+    // Skill exp a part of the level needs for the next one: the database's partLevelExpRequiredMap, at index level - 1.
     public int PartExpRequired(int level)
     {
-        int[] table = SeedData.partLevelExpRequired;
+        int[] table = Database.partLevelExpRequiredMap;
         return table[Math.Max(0, Math.Min(level - 1, table.Length - 1))];
     }
 }

@@ -10,14 +10,10 @@ public sealed partial class GameServer
 {
     const string EssenceMetaType = "Essence";
 
-    // The game's own AxieDatabase defaults (max level and spirit grade, scroll costs) and the essence of each axie class.
-    static readonly AxieDatabase ForgeDatabase = NewForgeDatabase();
-
-    static AxieDatabase NewForgeDatabase()
+    // The game's AxieDatabase (max level and spirit grade, scroll costs, the forge tables) and the essence of each axie class.
+    AxieDatabase ForgeDatabase
     {
-        AxieDatabase database = new AxieDatabase();
-        database.ResyncEssenceItemBaseTypeByAxieClassMap();
-        return database;
+        get { return World.Database; }
     }
 
     // Uses or opens quantity of an item (at most InventoryController.MAX_OPEN_QUANTITY): energy packs, chests, boosters
@@ -149,7 +145,7 @@ public sealed partial class GameServer
         int dustRequired = 0;
         for (int i = 0; i < count; i++)
         {
-            dustRequired += ForgeTable(World.SeedData.forgeTables.primalGradeDustRequired, grade + i);
+            dustRequired += ForgeTable(ForgeDatabase.primalGradeDustRequiredMap, grade + i);
         }
         if (StackQuantity(account, dustType) < dustRequired)
         {
@@ -195,7 +191,7 @@ public sealed partial class GameServer
 
         SetCoreGrade(core, 0);
         GenericItemResponseData data = NewObtained();
-        ObtainStack(account, IsPrimalCore(core) ? "PrimalDust" : "ManaDust", ForgeTable(World.SeedData.forgeTables.primalGradeDustObtained, grade), data);
+        ObtainStack(account, IsPrimalCore(core) ? "PrimalDust" : "ManaDust", ForgeTable(ForgeDatabase.primalGradeDustObtainedMap, grade), data);
         return ObtainedResponse(data);
     }
 
@@ -604,7 +600,7 @@ public sealed partial class GameServer
             return Result<GenericItemResponse>(Codes.Rejected, "Spirit Grade 1 Required");
         }
         Dictionary<string, int> essences = new Dictionary<string, int>();
-        int essencePerPart = ForgeTable(World.SeedData.forgeTables.essenceRequiredBySpiritGrade, axie.spiritGrade);
+        int essencePerPart = ForgeTable(ForgeDatabase.essenceRequiredBySpiritGrade, axie.spiritGrade);
         List<ScrollBaseObj> scrolls = new List<ScrollBaseObj>();
         foreach (Part part in axie.parts)
         {
@@ -689,7 +685,7 @@ public sealed partial class GameServer
             return Result<GenericResponse>(Codes.Rejected, "Lv " + ForgeDatabase.maxLevel + " Required");
         }
         int stones = SpiritStoneRequired(axie.spiritGrade, axie.tier);
-        int shards = ForgeTable(World.SeedData.forgeTables.spiritGradeShardRequired, axie.spiritGrade);
+        int shards = ForgeTable(ForgeDatabase.spiritGradeShardRequired, axie.spiritGrade);
         string refusal = CostRefusal(account, ItemBaseType.SpiritStone.ToString(), stones, shards);
         if (refusal != null)
         {
@@ -829,7 +825,7 @@ public sealed partial class GameServer
                 morphed++;
             }
         }
-        int maxMorphs = ForgeTable(World.SeedData.forgeTables.morphCountBySpiritGrade, axie.spiritGrade);
+        int maxMorphs = MorphPartCount(axie.spiritGrade, axie.tier);
         bool replacing = !string.IsNullOrWhiteSpace(target.morphPartId);
         if (maxMorphs <= 0)
         {
@@ -1354,8 +1350,20 @@ public sealed partial class GameServer
     // As AxieDatabaseHelper.GetSpiritStoneRequired: the stones from a spirit grade to the next, by tier.
     int SpiritStoneRequired(int spiritGrade, int tier)
     {
-        World.ForgeTables tables = World.SeedData.forgeTables;
-        return ForgeTable(tier >= 9 ? tables.spiritGradeStoneRequiredTierHigh : tier >= 7 ? tables.spiritGradeStoneRequiredTierMedium : tables.spiritGradeStoneRequiredTierNormal, spiritGrade);
+        AxieDatabase database = ForgeDatabase;
+        return ForgeTable(tier >= 9 ? database.spiritGradeStoneRequiredTierHigh : tier >= 7 ? database.spiritGradeStoneRequiredTierMedium : database.spiritGradeStoneRequiredTierNormal, spiritGrade);
+    }
+
+    // As AxieDatabaseHelper.GetMorphPartCount: the parts an axie may have morphed, from a row of 7 spirit grades per tier
+    // 1-10 (tier 0 counts as 1).
+    int MorphPartCount(int spiritGrade, int tier)
+    {
+        int row = tier == 0 ? 1 : tier;
+        if (spiritGrade < 0 || spiritGrade > 6 || row < 1 || row > 10)
+        {
+            return 0;
+        }
+        return ForgeTable(ForgeDatabase.morphCountByTierAndSpiritGrade, (row - 1) * 7 + spiritGrade);
     }
 
     // The stones all the spirit grades up to this one cost, at a tier.
@@ -1385,28 +1393,6 @@ public sealed partial class GameServer
 
 public sealed partial class World
 {
-    // The numbers the game keeps in its AxieDatabase asset and not in the base data, which its code leaves empty: dust to
-    // raise a primal or mana core from each grade and dust a reset returns from it, the spirit temple's costs by spirit
-    // grade (stones by tier: below 7, 7-8, 9 and up), the essence a spirit forge craft takes per part by spirit grade, and
-    // the morphed parts each spirit grade allows.
-    [Serializable]
-    public sealed class ForgeTables
-    {
-        public int[] primalGradeDustRequired;
-        public int[] primalGradeDustObtained;
-        public int[] spiritGradeShardRequired;
-        public int[] spiritGradeStoneRequiredTierNormal;
-        public int[] spiritGradeStoneRequiredTierMedium;
-        public int[] spiritGradeStoneRequiredTierHigh;
-        public int[] essenceRequiredBySpiritGrade;
-        public int[] morphCountBySpiritGrade;
-    }
-
-    public sealed partial class Seed
-    {
-        public ForgeTables forgeTables;
-    }
-
     // Draws made so far by kind: what the forges' random outcomes are taken in turn from.
     public readonly Dictionary<string, int> ForgeDraws = new Dictionary<string, int>();
 }

@@ -119,6 +119,7 @@ public static class LobbyMutationHelper
         if (blessingStatus != null)
         {
             blessingStatus.blessingAvailable = false;
+            blessingStatus.currentlyActivated = true;
             blessingStatus.streak++;
             blessingStatus.lastBlessingDate = blessingDate;
             blessingStatus.nextBlessingDate = nextBlessingDate;
