@@ -28,9 +28,9 @@ namespace GameStart
             { MainMenu, new[] { typeof(LoginController), typeof(SSOController), typeof(MobileQrLoginScanner), typeof(DesktopQrLoginImporter), typeof(DebugController), typeof(KeyboardController),
                 typeof(MavisIdController), typeof(ResolveDNSController) } },
             { Lobby, new[] { typeof(AxieLobbyController), typeof(AxieSettingController), typeof(LeaderboardSelectController), typeof(MarketplaceModeSelectController),
-                typeof(EventQuestController), typeof(QuestGuidanceController), typeof(SpeedController) } },
+                typeof(EventQuestController), typeof(QuestGuidanceController), typeof(SpeedController), typeof(TipsController) } },
             { Battle, new[] { typeof(AxieBattleController), typeof(AxieBattleUIController), typeof(BattleState), typeof(BoardState), typeof(PlayerState), typeof(PlayerState), typeof(AxieBattleInputController), typeof(AxieBattleInputController),
-                typeof(SpeedController) } },
+                typeof(SpeedController), typeof(SkillCastController), typeof(SkillCastController), typeof(SkillCastController) } },
             { CraftLab, new[] { typeof(AxieCraftLabController), typeof(AxieSearchController), typeof(AxieCraftDetailsController), typeof(EnlistAxieController), typeof(SkillIndexController) } },
         };
 
@@ -136,6 +136,41 @@ namespace GameStart
             { "SeasonInfoController.seasonPassOffRoot", new[] { typeof(Image) } },
             { "SeasonInfoController.seasonPassOnRoot", new[] { typeof(Image) } },
             { "LandScoutIndexPopupController.popupRoot", new[] { typeof(Button) } },
+            { "AxieLobbyController.wildHuntButton", new[] { typeof(Button) } },
+            { "AxieStageSelectController.battleButtonCanvasGroup", new[] { typeof(Button) } },
+        };
+
+        // Children the code finds by name under an object a field names: the child's name and the component it takes from it.
+        private static readonly Dictionary<string, KeyValuePair<string, Type>> NamedChildren = new Dictionary<string, KeyValuePair<string, Type>>
+        {
+            { "LoginController.errorPanel", new KeyValuePair<string, Type>("Error_Message", typeof(TextMeshProUGUI)) },
+        };
+
+        // Children a prefab or node template holds that the code finds by name in its clones: name and component (null: none).
+        private static readonly Dictionary<string, KeyValuePair<string, Type>[]> PrefabChildren = new Dictionary<string, KeyValuePair<string, Type>[]>
+        {
+            { "EventQuestController.questNodeTemplate", new[] {
+                new KeyValuePair<string, Type>("Text_Title", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("Text_Description", typeof(TextMeshProUGUI)),
+                new KeyValuePair<string, Type>("Text_Progress", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("Text_Reward", typeof(TextMeshProUGUI)),
+                new KeyValuePair<string, Type>("Button_Claim", typeof(Button)), new KeyValuePair<string, Type>("Button_Go", typeof(Button)),
+                new KeyValuePair<string, Type>("Claimed", null), new KeyValuePair<string, Type>("Locked", null) } },
+            { "AccessoriesIndexPopupController.accessoryNodeTemplate", new[] {
+                new KeyValuePair<string, Type>("AccessoryName", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("AccessoryImage", typeof(Image)),
+                new KeyValuePair<string, Type>("StatImage", typeof(Image)), new KeyValuePair<string, Type>("StatName", typeof(TextMeshProUGUI)),
+                new KeyValuePair<string, Type>("StatValue", typeof(TextMeshProUGUI)) } },
+            { "LandScoutIndexPopupController.landNodeTemplate", new[] {
+                new KeyValuePair<string, Type>("LandName", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("LandImage", typeof(Image)),
+                new KeyValuePair<string, Type>("Info", typeof(Button)), new KeyValuePair<string, Type>("StatGroup", null),
+                new KeyValuePair<string, Type>("StatGroup/MapSizeStat", null), new KeyValuePair<string, Type>("StatGroup/MapSizeStat/MapSize", typeof(Image)),
+                new KeyValuePair<string, Type>("StatGroup/MapSizeStat/Count", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("StatGroup/RateStat", null),
+                new KeyValuePair<string, Type>("StatGroup/RateStat/Rate", typeof(Image)), new KeyValuePair<string, Type>("StatGroup/RateStat/Count", typeof(TextMeshProUGUI)),
+                new KeyValuePair<string, Type>("StatGroup/PremiumStat", null), new KeyValuePair<string, Type>("StatGroup/PremiumStat/Premium", typeof(Image)) } },
+            { "LandDropIndexPopupController.landDropNodeTemplate", new[] {
+                new KeyValuePair<string, Type>("RarityFrame", typeof(Image)), new KeyValuePair<string, Type>("DropImage", typeof(Image)),
+                new KeyValuePair<string, Type>("DropName", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("Quantity", typeof(TextMeshProUGUI)),
+                new KeyValuePair<string, Type>("StatRate", null), new KeyValuePair<string, Type>("StatRate/Image", typeof(Image)),
+                new KeyValuePair<string, Type>("StatRate/Text_Value", typeof(TextMeshProUGUI)), new KeyValuePair<string, Type>("Stat", null),
+                new KeyValuePair<string, Type>("Stat/Image", typeof(Image)), new KeyValuePair<string, Type>("Stat/Text_Value", typeof(TextMeshProUGUI)) } },
         };
 
         // Array lengths the code indexes (default: DefaultArrayLength for object arrays, empty for value arrays).
@@ -150,21 +185,44 @@ namespace GameStart
             { "AxieSelectedController.*", 3 },
             { "PrimalCoreSelectNodeController.*", 3 },
             { "MetaSelectNodeController.*", 3 },
+            { "ManaCoreSelectNodeController.*", 3 },
             { "SkillSelectController.levelSelectCanvasGroups", 7 },
             { "SkillSelectController.levelSelectedRoots", 7 },
             { "AxieEquipmentController.scrollOnRoots", PartCount },
             { "AxieEquipmentController.scrollOffRoots", PartCount },
+            { "AxieDetailsController.*", PartCount }, { "AxieDetailsController.focusedTabs", 3 }, { "AxieDetailsController.inactiveTabs", 3 },
+            { "AxieDetailsController.activeGemRequirement", 4 },
+            { "AxieSettingController.settingButtonControllers", 3 }, { "TipsController.tipsObjects", 1 },
+            { "AxieCraftDetailsController.*", PartCount }, { "AxieCraftDetailsController.focusedTabs", 3 }, { "AxieCraftDetailsController.inactiveTabs", 3 },
+            { "AxieCraftDetailsController.activeGemRequirement", 4 },
             { "GemState.explodeEffects", 1 },
+            { "DojoChallengeController.dojoChallengeNodeControllers", 0 },
+            { "DojoChallengeController.trainerPartImages", PartCount },
+            { "DojoChallengeController.trainerPartLevelTexts", PartCount },
+            { "DojoChallengeController.trainerPartNameTexts", PartCount },
+            { "DojoChallengeController.trainerPartSelectedFrames", PartCount },
+            // An axie the scene holds in an empty slot (a battle side's unused AxieState) has no parts.
+            { "Axie.parts", 0 },
+            { "DojoAxieSelectController.dojoAxieSelectNodeControllers", 0 },
             { "ForgeController.traitRoots", 5 }, { "ForgeController.traitUpgradeRoots", 5 }, { "ForgeController.traitBorderImages", 5 },
             { "ForgeController.traitTypeTexts", 5 }, { "ForgeController.traitValueTexts", 5 }, { "ForgeController.specialRoots", 5 },
             { "ForgeController.specialUpgradeRoots", 5 }, { "ForgeController.specialBorderImages", 5 }, { "ForgeController.specialTypeTexts", 5 },
             { "ForgeController.specialValueTexts", 5 },
+            { "MarketplaceSellController.traitRoots", 5 }, { "MarketplaceSellController.traitBorderImages", 5 }, { "MarketplaceSellController.traitTypeTexts", 5 },
+            { "MarketplaceSellController.traitValueTexts", 5 }, { "MarketplaceSellController.specialRoots", 5 }, { "MarketplaceSellController.specialBorderImages", 5 },
+            { "MarketplaceSellController.specialTypeTexts", 5 }, { "MarketplaceSellController.specialValueTexts", 5 },
+            { "MarketplaceAuctionItemBidController.traitRoots", 5 }, { "MarketplaceAuctionItemBidController.traitBorderImages", 5 },
+            { "MarketplaceAuctionItemBidController.traitTypeTexts", 5 }, { "MarketplaceAuctionItemBidController.traitValueTexts", 5 },
+            { "MarketplaceAuctionItemBidController.specialRoots", 5 }, { "MarketplaceAuctionItemBidController.specialBorderImages", 5 },
+            { "MarketplaceAuctionItemBidController.specialTypeTexts", 5 }, { "MarketplaceAuctionItemBidController.specialValueTexts", 5 },
             { "PrimalForgeController.primalCoreEffectRoots", 3 }, { "PrimalForgeController.effectTypeImages", 3 }, { "PrimalForgeController.primalCoreFactorTexts", 3 },
             { "PrimalEnchantController.primalCoreEffectRoots", 3 }, { "PrimalEnchantController.effectTypeImages", 3 }, { "PrimalEnchantController.primalCoreFactorTexts", 3 },
             { "QuestController.*", 4 },
             { "PartSelectController.*", PartCount },
             { "DojoSelectionController.*", PartCount },
             { "DojoNodeController.trainerStarImages", 4 },
+            { "LandExploreAxieSelectController.*", 5 },
+            { "LandExploreMapController.mapNodeContentRoot", 9 },
             { "SpiritMorphController.morphEffectRoots", PartCount },
             { "SpiritMorphController.scrollOnRoots", PartCount },
             { "SpiritMorphController.scrollOffRoots", PartCount },
@@ -207,12 +265,29 @@ namespace GameStart
             { "SkillSelectController.levelSelectedRoots[]", "skillSelectRoot/levelSelectCanvasGroups[]" },
             { "QuestController.claimableCountFocusedTexts[]", "questPanel/claimableCountFocusedRootObjects[]" },
             { "QuestController.claimableCountUnfocusedTexts[]", "questPanel/claimableCountUnfocusedRootObjects[]" },
+            { "EventQuestController.dayText", "eventQuestPanel" }, { "EventQuestController.scrollRect", "eventQuestPanel" },
+            { "EventQuestController.contentRoot", "eventQuestPanel" },
+            { "ShopController.itemBorder", "popupPurchasePanel" }, { "ShopController.itemImage", "popupPurchasePanel" },
+            { "ShopController.itemRankNameText", "popupPurchasePanel" }, { "ShopController.itemNameText", "popupPurchasePanel" },
+            { "ShopController.itemDescText", "popupPurchasePanel" }, { "ShopController.itemQuantityText", "popupPurchasePanel" },
+            { "ShopController.itemPriceText", "popupPurchasePanel" }, { "ShopController.itemOfferQuantityText", "popupPurchasePanel" },
+            { "ShopController.addQuantityButtonGroup", "popupPurchasePanel" }, { "ShopController.minusQuantityButtonGroup", "popupPurchasePanel" },
+            { "ShopController.purchaseButtonGroup", "popupPurchasePanel" }, { "ShopController.purchaseButtonText", "popupPurchasePanel" },
+            { "ShopController.shardIconRoot", "popupPurchasePanel" }, { "ShopController.gemIconRoot", "popupPurchasePanel" },
+            { "ShopController.infoButtonRoot", "popupPurchasePanel" }, { "ShopController.statRoots[]", "popupPurchasePanel" },
+            { "ShopController.statNameTexts[]", "popupPurchasePanel/statRoots[]" }, { "ShopController.statValueTexts[]", "popupPurchasePanel/statRoots[]" },
+            { "ShopController.statImages[]", "popupPurchasePanel/statRoots[]" },
+            // The mana forge shows and hides each badge through its text's parent.
+            { "ManaForgeController.manaChargeTierBadgeText", "forgePanel/manaCoreDetailsRoot" }, { "ManaForgeController.manaActiveTierBadgeText", "forgePanel/manaCoreDetailsRoot" },
+            { "ManaForgeController.manaColorBadgeText", "forgePanel/manaCoreDetailsRoot" },
         };
 
-        // Badges of the lobby's buttons that a panel controller keeps: on the scene's face, not in the panel the button opens.
+        // What a panel controller keeps outside its first panel, on the scene's face: the badges of the lobby's buttons, popups.
         private static readonly HashSet<string> OnFace = new HashSet<string>
         {
             "QuestController.questNotificationRoot", "DailyLoginController.dailyLoginNotificationRoot", "SeasonRewardController.seasonRewardNotificationRoot",
+            // The shop's purchase popup, which the season panel opens too.
+            "ShopController.popupPurchasePanel",
         };
 
         // Panels whose names do not say so (the root a controller shows and hides), and objects named ...Panel that are only
@@ -222,7 +297,9 @@ namespace GameStart
             { "EditTeamController.editTeamRoot", true }, { "EditTeamController.axieSelectionRootPanel", false },
             { "PrimalCoreSelectController.primalCoreSelectRoot", true }, { "MetaSelectController.metaSelectRoot", true },
             { "ManaCoreSelectController.manaCoreSelectRoot", true }, { "SkillSelectController.skillSelectRoot", true },
-            { "TeamSelectController.teamSelectRoot", true },
+            { "TeamSelectController.teamSelectRoot", true }, { "ArenaArmoryController.arenaArmoryRoot", true },
+            { "AxieSettingController.settingRootObject", true }, { "SkillIndexController.skillIndexRoot", true },
+            { "EnlistAxieController.axieCraftSelectionRootPanel", false },
         };
 
         // A field that points at one particular object of a type the scene holds more than once: field -> index of that object.
@@ -237,12 +314,31 @@ namespace GameStart
             { "AxieBattleUIController.primaryInputController", 0 },
         };
 
-        // Values a scene file sets on its objects: "Type.field" (each object of the type) or "Type#n.field" (the nth, from 1).
+        // Values a scene file sets on its objects: "Type.field" (each object of the type) or "Type#n.field" (the nth, from 1);
+        // a Func<object> makes the value when the scene is built.
         // The battle's second player is the AI, which plays by the axies' configs (the first plays so in auto-battle).
         private static readonly Dictionary<string, object> Values = new Dictionary<string, object>
         {
             { "AxieBattleInputController.aiType", AIType.Hard },
             { "AxieBattleInputController#2.isAuto", true },
+            // Seconds the end screen counts down before an auto-retry starts the next battle.
+            { "AxieBattleController.defaultRetryDuration", 5f },
+            // The dojo challenge list is made when the player opens it: no gym selected yet.
+            { "DojoChallengeController.selectedGymRef", null },
+            // The lobby's tips, shown a number of times unless the settings hide them.
+            { "TipsController.tipsKey", "LOBBY_TIPS" },
+            // The boss raid's artwork for each boss the server offers (made when the scene is built).
+            { "BossRaidController.bossVisuals", (Func<object>)(() => new[] { new BossRaidVisualMapping { bossKey = "ancient-golem",
+                lobbyIcon = Resources.Load<Sprite>("BossIcons/ancient-golem"), detailArtwork = Resources.Load<Sprite>("BossArts/ancient-golem") } }) },
+        };
+
+        // The settings popup's toggles (AxieSettingController.settingButtonControllers, in order) as the scene file sets them: the
+        // PlayerPrefs key, whether it is on by default, and the scene object's method its afterToggleEvent calls (null: none).
+        private static readonly object[][] SettingToggles =
+        {
+            new object[] { "STARTERAXIE", true, null },
+            new object[] { "FASTMODE", false, "SpeedController.Reload" },
+            new object[] { "HIDE_TIPS", false, "TipsController.RefreshTips" },
         };
 
         private const int DefaultArrayLength = 3;
@@ -250,17 +346,21 @@ namespace GameStart
         private const int MaxDepth = 8;
 
         private static bool s_PersistentMade;
+        private static string s_FirstScene;
 
         // Forgets the persistent objects (a new boot makes them again in its first scene).
         public static void Reset()
         {
             s_PersistentMade = false;
+            s_FirstScene = null;
         }
 
         // EngineHost.SceneLoader: builds the named scene. Awake/OnEnable run once this returns, as after a scene file loads.
+        // The Craft Lab tool (first scene CraftLab) is a build of MainMenu and the Craft Lab: the sign-in's "Lobby" is the Craft Lab.
         public static void Load(string sceneName)
         {
-            new SceneBuild(sceneName).Build();
+            s_FirstScene = s_FirstScene ?? sceneName;
+            new SceneBuild(sceneName == Lobby && s_FirstScene == CraftLab ? CraftLab : sceneName).Build();
         }
 
         private sealed class SceneBuild
@@ -313,10 +413,35 @@ namespace GameStart
                 if (m_Name == Battle)
                 {
                     BuildBoard();
+                    BuildSkillButtons();
                 }
+                SetUpSettingToggles();
                 if (databaseHelper != null)
                 {
                     SetUpDatabase(databaseHelper.database);
+                }
+            }
+
+            // The settings popup's toggles (SettingToggles): keys, defaults and what each calls after a toggle.
+            private void SetUpSettingToggles()
+            {
+                List<Component> settings;
+                if (!m_Objects.TryGetValue(typeof(AxieSettingController), out settings))
+                {
+                    return;
+                }
+                List<AxieSettingButtonController> toggles = ((AxieSettingController)settings[0]).settingButtonControllers;
+                for (int i = 0; i < toggles.Count && i < SettingToggles.Length; i++)
+                {
+                    toggles[i].key = (string)SettingToggles[i][0];
+                    toggles[i].defaultToTrue = (bool)SettingToggles[i][1];
+                    string call = (string)SettingToggles[i][2];
+                    if (call != null)
+                    {
+                        Component target = SceneObject(Game.GetType(call.Substring(0, call.IndexOf('.'))), null);
+                        MethodInfo method = target.GetType().GetMethod(call.Substring(call.IndexOf('.') + 1), Type.EmptyTypes);
+                        toggles[i].afterToggleEvent.AddListener(() => method.Invoke(target, null));
+                    }
                 }
             }
 
@@ -336,7 +461,8 @@ namespace GameStart
                     {
                         if (typeAndIndex.Length == 1 || int.Parse(typeAndIndex[1]) == i + 1)
                         {
-                            list[i].GetType().GetField(entry.Key.Substring(dot + 1)).SetValue(list[i], entry.Value);
+                            Func<object> make = entry.Value as Func<object>;
+                            list[i].GetType().GetField(entry.Key.Substring(dot + 1)).SetValue(list[i], make != null ? make() : entry.Value);
                         }
                     }
                 }
@@ -638,6 +764,11 @@ namespace GameStart
                         go.AddComponent(type);
                     }
                 }
+                KeyValuePair<string, Type> child;
+                if (NamedChildren.TryGetValue(key, out child))
+                {
+                    NewChild(go, child.Key).AddComponent(child.Value);
+                }
             }
 
             private static bool IsPrefabField(FieldInfo field)
@@ -778,6 +909,20 @@ namespace GameStart
                 prefab = EngineHost.CreatePrefab(name);
                 prefab.AddComponent<RectTransform>();
                 m_Prefabs[key] = prefab;
+                KeyValuePair<string, Type>[] children;
+                if (PrefabChildren.TryGetValue(key, out children))
+                {
+                    foreach (KeyValuePair<string, Type> child in children)
+                    {
+                        // "Parent/Child": under a child listed before it.
+                        int slash = child.Key.LastIndexOf('/');
+                        GameObject made = slash < 0 ? NewChild(prefab, child.Key) : NewChild(prefab.transform.Find(child.Key.Substring(0, slash)).gameObject, child.Key.Substring(slash + 1));
+                        if (child.Value != null)
+                        {
+                            made.AddComponent(child.Value);
+                        }
+                    }
+                }
                 Type[] components;
                 int index = key.IndexOf('[');
                 if (!PrefabComponents.TryGetValue(index < 0 ? key : key.Substring(0, index), out components))
@@ -862,7 +1007,8 @@ namespace GameStart
                     return;
                 }
                 string file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(AxieDatabase).Assembly.Location), "AxieDatabase.json");
-                JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), database);
+                string json = System.IO.File.ReadAllText(file);
+                JsonUtility.FromJsonOverwrite(json, database);
                 foreach (AxieClass axieClass in Enum.GetValues(typeof(AxieClass)))
                 {
                     if (axieClass != AxieClass.None)
@@ -875,12 +1021,12 @@ namespace GameStart
                     database.partGemClasses.Add(axieClass);
                     database.partGemSprites.Add(null);
                 }
-                // Each filter's values beside its texts: "All" with None, then the members of the value's enum.
+                // Each filter's values beside its texts (unless the data file gives them): "All" with None, then the members of the value's enum.
                 foreach (FieldInfo valueField in typeof(AxieDatabase).GetFields())
                 {
                     FieldInfo textField = valueField.Name.EndsWith("FilterValue", StringComparison.Ordinal)
                         ? typeof(AxieDatabase).GetField(valueField.Name.Substring(0, valueField.Name.Length - "Value".Length) + "Text") : null;
-                    if (textField == null || !valueField.FieldType.IsArray)
+                    if (textField == null || !valueField.FieldType.IsArray || json.Contains("\"" + valueField.Name + "\""))
                     {
                         continue;
                     }
@@ -927,6 +1073,17 @@ namespace GameStart
                     SetUpGem(board.gemPrefabs[i], colours[i % colours.Length]);
                 }
                 SetUpGem(board.specialGemPrefabs, AxieGemType.Rainbow);
+            }
+
+            // The skill buttons of the first player's axies: each casts its own axie's skill, or shows its info.
+            private void BuildSkillButtons()
+            {
+                BattleState battle = (BattleState)SceneObject(typeof(BattleState), null);
+                List<Component> buttons = m_Objects[typeof(SkillCastController)];
+                for (int i = 0; i < buttons.Count; i++)
+                {
+                    ((SkillCastController)buttons[i]).axieState = battle.player1.axies[i];
+                }
             }
 
             private static void SetUpGem(GameObject prefab, AxieGemType colour)

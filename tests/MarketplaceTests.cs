@@ -304,7 +304,6 @@ public class MarketplaceTests
             // The limit lowered elsewhere while the screen still offers LIST.
             play.Do("press MarketplaceSellController.SelectFilterIndex 5");
             play.Do("press MarketplaceSellItemNodeController#1.SelectItem");
-            System.IO.File.WriteAllText("/tmp/J12/dbg.txt", play.Do("screen"));
             Assert.Contains("sellButtonText: LIST", play.Do("screen"));
             lock (play.Server.World)
             {

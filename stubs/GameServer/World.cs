@@ -256,6 +256,7 @@ public sealed partial class World
             stat.dailyDojoChallengeCount = 0;
             stat.dailyArenaCount = 0;
             stat.dailyEnergyCount = 0;
+            stat.dailyExploreCount = 0;
         }
         stat.loginCount++;
         stat.lastLoginDate = Now;

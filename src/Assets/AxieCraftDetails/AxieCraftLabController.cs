@@ -30,7 +30,7 @@ public class AxieCraftLabController : MonoBehaviour
 	public void InitiateGetAll()
 	{
 		var latestClientVersion = AxieSessionHelper.GetClientBaseVersion();
-		if (AxieSessionHelper.GetBaseLoadedVersion() >= latestClientVersion)
+		if (AxieSessionHelper.GetBaseLoadedVersion() < latestClientVersion)
 		{
 			loadingController.SetProgressTarget(CraftLoadDownloadStartProgress);
 			APIHelper.GetAll(SaveBase, SetCraftDownloadProgress);

@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the seven leaderboards, built from the accounts in rank order with the asking account's
-// own row (also when it is not on the board), and the arena history.
+// own row when it ranks below the board, and the arena history.
 using System;
 using System.Collections.Generic;
 
@@ -150,7 +150,8 @@ public sealed partial class GameServer
     }
 
     // The accounts with a figure above 0 in rank order (best first; ties to the earlier date, then the account id), the
-    // first "size" of them, and the asking account's row after them when it is not among them (rank 0 when it has no figure).
+    // first "size" of them, and the asking account's row after them when it ranks below them. An account with no figure is
+    // not on the board: the game shows its own row then ("?").
     List<T> Board<T>(Request request, string accountWalletId, Func<AccountWalletObj, int> figure, Func<AccountWalletObj, long> date, Func<AccountWalletObj, int, T> node)
     {
         int size;
@@ -186,7 +187,7 @@ public sealed partial class GameServer
         if (own != null)
         {
             int rank = ranked.IndexOf(own) + 1;
-            if (rank == 0 || rank > size)
+            if (rank > size)
             {
                 board.Add(node(own, rank));
             }

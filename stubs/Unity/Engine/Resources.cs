@@ -110,6 +110,10 @@ namespace UnityEngine
                 }
                 asset = ScriptableObject.CreateInstance(type);
             }
+            else if (type == typeof(Material))
+            {
+                asset = new Material((Shader)null);
+            }
             else if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 try

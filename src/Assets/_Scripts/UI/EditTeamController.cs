@@ -125,8 +125,11 @@ public class EditTeamController : MonoBehaviour
         {
             target.skills = source.skills;
         }
-        target.active = source.active;
-        target.isValid = source.isValid;
+        if (source.active > 0)
+        {
+            target.active = source.active;
+        }
+        target.isValid = target.isValid || source.isValid;
     }
 
     private TeamSetupObj BuildSavedTeamSetup(TeamSetupObj localTeam, TeamSetupObj serverTeam)

@@ -336,6 +336,12 @@ public class ShopController : MonoBehaviour
             }
         }
         itemPriceText.text = price.ToString();
+
+        InlineBusyTarget purchaseBusyTarget = purchaseButtonGroup.GetComponent<InlineBusyTarget>();
+        if (purchaseBusyTarget != null && !purchaseBusyTarget.isBusy)
+        {
+            purchaseBusyTarget.CaptureCurrentIdleState(false, true, false);
+        }
     }
 
     public void DirectShowOfferByType(string type, int maxQuantity)

@@ -1752,6 +1752,7 @@ public class AxieLobbyController : MonoBehaviour {
         RefreshWeeklyFreebieEligibility();
         SetSideButtonImages();
         AttemptCollectAllGymEarning();
+        CheckDisplayVoteUs();
 
         string returnedBossRaidId = AxieSessionHelper.ConsumeBossRaidLobbyReturn();
         if (!string.IsNullOrEmpty(returnedBossRaidId) && bossRaidController != null) {
