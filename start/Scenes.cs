@@ -277,6 +277,7 @@ namespace GameStart
             { "ShopController.infoButtonRoot", "popupPurchasePanel" }, { "ShopController.statRoots[]", "popupPurchasePanel" },
             { "ShopController.statNameTexts[]", "popupPurchasePanel/statRoots[]" }, { "ShopController.statValueTexts[]", "popupPurchasePanel/statRoots[]" },
             { "ShopController.statImages[]", "popupPurchasePanel/statRoots[]" },
+            { "LandExploreMapController.campExploreGemCostText", "landExploreMapPanel/campButtonRoot" },
             // The mana forge shows and hides each badge through its text's parent.
             { "ManaForgeController.manaChargeTierBadgeText", "forgePanel/manaCoreDetailsRoot" }, { "ManaForgeController.manaActiveTierBadgeText", "forgePanel/manaCoreDetailsRoot" },
             { "ManaForgeController.manaColorBadgeText", "forgePanel/manaCoreDetailsRoot" },
@@ -298,6 +299,8 @@ namespace GameStart
             { "PrimalCoreSelectController.primalCoreSelectRoot", true }, { "MetaSelectController.metaSelectRoot", true },
             { "ManaCoreSelectController.manaCoreSelectRoot", true }, { "SkillSelectController.skillSelectRoot", true },
             { "TeamSelectController.teamSelectRoot", true }, { "ArenaArmoryController.arenaArmoryRoot", true },
+            // The map's camp button, made before the cost text that sits on it.
+            { "LandExploreMapController.campButtonRoot", true },
             { "AxieSettingController.settingRootObject", true }, { "SkillIndexController.skillIndexRoot", true },
             { "EnlistAxieController.axieCraftSelectionRootPanel", false },
         };

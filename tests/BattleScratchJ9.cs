@@ -35,8 +35,14 @@ public class BattleScratchJ9
                     output.WriteLine(i + " hp " + bs.player1.currentHealth + "/" + bs.player1.currentShield + " vs " + bs.player2.currentHealth + "/" + bs.player2.currentShield + " cur " + (bs.currentAxie != null && bs.currentAxie.axie != null ? bs.currentAxie.axie.name : "") + " head " + head + extra + " dmgmod " + bs.damageModifier);
                     h1 = bs.player1.currentHealth; h2 = bs.player2.currentHealth; s1 = bs.player1.currentShield;
                 }
-                play.Do("frames 1");
+                string before = string.Join(",", System.Linq.Enumerable.Select(q, e => e.GetType().Name + ":" + e.status + (e is DamageEvent de ? "(" + de.actionResult.attackDamage + ")" : "") + (e is SkillCastEvent se ? "(" + se.axieState.axie.name + ")" : "")));
+                int hb = bs.player1.currentHealth;
+                string r = play.Do("frames 1");
+                if (bs.player1.currentHealth != hb || bs.player1.currentShield != s1) output.WriteLine("BEFORE " + before.Substring(0, Math.Min(600, before.Length)));
+                if (r.Contains("!")) output.WriteLine(r);
             }
+            output.WriteLine("ended " + (c != null ? c.isEnded.ToString() : "null") + " hp " + c.battleState.player1.currentHealth);
+            output.WriteLine(play.Do("screen"));
             output.WriteLine("=====");
         }
     }

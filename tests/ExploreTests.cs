@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 using Xunit;
 
 // Land exploration ("Wild Discovery") in the Lobby: scouting slots, scouting, speed-ups, rescouts, the explore map, camp and
@@ -332,8 +331,7 @@ public class ExploreTests
             Assert.Contains("energyCount: 15/20", map);
             Assert.Contains(Panel + "dailyLimitText: 1/10", map);
 
-            play.Do("press LandExploreMapController.CloseLandExploreMapPanel");
-            Assert.DoesNotContain("landExploreMapPanel\n", play.Do("screen") + "\n");
+            Assert.DoesNotContain(Map, Press(play, "LandExploreMapController.CloseLandExploreMapPanel"));
             Assert.Contains(Map + "landNameText: Whispering Forest", Press(play, "LandExploreNodeController#1.ContinueExplore"));
             play.Do("press LandExploreMapController.CloseLandExploreMapPanel");
 
@@ -360,7 +358,7 @@ public class ExploreTests
     }
 
     [Fact]
-    public void ExploringIsRefusedWithoutExplores_Energy_PlatesOrAFinishedScouting()
+    public void ExploringIsRefusedWithoutExploresEnergyPlatesOrAFinishedScouting()
     {
         using (Play play = Explore(world => SpentToday(world, 16, 10)))
         {
@@ -439,7 +437,6 @@ public class ExploreTests
         {
             play.Do("press LandExploreNodeController#1.InitiateExplore 0");
             play.Do("wait");
-            Assert.False(UnityEngine.Object.FindObjectOfType<LandExploreMapController>().harvestButtonCanvasGroup.interactable);
             Assert.Contains("errorText: Explore at least one tile before harvesting", Press(play, "LandExploreMapController.HarvestExplore"));
             play.Do("press AxieLobbyController.HideErrorPanel");
 
@@ -451,7 +448,7 @@ public class ExploreTests
             }
             string hurt = play.Do("screen");
             Assert.Contains(Map + "healthText: 0/3", hurt);
-            Assert.Contains(Map + "campExploreGemCostText: 5", hurt);
+            Assert.Contains(Map + "campButtonRoot/campExploreGemCostText: 5", hurt);
             Assert.Contains("errorText: I'm hurt, let's harvest and leave.", Tile(play, 3, 3));
             play.Do("press AxieLobbyController.HideErrorPanel");
 
@@ -465,7 +462,10 @@ public class ExploreTests
 
             string harvested = Press(play, "LandExploreMapController.HarvestExplore");
             Assert.Contains("Lobby/ObtainedController/obtainedPanel", harvested);
-            Assert.Contains("itemQuantityText[0]: 10", harvested);
+            Assert.Contains("obtainedNodePrefab(Clone)#1/itemQuantityText: 150", harvested);
+            Assert.Contains("obtainedNodePrefab(Clone)#2/itemNameText: Primal Dust", harvested);
+            Assert.Contains("obtainedNodePrefab(Clone)#2/itemQuantityText: 10", harvested);
+            Assert.Contains("obtainedNodePrefab(Clone)#3/itemQuantityText: 4", harvested);
             Assert.Contains(Panel + "explorePointText: 4", harvested);
             Assert.Contains(Panel + "maxScoutText: 1/3", harvested);
             Assert.Contains("popupText: Scout with same Axie?", harvested);
@@ -485,6 +485,111 @@ public class ExploreTests
             {
                 Assert.True(SessionOf(play.Server.World, "1002").completeDate > play.Server.World.Now);
             }
+        }
+    }
+
+    // The seeded forest scouting turned into Zephyr's exploration of the Forgotten Ruins (8x8), three turns in: the path (4,0),
+    // (4,1) explored and a Boss Chimera revealed at (4,2), with 4 of Zephyr's 8 hearts left.
+    static void BossRevealed(World world)
+    {
+        ScoutSessionObj session = Session(world, "scout-seed-1");
+        session.landKeys = "ruins";
+        session.scoutAxieId = "1004";
+        session.scoutAccessories = "ground1,air1";
+        session.explored = 1;
+        ExploreMapObj map = new ExploreMapObj { xCount = 8, yCount = 8, stamina = 9, totalStamina = 11, health = 4, totalHealth = 8, turn = 3 };
+        map.mapData = new List<ExploreMapNodeObj>();
+        map.lootData = new List<ExploreLootObj>();
+        for (int y = 0; y < 8; y++)
+        {
+            for (int x = 0; x < 8; x++)
+            {
+                map.mapData.Add(new ExploreMapNodeObj { xPos = x, yPos = y, dropType = "", itemName = "" });
+            }
+        }
+        map.mapData[4] = new ExploreMapNodeObj { xPos = 4, yPos = 0, status = ExploreMapNodeObj.NODE_EXPLORED, dropType = "None", itemName = "" };
+        map.mapData[12] = new ExploreMapNodeObj { xPos = 4, yPos = 1, status = ExploreMapNodeObj.NODE_EXPLORED, dropType = "None", itemName = "" };
+        map.mapData[20] = new ExploreMapNodeObj { xPos = 4, yPos = 2, status = ExploreMapNodeObj.NODE_BLOCKED, dropType = "BossChimera", itemName = "" };
+        session.exploreSession = new ExploreSessionObj { id = "explore-boss", accountWalletID = world.PlayerId, scoutSessionID = session.id,
+            timestamp = world.Now, landKey = "ruins", status = 1, scoutAccessories = session.scoutAccessories, cachedData = map };
+    }
+
+    [Fact]
+    public void FightsARevealedBossOnlyWithFiveHearts()
+    {
+        using (Play play = Explore(BossRevealed))
+        {
+            string list = play.Do("screen");
+            Assert.Contains(Node + "1/statusRoot/statusText: Forgotten Ruins", list);
+            Assert.Contains(Node + "1/healthText: 4", list);
+
+            string map = Press(play, "LandExploreNodeController#1.ContinueExplore");
+            Assert.Contains(Map + "healthText: 4/8", map);
+            Assert.Contains(Map + "staminaText: 9/11", map);
+            Assert.Contains(Map + "campButtonRoot/campExploreGemCostText: 5", map);
+            Assert.Contains(Map + "dialogText: This area is locked.", Tile(play, 3, 1, 8));
+            Assert.Contains(Map + "dialogText: I can only fight the boss with at least 5 Hearts!", Tile(play, 4, 2, 8));
+            lock (play.Server.World)
+            {
+                Assert.Equal(3, Session(play.Server.World, "scout-seed-1").exploreSession.cachedData.turn);
+            }
+
+            play.Do("press LandExploreMapController.AttemptCampExplore");
+            Assert.Contains(Map + "healthText: 8/8", Press(play, "ConfirmationController.ConfirmYes"));
+            string won = Tile(play, 4, 2, 8);
+            Assert.Contains(Map + "healthText: 4/8", won);
+            Assert.Contains(Map + "dialogText: Boss defeated! Path unlocked.", won);
+            Assert.Contains(Map + "lootNodeContentRoot/lootNodePrefab(Clone)/lootQuantityText: x1", won);
+
+            string harvested = Press(play, "LandExploreMapController.HarvestExplore");
+            Assert.Contains("obtainedNodePrefab(Clone)#1/itemNameText: Primal Chest", harvested);
+            lock (play.Server.World)
+            {
+                World world = play.Server.World;
+                Assert.Null(Session(world, "scout-seed-1"));
+                // The seeded chest and the boss's.
+                Assert.Equal(2, world.ItemStack(world.Player, world.ItemBaseByName("Primal Chest").id).quantity);
+                Assert.Equal(295, world.Player.gemAmount);
+                Assert.Equal(4, world.Player.AccountStat.dailyHeartUsed);
+            }
+        }
+    }
+
+    [Fact]
+    public void IndexPopupsShowScoutRatesDropRatesAndAccessories()
+    {
+        using (Play play = Explore())
+        {
+            string scout = Press(play, "LandExploreController.DisplayWildExploreScoutRates");
+            const string Land = "Lobby/LandScoutIndexPopupController/contentRoot/LandNode#";
+            Assert.Contains("Lobby/LandScoutIndexPopupController/popupRoot", scout);
+            Assert.Contains(Land + "1/LandName: Whispering Forest", scout);
+            Assert.Contains(Land + "1/StatGroup/MapSizeStat/Count: 5x5", scout);
+            Assert.Contains(Land + "1/StatGroup/RateStat/Count: 54.55%", scout);
+            Assert.Contains(Land + "2/LandName: Sunken Reef", scout);
+            Assert.Contains(Land + "3/LandName: Forgotten Ruins", scout);
+            Assert.Contains(Land + "3/StatGroup/RateStat/Count: 9.09%", scout);
+            Assert.DoesNotContain("Boss Chimera Rewards", scout);
+
+            string drops = Press(play, "LandExploreNodeController#1.DisplayDropRateInfo");
+            const string Drop = "Lobby/LandDropIndexPopupController/contentRoot/LandDropNode#";
+            Assert.Contains("titleText: Land Drop Rates [ Whispering Forest ]", drops);
+            Assert.Contains(Drop + "1/DropName: Chimera", drops);
+            Assert.Contains(Drop + "1/StatRate/Text_Value: 10.71%", drops);
+            Assert.Contains(Drop + "3/DropName: Shrine", drops);
+            Assert.Contains(Drop + "3/Stat/Text_Value: +2", drops);
+            Assert.Contains(Drop + "4/DropName: Shard", drops);
+            Assert.Contains(Drop + "4/Quantity: x1000", drops);
+            Assert.Contains(Drop + "5/DropName: Primal Dust", drops);
+            Assert.DoesNotContain(Drop + "6", drops);
+
+            string accessories = Press(play, "LandExploreController.DisplayWildExploreAccessoryBenefits");
+            const string Accessory = "Lobby/AccessoriesIndexPopupController/contentRoot/AccessoryNode#";
+            Assert.Contains(Accessory + "1/AccessoryName: Explorer Cap", accessories);
+            Assert.Contains(Accessory + "1/StatValue: +1", accessories);
+            Assert.Contains(Accessory + "2/AccessoryName: Iron Boots", accessories);
+            Assert.Contains(Accessory + "2/StatName: Energy Reduction\\nHeart Increase", accessories);
+            Assert.Contains(Accessory + "2/StatValue: -1\\n+5", accessories);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using GameStart;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class InfoTests
@@ -14,6 +15,8 @@ public class InfoTests
     const string Craft = "CraftLab/AxieCraftDetailsController/";
     const string Enlist = "CraftLab/EnlistAxieController/";
     const string CraftNode = Enlist + "axieCraftSelectionRootPanel/axieCraftSelectionPrefab(Clone)#";
+    // The stage select's group of the favourite stages (its stageStart).
+    const int FavouriteStages = -1;
 
     static T Scene<T>() where T : UnityEngine.Object
     {
@@ -90,12 +93,24 @@ public class InfoTests
         return screen;
     }
 
-    // Presses a primal forge node's button: the node of that primal core.
+    // Presses the button of the scene's node that matches (a list's node found by what it shows).
+    static string PressNode<T>(GameHost game, Predicate<T> which, string method) where T : UnityEngine.Object
+    {
+        int index = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), which);
+        return game.Execute("press " + typeof(T).Name + "#" + (index + 1) + "." + method);
+    }
+
+    // The player scrolls the primal forge's list from the top until the core shows, and selects it.
     static void SelectPrimal(Play play, string accountItemId)
     {
-        PrimalForgeNodeController[] nodes = UnityEngine.Object.FindObjectsOfType<PrimalForgeNodeController>();
-        int index = Array.FindIndex(nodes, node => node.accountItemRef.id == accountItemId);
-        play.Do("press PrimalForgeNodeController#" + (index + 1) + ".SelectPrimal");
+        Predicate<PrimalForgeNodeController> shown = node => node.accountItemRef != null && node.accountItemRef.id == accountItemId;
+        ScrollRect list = Scene<PrimalForgeController>().scrollRect;
+        for (float position = 1f; position >= 0f && Array.FindIndex(UnityEngine.Object.FindObjectsOfType<PrimalForgeNodeController>(), shown) < 0; position -= 0.05f)
+        {
+            list.verticalNormalizedPosition = position;
+            play.Do("frames 1");
+        }
+        PressNode(play.Host, shown, "SelectPrimal");
     }
 
     // ---- 1. Axie details ----
@@ -116,7 +131,7 @@ public class InfoTests
             Assert.Contains(Details + "axieAxpText: 0/1000", brutus);
             Assert.Contains(Details + "partNames[0]: Sharp Fangs", brutus);
             Assert.Contains(Details + "partLevels[0]: Lv 3", brutus);
-            Assert.Contains(Details + "skillDesc[0]: Deal 5600% Damage", brutus);
+            Assert.Contains(Details + "skillDesc[0]: Deal 56% Damage", brutus);
             // Final stats: Tuft Ears' passive adds 2 speed to the base 41.
             Assert.Contains(Details + "axieSpeed: 43", brutus);
             Assert.Contains(Details + "axieMixer: axie 1001 Brutus", brutus);
@@ -138,7 +153,9 @@ public class InfoTests
             play.Do("press AxieDetailsController.NextChar");
             play.Do("press AxieDetailsController.SetDetailsView 1");
             play.Do("press AxieDetailsController.SetEquipmentView 1");
-            Assert.Contains(Details + "equipmentView/itemNameText: Ember Mana", play.Do("screen"));
+            string equipment = play.Do("screen");
+            Assert.Contains(Details + "equipmentView/manaCoreDetailNode/nameText: Ember Mana", equipment);
+            Assert.Contains(Details + "equipmentView/manaCoreDetailNode/effectTexts[0]: +500%", equipment);
             Assert.Equal(12, Read(play, w => w.Player.accountAxies.Find(a => a.id == "1001").level));
         }
     }
@@ -155,11 +172,11 @@ public class InfoTests
             play.Do("press SkillIndexController.InitiateSkillIndex");
             play.Do("press SkillIndexController.DisplaySkillIndex");
             string index = play.Do("screen");
-            int parts = Read(play, w => w.Base.listPartBases.items.Count);
+            int parts = Read(play, w => w.Base.listPartBases.items.Length);
             Assert.True(Scene<SkillIndexController>().skillIndexRoot.activeSelf);
             Assert.Contains("skillCountText: [1/" + parts + "]", index);
             Assert.Contains("skillNameText: Sharp Fangs", index);
-            Assert.Contains("skillActiveDescText: Deal 4000% Damage", index);
+            Assert.Contains("skillActiveDescText: Deal 40% Damage", index);
 
             play.Do("press SkillIndexController.NextClassFilter");
             play.Do("press SkillIndexController.NextTypeFilter");
@@ -194,7 +211,7 @@ public class InfoTests
             string fangs = play.Do("screen");
             Assert.Contains("skillCountText: [1/1]", fangs);
             Assert.Contains("skillLevelText: Lv 3", fangs);
-            Assert.Contains("skillActiveDescText: Deal 5600% Damage", fangs);
+            Assert.Contains("skillActiveDescText: Deal 56% Damage", fangs);
 
             play.Do("press SkillIndexController.CloseSkillIndex");
             Assert.False(Scene<SkillIndexController>().skillIndexRoot.activeSelf);
@@ -242,7 +259,7 @@ public class InfoTests
             play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
             play.Do("press AxieStageNodeController#1.SelectStage");
             play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
-            play.Do("press AxieStageGroupNodeController#2.SelectStageGroup");
+            PressNode<AxieStageGroupNodeController>(play.Host, node => node.stageStart == FavouriteStages, "SelectStageGroup");
             string favourites = play.Do("screen");
             Assert.Contains("stageNodePrefab(Clone)#1/activeStageRoot/activeStageText: 1", favourites);
             Assert.Contains("stageNodePrefab(Clone)#3/activeStageRoot/activeStageText: 3", favourites);
@@ -266,6 +283,12 @@ public class InfoTests
             Assert.Contains("messageText: Favourited mana runes cannot be salvaged.", play.Do("screen"));
             Assert.NotNull(Read(play, w => w.Player.accountItems.Find(i => i.id == "item-player-blaze")));
             Assert.NotNull(Read(play, w => w.Player.accountItems.Find(i => i.id == "item-player-ember")));
+            // A favourite meta crystal.
+            play.Do("press AxieLobbyController.HideMessagePanel");
+            play.Do("press ForgeModeSelectController.DisplayMetaForge");
+            PressNode<MetaForgeNodeController>(play.Host, node => node.accountItemRef != null && node.accountItemRef.id == "item-player-swift", "SelectMeta");
+            play.Do("press ForgeController.ToggleFavouriteSelectedMeta");
+            Assert.True(Scene<ForgeController>().starOnRoot.activeSelf);
 
             // The next run shows the same favourites.
             GameHost game = Restart();
@@ -274,8 +297,10 @@ public class InfoTests
             game.Execute("press ObtainedController.CloseObtainedPanel");
             game.Execute("press ForgeModeSelectController.DisplayPrimalForge");
             Assert.True(Scene<PrimalForgeNodeController>().favouriteIconRoot.activeSelf);
+            game.Execute("press ForgeModeSelectController.DisplayMetaForge");
+            Assert.True(Array.Find(UnityEngine.Object.FindObjectsOfType<MetaForgeNodeController>(), node => node.accountItemRef != null && node.accountItemRef.id == "item-player-swift").favouriteIconRoot.activeSelf);
             game.Execute("press AxieStageSelectController.DisplayStageSelect");
-            game.Execute("press AxieStageGroupNodeController#2.SelectStageGroup");
+            PressNode<AxieStageGroupNodeController>(game, node => node.stageStart == FavouriteStages, "SelectStageGroup");
             Assert.DoesNotContain("stageNodePrefab(Clone)#2/", game.Execute("screen"));
         }
     }
@@ -300,6 +325,7 @@ public class InfoTests
             play.Do("pref PRIMAL_CORE_FAVOURITES_acct-player " + string.Join(",", ids, 0, 20));
             Enter(play);
             play.Do("press ForgeModeSelectController.DisplayPrimalForge");
+            // The last core, further down the list.
             SelectPrimal(play, ids[20]);
             play.Do("press PrimalForgeController.ToggleFavouriteSelectedPrimal");
             play.Do("frames 5");

@@ -2,6 +2,7 @@
 // spirit forges, spirit morph and morph extraction, the spirit temple, transfusion and the lab.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
 
 public class InventoryTests
@@ -70,12 +71,14 @@ public class InventoryTests
         account.accountItems.Add(core);
     }
 
-    static string Act(Play play, string command)
+    // A button whose request the game waits for.
+    static void Act(Play play, string command)
     {
         play.Do(command);
-        return play.Do("wait");
+        play.Do("wait");
     }
 
+    // A button that asks first, answered yes; the screen after.
     static string Confirm(Play play, string command)
     {
         play.Do(command);
@@ -84,11 +87,10 @@ public class InventoryTests
         return play.Do("screen");
     }
 
-    static string OpenInventoryTab(Play play, int tab)
+    static void OpenInventoryTab(Play play, int tab)
     {
         play.Do("press InventoryController.DisplayInventoryPanel");
         play.Do("press InventoryController.SelectFilterIndex " + tab);
-        return play.Do("screen");
     }
 
     // ---- Inventory ----
@@ -371,7 +373,7 @@ public class InventoryTests
             });
             play.SignIn();
             play.Do("press ForgeModeSelectController.DisplayPrimalForge");
-            // Graded first, then the grade 0 cores: the Tide Core +2, the enchanted Blaze Core, the equipped one, the Tide Core on sale.
+            // Graded first, then the grade 0 cores: the Tide Core +2, the enchanted Blaze Core, the Tide Core on sale, the equipped one.
             play.Do("press PrimalForgeNodeController#2.SelectPrimal");
             play.Do("press PrimalForgeController.ToggleFavouriteSelectedPrimal");
             play.Do("press PrimalForgeController.InitiateSalvageItem");
@@ -388,10 +390,8 @@ public class InventoryTests
             Assert.Contains("errorText: Reset graded cores before salvaging them", play.Do("screen"));
             Assert.Equal(1, Quantity(play, "item-test-graded"));
 
-            play.Do("press PrimalForgeNodeController#3.SelectPrimal");
-            System.IO.File.WriteAllText("/tmp/J13/dbg.txt", play.Do("screen"));
+            play.Do("press PrimalForgeNodeController#4.SelectPrimal");
             Act(play, "press PrimalForgeController.SalvageItem");
-            System.IO.File.AppendAllText("/tmp/J13/dbg.txt", play.Do("screen"));
             Assert.Contains("errorText: Unequip this from all teams first", play.Do("screen"));
             Assert.Equal(1, Quantity(play, "item-test-equipped"));
         }
@@ -461,6 +461,249 @@ public class InventoryTests
             play.Do("press ManaForgeController.SalvageItem");
             Assert.Contains("Favourited mana runes cannot be salvaged.", play.Do("screen"));
             Assert.Equal(1, Quantity(play, "item-test-frost"));
+        }
+    }
+    // ---- Scroll forge and spirit forge ----
+
+    [Fact]
+    public void ScrollForgeSalvagesAndMergesScrollsAndSpiritForgeCraftsOne()
+    {
+        using (Play play = new Play())
+        {
+            Before(play, (world, account) =>
+            {
+                account.shardAmount = 300000;
+                Axie(account, "1001").spiritGrade = 1;
+            });
+            play.SignIn();
+            play.Do("press ForgeModeSelectController.DisplayScrollForge");
+            play.Do("press ScrollForgeNodeController#1.SelectScroll");
+            Assert.Contains("forgePanel/partNameText: Twig Horn", play.Do("screen"));
+            Assert.Contains("itemNameText: Spirit Dust", Confirm(play, "press ScrollForgeController.InitiateSalvageScroll"));
+            Assert.Null(Server(play, (world, account) => Item(account, "item-player-morph")));
+            Assert.Equal(25, Quantity(play, "item-player-spirit-dust"));
+
+            // A merge: 10 spirit dust and 100000 shards for a random part of the scroll.
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            play.Do("press ScrollForgeController.SelectModeType 1");
+            play.Do("press ScrollForgeNodeController#1.SelectScroll");
+            Assert.Contains("dustCostText: 25/10", play.Do("screen"));
+            string merged = Confirm(play, "press ScrollForgeController.InitiateMergeScroll");
+            Assert.Contains("obtainedTitleText: SCROLL CRAFTED", merged);
+            Assert.Equal(1, Count(play, "item-beast-morph-scroll"));
+            Assert.Equal(15, Quantity(play, "item-player-spirit-dust"));
+
+            // The event morph's shortcut opens the forge on the scroll to merge.
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            play.Do("press ScrollForgeController.CloseForgePanel");
+            play.Do("press ScrollForgeController.DisplayDirectEventMorph");
+            Assert.Contains("scrollBaseCraftTitleText: Beast Morph Scroll", play.Do("screen"));
+
+            // The spirit forge: Brutus at spirit grade 1 crafts a scroll of one of his parts for 5 Fiery Essence a part.
+            play.Do("press ScrollForgeController.CloseForgePanel");
+            play.Do("press ForgeModeSelectController.DisplaySpiritForge");
+            Assert.Contains("craftButtonText: CRAFT", play.Do("screen"));
+            Act(play, "press SpiritForgeController.CraftScroll");
+            Assert.Contains("obtainedTitleText: SCROLL CRAFTED", play.Do("screen"));
+            Assert.Equal(2, Count(play, "item-beast-morph-scroll"));
+            Assert.Equal(0, Quantity(play, "item-player-spirit-scroll"));
+            Assert.Equal(20, Quantity(play, "item-player-fiery"));
+        }
+    }
+
+    [Fact]
+    public void ScrollMergeWantsShardsAndSpiritForgeRefusesLowSpiritGradeAndStarterAxies()
+    {
+        using (Play play = new Play())
+        {
+            Before(play, (world, account) =>
+            {
+                Axie starter = JsonUtility.FromJson<Axie>(JsonUtility.ToJson(world.Base.listStarterAxies.items[0].axie));
+                starter.spiritGrade = 1;
+                account.accountAxies.Add(starter);
+            });
+            play.SignIn();
+            play.Do("press ForgeModeSelectController.DisplaySpiritForge");
+            Assert.Contains("craftButtonText: Spirit Grade 1 Required", play.Do("screen"));
+            Act(play, "press SpiritForgeController.CraftScroll");
+            Assert.Contains("errorText: Spirit Grade 1 Required", play.Do("screen"));
+
+            // The starter axie comes after the player's four.
+            play.Do("press SpiritForgeController.PrevAxie");
+            Assert.Contains("axieNameText: Buba", play.Do("screen"));
+            Assert.Contains("craftButtonText: Cannot use Starter Axie", play.Do("screen"));
+            Act(play, "press SpiritForgeController.CraftScroll");
+            Assert.Contains("errorText: Cannot use Starter Axie", play.Do("screen"));
+            Assert.Equal(1, Quantity(play, "item-player-spirit-scroll"));
+
+            play.Do("press ForgeModeSelectController.DisplayScrollForge");
+            play.Do("press ScrollForgeController.SelectModeType 1");
+            play.Do("press ScrollForgeNodeController#1.SelectScroll");
+            play.Do("press ScrollForgeController.MergeScroll");
+            play.Do("wait");
+            Assert.Contains("errorText: Not enough shards", play.Do("screen"));
+            Assert.Equal(20, Quantity(play, "item-player-spirit-dust"));
+        }
+    }
+    // ---- Spirit morph and morph extraction ----
+
+    [Fact]
+    public void SpiritMorphMorphsAPartAndExtractionTurnsItBackIntoAScroll()
+    {
+        using (Play play = new Play())
+        {
+            Before(play, (world, account) =>
+            {
+                account.shardAmount = 250000;
+                Axie(account, "1001").spiritGrade = 1;
+            });
+            play.SignIn();
+            int shards = Server(play, (world, account) => account.shardAmount);
+            play.Do("press SpiritMorphController.DisplaySpiritMorphPanel");
+            play.Do("press SpiritMorphController.SelectPart 1");
+            string horn = play.Do("screen");
+            Assert.Contains("morphPartCountText: 0/1", horn);
+            Assert.Contains("morphButtonText: MORPH", horn);
+            play.Do("press SpiritMorphController.InitiateMorphPart");
+            Assert.Contains("popupText: Confirm Morph?", play.Do("screen"));
+            play.Do("press ConfirmationController.ConfirmYes");
+            play.Do("wait");
+            Assert.Contains("obtainedTitleText: PART MORPHED", play.Do("screen"));
+            Assert.Equal("beast-horn-twig-horn", Server(play, (world, account) => Axie(account, "1001").parts[1].morphPartId));
+            Assert.Null(Server(play, (world, account) => Item(account, "item-player-morph")));
+
+            // The morphed part back into its scroll, for a Spirit Scroll and 200000 shards.
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            Assert.Contains("buttonText: EXTRACT", play.Do("screen"));
+            string extracted = Confirm(play, "press MorphExtractionController.InitiateExtraction");
+            Assert.Contains("obtainedTitleText: MORPH EXTRACTED", extracted);
+            Assert.True(string.IsNullOrEmpty(Server(play, (world, account) => Axie(account, "1001").parts[1].morphPartId)));
+            Assert.Equal(1, Count(play, "item-beast-morph-scroll"));
+            Assert.Equal(0, Quantity(play, "item-player-spirit-scroll"));
+            Assert.Equal(shards - 200000, Server(play, (world, account) => account.shardAmount));
+
+            // Morphed again with the scroll it gave back: no Spirit Scroll is left for another extraction.
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            Confirm(play, "press SpiritMorphController.InitiateMorphPart");
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            Assert.Contains("buttonText: NEED SCROLL", play.Do("screen"));
+        }
+    }
+
+    [Fact]
+    public void MorphAndExtractionRefuseWithoutARoomyGradeAMatchingScrollOrShards()
+    {
+        using (Play play = new Play())
+        {
+            // Brutus may morph one part: his horn is morphed (a scroll exists for it), and so is his mouth (no scroll exists).
+            Before(play, (world, account) =>
+            {
+                Axie brutus = Axie(account, "1001");
+                brutus.spiritGrade = 1;
+                brutus.parts[0].morphPartId = "beast-mouth-sharp-fangs";
+                brutus.parts[1].morphPartId = "beast-horn-twig-horn";
+            });
+            play.SignIn();
+            play.Do("press SpiritMorphController.DisplaySpiritMorphPanel");
+            play.Do("press SpiritMorphController.SelectPart 0");
+            Assert.Contains("buttonText: UNAVAILABLE", play.Do("screen"));
+            play.Do("press SpiritMorphController.SelectPart 1");
+            string horn = play.Do("screen");
+            Assert.Contains("morphButtonText: MAXED", horn);
+            Assert.Contains("buttonText: NEED SHARDS", horn);
+            play.Do("press MorphExtractionController.InitiateExtraction");
+            Assert.DoesNotContain("popupText", play.Do("screen"));
+
+            Act(play, "press SpiritMorphController.MorphPart");
+            Assert.Contains("errorText: This axie has morphed all the parts its spirit grade allows", play.Do("screen"));
+            Assert.Equal(1, Quantity(play, "item-player-morph"));
+            Assert.Equal(1, Quantity(play, "item-player-spirit-scroll"));
+        }
+    }
+
+    // ---- Spirit temple, transfusion and the lab ----
+
+    [Fact]
+    public void SpiritTempleRefinesTransfusionSwapsLevelsAndTheLabActivatesBoosts()
+    {
+        using (Play play = new Play())
+        {
+            Before(play, (world, account) =>
+            {
+                Axie(account, "1001").level = 40;
+                account.blessingStatus.currentlyActivated = true;
+                account.blessingStatus.streak = 3;
+            });
+            play.SignIn();
+            int shards = Server(play, (world, account) => account.shardAmount);
+            // Atia's Blessing at a streak of 3: +30% shards.
+            Assert.Contains("shardBoostText: +30%", play.Do("screen"));
+
+            play.Do("press SpiritTempleController.InitiateAndDisplaySpiritTemple");
+            string temple = play.Do("screen");
+            Assert.Contains("rebornButtonText: REBORN", temple);
+            Assert.Contains("spiritStoneCountText: 10/1", temple);
+            Assert.Contains("toSpiritGradeText: 1", temple);
+            Assert.Matches("toHealthText: \\+[1-9]", temple);
+            Act(play, "press SpiritTempleController.RefineSpirit");
+            string refined = play.Do("screen");
+            Assert.Contains("obtainedTitleText: SPIRIT UPGRADED", refined);
+            Assert.Contains("Spirit Grade 1", refined);
+            Assert.Equal("1 1", Server(play, (world, account) => Axie(account, "1001").spiritGrade + " " + Axie(account, "1001").level));
+            Assert.Equal(9, Quantity(play, "item-player-spirit-stone"));
+            Assert.Equal(shards - 10000, Server(play, (world, account) => account.shardAmount));
+
+            // From Thorn (level 10) to Zephyr (level 9): the level 10 trans crystal is the one picked.
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            play.Do("press SpiritTempleController.CloseSpiritTemple");
+            play.Do("press TransfusionController.InitiateAndDisplayTranfusion");
+            play.Do("press TransfusionController.NextFromAxie");
+            play.Do("press TransfusionController.NextToAxie");
+            string transfusion = play.Do("screen");
+            Assert.Contains("fromAxieNameText: Thorn", transfusion);
+            Assert.Contains("toAxieNameText: Zephyr", transfusion);
+            Act(play, "press TransfusionController.TransferExp");
+            Assert.Contains("obtainedTitleText: TRANSFUSED", play.Do("screen"));
+            Assert.Equal("9 10", Server(play, (world, account) => Axie(account, "1003").level + " " + Axie(account, "1004").level));
+            Assert.Equal(0, Quantity(play, "item-player-trans"));
+
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            play.Do("press TransfusionController.CloseTransfusion");
+            play.Do("press LabResearchController.RefreshStatusAndDisplayLabResearch");
+            Act(play, "press LabResearchController.InitiateActivateShardBoost");
+            string lab = play.Do("screen");
+            Assert.Contains("obtainedTitleText: ACTIVATED", lab);
+            Assert.Contains("shardBoostActivateButtonText: ACTIVE", lab);
+            Assert.Contains("shardBoostText: +80%", lab);
+            Assert.Equal(0.5f, Server(play, (world, account) => account.AccountStat.shardMultiplier));
+            Assert.Equal(0, Quantity(play, "item-player-shard-boost"));
+
+            play.Do("press ObtainedController.CloseObtainedPanel");
+            Act(play, "press LabResearchController.ActivateAuthCharm");
+            Assert.Contains("authCharmActivateButtonText: ACTIVE", play.Do("screen"));
+            Assert.Equal(1, Server(play, (world, account) => account.AccountStat.autoBattleEnabled));
+        }
+    }
+
+    [Fact]
+    public void TempleWantsTheMaxLevelAndTransfusionACrystalOfTheAxiesLevel()
+    {
+        using (Play play = new Play())
+        {
+            play.SignIn();
+            play.Do("press SpiritTempleController.InitiateAndDisplaySpiritTemple");
+            Assert.Contains("rebornButtonText: Lv 50 Required", play.Do("screen"));
+            Act(play, "press SpiritTempleController.RefineSpirit");
+            Assert.Contains("errorText: Lv 40 Required", play.Do("screen"));
+            Assert.Equal(0, Server(play, (world, account) => Axie(account, "1001").spiritGrade));
+
+            // Brutus (12) and Marina (11): the only trans crystal goes up to level 10.
+            play.Do("press SpiritTempleController.CloseSpiritTemple");
+            play.Do("press TransfusionController.InitiateAndDisplayTranfusion");
+            Act(play, "press TransfusionController.TransferExp");
+            Assert.Contains("errorText: Trans Crystal works up to level 10", play.Do("screen"));
+            Assert.Equal("12 11", Server(play, (world, account) => Axie(account, "1001").level + " " + Axie(account, "1002").level));
+            Assert.Equal(1, Quantity(play, "item-player-trans"));
         }
     }
 }

@@ -7,7 +7,8 @@ public class TeamTests
     // The lobby's team button: the current team in the edit screen.
     static void OpenEditTeam(Play play)
     {
-        play.SignIn();
+        string dbg = play.Do("press LoginController.SignInSSO") + "\n---\n" + play.Do("wait") + "\n---\n" + play.Do("follow") + "\n---\n" + play.Do("wait");
+        System.IO.File.AppendAllText("/tmp/j8/signin.txt", "\n=====\n" + dbg);
         play.Do("press EditTeamController.LoadCurrentEditAxiesAndDisplayUI");
     }
 
