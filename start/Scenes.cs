@@ -289,6 +289,9 @@ namespace GameStart
             "QuestController.questNotificationRoot", "DailyLoginController.dailyLoginNotificationRoot", "SeasonRewardController.seasonRewardNotificationRoot",
             // The shop's purchase popup, which the season panel opens too.
             "ShopController.popupPurchasePanel",
+            // The dojo battle's results, shown beside the end panel (not inside the wild hunt's victory and defeat panels).
+            "AxieBattleUIController.victoryChallengeRootPanel", "AxieBattleUIController.victoryMasterSelectPanel", "AxieBattleUIController.victoryDojoPanel",
+            "AxieBattleUIController.victoryDojoAxpPanel", "AxieBattleUIController.victoryDojoExitButton", "AxieBattleUIController.defeatDojoPanel",
         };
 
         // Panels whose names do not say so (the root a controller shows and hides), and objects named ...Panel that are only

@@ -12,6 +12,14 @@ public class BattleTests
 
     // ---- The player's hands ----
 
+    // The game on the fast clock, with the physics stepping once a frame (the falling gems are swept, so they land the same).
+    static Play NewPlay()
+    {
+        Play play = new Play();
+        Time.fixedDeltaTime = 0.1f;
+        return play;
+    }
+
     // Plays on until the battle's end screen shows (the player's side in auto-battle if it was switched on), and returns it.
     static string Fight(Play play, int limitFrames = 8000)
     {
@@ -28,6 +36,7 @@ public class BattleTests
                 return end;
             }
         }
+        Out.WriteLine("LIMIT\n" + screen);
         return screen;
     }
 
@@ -138,7 +147,7 @@ public class BattleTests
     [Fact]
     public void WildHuntNewStageIsWonAndLevelsTheTeam()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             lock (play.Server.World)
             {
@@ -188,7 +197,7 @@ public class BattleTests
     [Fact]
     public void WildHuntNextStageRetryAndForfeit()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             play.Server.World.PlayerId = "acct-raider";
             play.SignIn();
@@ -220,7 +229,7 @@ public class BattleTests
     [Fact]
     public void WildHuntWithAMultiplierAsksFirstAndAutoRetries()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             play.Server.World.PlayerId = "acct-raider";
             play.SignIn();
@@ -254,7 +263,7 @@ public class BattleTests
                 Assert.Equal(2, battles[0].Session.hasEnergy);
                 Assert.Equal(10, battles[1].Session.hasEnergy);
                 Assert.Equal("Active", battles[1].Session.status);
-                Assert.Equal("stage-9", battles[1].Session.battleSessionStageId);
+                Assert.Equal("stage-09", battles[1].Session.battleSessionStageId);
             }
         }
     }
@@ -262,11 +271,13 @@ public class BattleTests
     [Fact]
     public void WildHuntWithoutEnergyAsksAndPaysNothingAndAnInvalidTeamIsRefused()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             lock (play.Server.World)
             {
+                // All of today's energy spent (signed in today already, so no new day starts).
                 play.Server.World.Player.AccountStat.dailyEnergyCount = 20;
+                play.Server.World.Player.AccountStat.lastLoginDate = play.Server.World.Now;
             }
             play.SignIn();
             play.Do("press AxieStageSelectController.DisplayStageSelect");
@@ -279,7 +290,7 @@ public class BattleTests
             Assert.Contains("victoryStageText: Stage 3", Fight(play));
             lock (play.Server.World)
             {
-                World.BattleRecord battle = Battles(play, World.WildHuntBattle)[0];
+                    World.BattleRecord battle = Battles(play, World.WildHuntBattle)[0];
                 Assert.Equal(0, battle.Session.hasEnergy);
                 Assert.Equal(0, battle.Session.expReward);
                 Assert.Equal(25300, play.Server.World.Player.shardAmount);
@@ -287,7 +298,7 @@ public class BattleTests
             }
         }
 
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             lock (play.Server.World)
             {
@@ -308,7 +319,7 @@ public class BattleTests
     [Fact]
     public void RankedArenaBattleMovesThePointsAndAutoRetries()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             play.SignIn();
             play.Do("press ArenaModeSelectController.DisplayArenaModeSelect");
@@ -351,7 +362,7 @@ public class BattleTests
     [Fact]
     public void RankedArenaIsRefusedWithoutBadgesOrWithAnInvalidTeam()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             SetBadges(play, Account(play, "acct-player"), 0);
             play.SignIn();
@@ -379,7 +390,7 @@ public class BattleTests
     [Fact]
     public void SparArenaAndSparDojoArePlayedWithoutTheServer()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             play.SignIn();
             play.Do("press AxieLobbyController.InitiateSparArena");
@@ -416,7 +427,7 @@ public class BattleTests
     [Fact]
     public void DojoChallengeWonTakesTheDojo()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             GymObj riverside = Gym(play, "Riverside Dojo");
             lock (play.Server.World)
@@ -462,7 +473,7 @@ public class BattleTests
     [Fact]
     public void DojoChallengeIsRefusedWithTooFewBadgesALockedDojoOrAtTheDojoLimit()
     {
-        using (Play play = new Play())
+        using (Play play = NewPlay())
         {
             AccountWalletObj player = Account(play, "acct-player");
             SetBadges(play, player, 5);

@@ -103,14 +103,12 @@ public class SignInTests
     public void MavisHubLaunchSignsInByItself()
     {
         string prefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        File.WriteAllText(prefs, "{\"LOCALHOST\": 1, \"API_DEBUG\": 1}");
+        File.WriteAllText(prefs, "{\"LOCALHOST\": 1}");
         try
         {
             using (GameServer server = GameServer.Start())
             {
-                ProcessStartInfo launch = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-                launch.Environment["UNITY_LOG_STDERR"] = "1";
-                launch.Environment["API_DEBUG"] = "1";
+                ProcessStartInfo launch = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
                 foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--prefs", prefs, "--fast", "-token", SeededLauncherToken })
                 {
                     launch.ArgumentList.Add(arg);
@@ -120,12 +118,9 @@ public class SignInTests
                 {
                     game.StandardInput.Write("wait\nscreen\nquit\n");
                     game.StandardInput.Close();
-                    System.Threading.Tasks.Task<string> err = game.StandardError.ReadToEndAsync();
                     output = game.StandardOutput.ReadToEnd();
-                    File.WriteAllText("/tmp/j6/huberr.txt", err.Result);
                     game.WaitForExit();
                 }
-                File.WriteAllText("/tmp/j6/hub.txt", output);
                 Assert.Contains("scene Lobby", output);
                 Assert.Contains("playerName: Lunacian", output);
                 lock (server.World)

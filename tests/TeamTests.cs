@@ -1,14 +1,28 @@
 // The team jobs of the Lobby: edit and save the current team, create, switch, rename, delete and reorder teams, the arena
 // defence team, and taking an equipped item off its teams.
+using System.Threading;
 using Xunit;
 
 public class TeamTests
 {
+    // Play.SignIn, waiting for the store's page: on the first sign-in of a run the game may open it only after the fast
+    // clock's "wait" has settled.
+    static void SignIn(Play play)
+    {
+        play.Do("press LoginController.SignInSSO");
+        play.Do("wait");
+        for (int i = 0; i < 50 && play.Do("follow").StartsWith("the game has opened no URL"); i++)
+        {
+            Thread.Sleep(100);
+            play.Do("frames 1");
+        }
+        play.Do("wait");
+    }
+
     // The lobby's team button: the current team in the edit screen.
     static void OpenEditTeam(Play play)
     {
-        string dbg = play.Do("press LoginController.SignInSSO") + "\n---\n" + play.Do("wait") + "\n---\n" + play.Do("follow") + "\n---\n" + play.Do("wait");
-        System.IO.File.AppendAllText("/tmp/j8/signin.txt", "\n=====\n" + dbg);
+        SignIn(play);
         play.Do("press EditTeamController.LoadCurrentEditAxiesAndDisplayUI");
     }
 
@@ -244,7 +258,7 @@ public class TeamTests
     {
         using (Play play = new Play())
         {
-            play.SignIn();
+            SignIn(play);
             play.Do("press ArenaArmoryController.DisplayArenaArmory");
             Assert.Contains("ArenaArmoryController/arenaArmoryRoot/axieMixers[0]: axie 1001 Brutus", play.Do("screen"));
             play.Do("press ArenaArmoryController.ChangeTeam");
@@ -296,6 +310,108 @@ public class TeamTests
             play.Do("press InventoryController.CloseInventoryPanel");
             play.Do("press EditTeamController.LoadCurrentEditAxiesAndDisplayUI");
             Assert.Contains(Slot + "[0]/primalCoreFactorTexts[0]: 30%", play.Do("screen"));
+        }
+    }
+
+    [Fact]
+    public void DeleteIsRefusedForTheDefaultAndTheArenaTeams()
+    {
+        using (Play play = new Play())
+        {
+            OpenTeamList(play);
+            // The client offers no delete for the default (and arena) team.
+            Assert.Contains("no active object", play.Do("click " + Node + "#1/deleteButton"));
+            Assert.DoesNotContain("no active object", play.Do("click " + Node + "#2/deleteButton"));
+            play.Do("press TeamSelectNodeController#1.DeleteTeam");
+            Assert.DoesNotContain("ConfirmationController/confirmationPanel", play.Do("screen"));
+
+            // Changed on another device: the server refuses what the client still offers.
+            World world = play.Server.World;
+            lock (world)
+            {
+                world.Player.accountWalletDefaultTeamId = "team-player-2";
+            }
+            play.Do("press TeamSelectNodeController#2.DeleteTeam");
+            play.Do("press ConfirmationController.ConfirmYes");
+            play.Do("wait");
+            Assert.Contains("errorText: You cannot delete your active team", play.Do("screen"));
+            play.Do("press AxieLobbyController.HideErrorPanel");
+
+            lock (world)
+            {
+                world.Player.accountWalletDefaultTeamId = "team-player-1";
+                world.Player.ArenaProfile.arenaProfileDefTeamId = "team-player-2";
+            }
+            play.Do("press TeamSelectNodeController#2.DeleteTeam");
+            play.Do("press ConfirmationController.ConfirmYes");
+            play.Do("wait");
+            Assert.Contains("errorText: You cannot delete an arena team", play.Do("screen"));
+            Assert.StartsWith("Bench Team #2 ", ServerTeam(play, "team-player-2"));
+        }
+    }
+
+    [Fact]
+    public void ReorderIsRefusedOutsideTheTeamSlots()
+    {
+        using (Play play = new Play())
+        {
+            OpenTeamList(play);
+            play.Do("press TeamSelectNodeController#1.MoveTeamUp");
+            play.Do("press TeamSelectNodeController#2.MoveTeamDown");
+            string list = play.Do("screen");
+            Assert.DoesNotContain("ConfirmationController/confirmationPanel", list);
+            Assert.Contains(Node + "#1/teamName: Main Team", list);
+            Assert.StartsWith("Main Team #1 ", ServerTeam(play, "team-player-1"));
+            Assert.StartsWith("Bench Team #2 ", ServerTeam(play, "team-player-2"));
+        }
+    }
+
+    [Fact]
+    public void ServerRefusalsShowInTheErrorPanel()
+    {
+        using (Play play = new Play())
+        {
+            World world = play.Server.World;
+            OpenTeamList(play);
+            // An empty name.
+            play.Do("press TeamSelectNodeController#2.UpdateTeamName");
+            play.Do("type InputTextController/inputTextPanel/inputField \"\"");
+            play.Do("press InputTextController.ConfirmYes");
+            play.Do("wait");
+            Assert.Contains("errorText: Team name cannot be empty", play.Do("screen"));
+            Assert.StartsWith("Bench Team #2 ", ServerTeam(play, "team-player-2"));
+            play.Do("press AxieLobbyController.HideErrorPanel");
+
+            // A new team beyond the limit, lowered on the server since the lobby loaded.
+            lock (world)
+            {
+                world.Player.teamLimit = 2;
+            }
+            play.Do("press EditTeamController.InitiateChangeTeamPanel");
+            play.Do("press TeamCreateController.CreateTeam");
+            play.Do("press AxieSelectionController#4.SelectCharacter");
+            play.Do("press AxieSelectionController#3.SelectCharacter");
+            play.Do("press AxieSelectionController#2.SelectCharacter");
+            play.Do("press EditTeamController.SaveCurrentEditTeam");
+            play.Do("wait");
+            Assert.Contains("errorText: Team limit reached (2)", play.Do("screen"));
+            play.Do("press AxieLobbyController.HideErrorPanel");
+
+            // A defence team whose axie has left the account.
+            lock (world)
+            {
+                world.Player.accountAxies.RemoveAll(axie => axie.id == "1004");
+            }
+            play.Do("press ArenaArmoryController.DisplayArenaArmory");
+            play.Do("press ArenaArmoryController.ChangeTeam");
+            play.Do("press TeamSelectNodeController#2.SelectTeam");
+            play.Do("wait");
+            Assert.Contains("errorText: This team cannot defend: it needs three axies", play.Do("screen"));
+            lock (world)
+            {
+                Assert.Equal(2, world.Player.accountTeams.Count);
+                Assert.Equal("team-player-1", world.Player.ArenaProfile.arenaProfileDefTeamId);
+            }
         }
     }
 }

@@ -216,6 +216,8 @@ namespace UnityEngine.Networking
             CancellationToken token = cancellation.Token;
             Interlocked.Increment(ref s_InFlight);
             sending = Task.Run(() => Send(requestUrl, requestMethod, headers, body, bodyType, token));
+            // Counted down once the task is complete, so that a request no longer counted is seen done (isDone) at once.
+            sending.ContinueWith(sent => Interlocked.Decrement(ref s_InFlight), TaskContinuationOptions.ExecuteSynchronously);
             return operation;
         }
 
@@ -385,7 +387,6 @@ namespace UnityEngine.Networking
             {
                 completion = new Completion { result = Result.ConnectionError, error = e.Message };
             }
-            Interlocked.Decrement(ref s_InFlight);
             return completion;
         }
 
