@@ -95,6 +95,8 @@ namespace GameStart
     public sealed class GameHost
     {
         private const float SettleSeconds = 3.5f;
+        // Quiet must also last this long on the wall clock, so that another thread's answer (the sign-in listener) can still arrive.
+        private const double SettleRealSeconds = 0.2;
         private const float DefaultWaitSeconds = 60f;
         private static GameHost s_Current;
 
@@ -611,6 +613,7 @@ namespace GameStart
         {
             double start = Time.realtimeSinceStartupAsDouble;
             double idleSince = -1;
+            double realIdleSince = 0;
             int frames = 0;
             Stopwatch real = Stopwatch.StartNew();
             string what;
@@ -624,8 +627,9 @@ namespace GameStart
                 else if (idleSince < 0)
                 {
                     idleSince = now;
+                    realIdleSince = real.Elapsed.TotalSeconds;
                 }
-                else if (now - idleSince >= SettleSeconds)
+                else if (now - idleSince >= SettleSeconds && real.Elapsed.TotalSeconds - realIdleSince >= SettleRealSeconds)
                 {
                     return "waited " + frames + " frame(s), " + (now - start).ToString("0.##", CultureInfo.InvariantCulture) + " s; scene " + SceneManager.GetActiveScene().name;
                 }
