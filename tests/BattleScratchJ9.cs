@@ -13,16 +13,16 @@ public class BattleScratchJ9
     {
         using (Play play = new Play())
         {
-            play.SignIn();
-            play.Do("press AxieLobbyController.InitiateSparArena");
-            play.Do("wait");
-            var ui = UnityEngine.Object.FindObjectOfType<AxieBattleUIController>();
-            foreach (var f in typeof(AxieBattleUIController).GetFields())
-                if (f.FieldType == typeof(GameObject) && (f.Name.EndsWith("Panel") || f.Name.EndsWith("Root") || f.Name.Contains("Button")))
-                {
-                    var go = (GameObject)f.GetValue(ui);
-                    if (go != null) output.WriteLine(f.Name + " -> " + GameStart.GameHost.PathOf(go) + " active " + go.activeSelf);
-                }
+            lock (play.Server.World)
+            {
+                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").axieIds = "1001,1002,9999";
+            }
+            output.WriteLine(play.SignIn());
+            output.WriteLine(play.Do("press AxieStageSelectController.DisplayStageSelect"));
+            output.WriteLine(play.Do("press AxieStageNodeController#3.SelectStage"));
+            output.WriteLine(play.Do("press AxieStageSelectController.InitiateBattle"));
+            output.WriteLine(play.Do("wait"));
+            output.WriteLine(play.Do("screen"));
         }
     }
 }

@@ -12,11 +12,12 @@ public class BattleTests
 
     // ---- The player's hands ----
 
-    // The game on the fast clock, with the physics stepping once a frame (the falling gems are swept, so they land the same).
+    // The game on a fast clock of a quarter second a frame, the physics stepping once a frame (the falling gems are swept,
+    // so they land the same).
     static Play NewPlay()
     {
-        Play play = new Play();
-        Time.fixedDeltaTime = 0.1f;
+        Play play = new Play("--frame", "0.25");
+        Time.fixedDeltaTime = 0.25f;
         return play;
     }
 
@@ -302,7 +303,7 @@ public class BattleTests
         {
             lock (play.Server.World)
             {
-                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").axieIds = "1001,1002";
+                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").axieIds = "1001,1002,9999";
             }
             play.SignIn();
             StartStage(play, 3);
@@ -375,7 +376,7 @@ public class BattleTests
 
             lock (play.Server.World)
             {
-                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").axieIds = "1001,1002";
+                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").axieIds = "1001,1002,9999";
             }
             SetBadges(play, Account(play, "acct-player"), 3);
             play.Do("press ArenaModeSelectController.InitiateBattle");

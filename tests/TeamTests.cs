@@ -63,8 +63,18 @@ public class TeamTests
         using (Play play = new Play())
         {
             OpenEditTeam(play);
-            // Brutus out of the first slot; the level filter at 9 leaves Zephyr alone in the list.
+            // Brutus out of the first slot, back in the list; the Bird class filter, then the level 9 filter, leave Zephyr alone there.
             play.Do("press AxieSelectedController#1.RemoveSelectedAxie");
+            Assert.Contains("rootObject/axieName: Brutus", play.Do("screen"));
+            play.Do("press EditTeamController.PrevClassFilter");
+            play.Do("press EditTeamController.PrevClassFilter");
+            string birds = play.Do("screen");
+            Assert.Contains("classFilterText: Bird", birds);
+            Assert.Contains("rootObject/axieName: Zephyr", birds);
+            Assert.DoesNotContain("rootObject/axieName: Brutus", birds);
+            play.Do("press EditTeamController.NextClassFilter");
+            play.Do("press EditTeamController.NextClassFilter");
+            Assert.Contains("rootObject/axieName: Brutus", play.Do("screen"));
             for (int i = 0; i < 9; i++)
             {
                 play.Do("press EditTeamController.NextLevelFilter");
