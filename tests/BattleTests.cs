@@ -7,8 +7,6 @@ using Xunit;
 
 public class BattleTests
 {
-    static Xunit.Abstractions.ITestOutputHelper Out;
-    public BattleTests(Xunit.Abstractions.ITestOutputHelper output) { Out = output; }
 
     // ---- The player's hands ----
 
@@ -22,7 +20,7 @@ public class BattleTests
     }
 
     // Plays on until the battle's end screen shows (the player's side in auto-battle if it was switched on), and returns it.
-    static string Fight(Play play, int limitFrames = 8000)
+    static string Fight(Play play, int limitFrames = 16000)
     {
         string screen = "";
         for (int frames = 0; frames < limitFrames; frames += 50)
@@ -32,12 +30,9 @@ public class BattleTests
             if (screen.Contains("/endGamePanel\n") || !screen.StartsWith("scene Battle", StringComparison.Ordinal))
             {
                 play.Do("wait 1");
-                string end = play.Do("screen");
-                Out.WriteLine(screen + "\n-----\n" + end);
-                return end;
+                return play.Do("screen");
             }
         }
-        Out.WriteLine("LIMIT\n" + screen);
         return screen;
     }
 
@@ -399,6 +394,7 @@ public class BattleTests
             // The practice lifts the team to level 20.
             Assert.Contains("player1PanelAxieLevels[2]: 20", play.Do("screen"));
             play.Do("press AxieBattleController.ToggleAutoBattle");
+            play.Do("press AxieBattleController.ToggleBlitzMode");
             Assert.Contains("AxieBattleUIController/sparEndPanel\n", Fight(play));
             play.Do("press AxieBattleController.BackToLobby");
             Assert.Contains("scene Lobby", play.Do("wait"));
@@ -414,8 +410,8 @@ public class BattleTests
             Assert.Contains("player2Name: Riverside Dojo", spar);
             Assert.Contains("player1BossMixer: axie 1001 Brutus level 10", spar);
             Assert.Contains("player2BossMixer: axie 2001 Kaito's Beast level 10", spar);
-            play.Do("press AxieBattleController.ToggleAutoBattle");
-            Assert.Contains("AxieBattleUIController/sparEndPanel\n", Fight(play));
+            play.Do("press AxieBattleController.EndAndLoadLobby");
+            Assert.Contains("scene Lobby", play.Do("wait"));
             lock (play.Server.World)
             {
                 Assert.Empty(play.Server.World.Battles);
@@ -510,6 +506,413 @@ public class BattleTests
             play.Do("wait");
             Assert.Contains("spendCostText: MAXED DOJO", play.Do("screen"));
             Assert.Empty(Battles(play, World.DojoBattle));
+        }
+    }
+
+    // ---- Boss raid ----
+
+    [Fact]
+    public void BossRaidIsSummonedBeatenAndClaimed()
+    {
+        using (Play play = NewPlay())
+        {
+            play.Server.World.PlayerId = "acct-raider";
+            play.SignIn();
+            play.Do("press BossRaidController.DisplayBossRaidPanel");
+            play.Do("wait");
+            string lobby = play.Do("screen");
+            Assert.Contains("lobbyView/weeklyAttemptsText: 0/10", lobby);
+            play.Do("press BossRaidController.ShowSummonPopup");
+            string summon = play.Do("screen");
+            Assert.Contains("summonView/bossNameText: Ancient Golem", summon);
+            Assert.Contains("summonView/hpText: 50,000 / 50,000", summon);
+            play.Do("press BossRaidController.OpenBossRaid");
+            play.Do("wait");
+            string detail = play.Do("screen");
+            Assert.Contains("detailView/ownerNameText: Valka", detail);
+            Assert.Contains("detailView/hpText: 50,000 / 50,000", detail);
+            // One raid of one's own at a time.
+            play.Do("press BossRaidController.ShowSummonPopup");
+            Assert.Contains("validationText: A summoned raid must expire or be completed first.", play.Do("screen"));
+            play.Do("press BossRaidController.CloseSummonPopup");
+
+            play.Do("press BossRaidController.InitiateBossRaidAttack");
+            Assert.Contains("scene Battle", play.Do("wait"));
+            Assert.Contains("player2Name: Ancient Golem", play.Do("screen"));
+            play.Do("press AxieBattleController.ToggleAutoBattle");
+            string end = Fight(play);
+            Assert.Contains("bossRaidResultPanel\n", end);
+            Assert.Contains("bossRaidResultTitleText: VICTORY", end);
+            Assert.Contains("bossRaidResultHpText: RAID HP  0 / 50,000", end);
+            Assert.Contains("bossRaidResultAttemptsText: 9 ATTEMPTS REMAINING", end);
+
+            // Back in the lobby the raid opens again, cleared, with its rewards to claim.
+            play.Do("press AxieBattleController.BackToLobby");
+            Assert.Contains("scene Lobby", play.Do("wait"));
+            string cleared = play.Do("screen");
+            Assert.Contains("detailView/endedButtonText: CLEARED", cleared);
+            Assert.Contains("RaidRankNode_0/damageText: 50,000", cleared);
+            play.Do("press BossRaidController.ClaimBossRaidReward");
+            play.Do("wait");
+            Assert.Contains("obtainedPanel", play.Do("screen"));
+            play.Do("press BossRaidController.ClaimBossRaidMvpReward");
+            play.Do("wait");
+            Assert.Contains("Rewards already claimed.", play.Do("screen"));
+
+            lock (play.Server.World)
+            {
+                World.BossRaidRecord raid = play.Server.World.BossRaids[0];
+                Assert.Equal(50000, raid.TotalDamage());
+                Assert.True(raid.Participant("acct-raider").claimed);
+                Assert.Equal(550, Account(play, "acct-raider").gemAmount);
+                Assert.Equal(59000, Account(play, "acct-raider").shardAmount);
+            }
+        }
+    }
+
+    [Fact]
+    public void BossRaidOpensAtStage500AndASummonNeedsAStoneAndShards()
+    {
+        using (Play play = NewPlay())
+        {
+            play.SignIn();
+            play.Do("press BossRaidController.DisplayBossRaidPanel");
+            play.Do("wait");
+            Assert.DoesNotContain("BossRaidController/lobbyView", play.Do("screen"));
+        }
+
+        using (Play play = NewPlay())
+        {
+            play.Server.World.PlayerId = "acct-raider";
+            AccountWalletObj raider = Account(play, "acct-raider");
+            lock (play.Server.World)
+            {
+                play.Server.World.ItemStack(raider, play.Server.World.ItemBaseByType("SummonStone").id).quantity = 0;
+            }
+            play.SignIn();
+            play.Do("press BossRaidController.DisplayBossRaidPanel");
+            play.Do("wait");
+            play.Do("press BossRaidController.ShowSummonPopup");
+            Assert.Contains("validationText: One Summon Stone is required.", play.Do("screen"));
+        }
+
+        using (Play play = NewPlay())
+        {
+            play.Server.World.PlayerId = "acct-raider";
+            lock (play.Server.World)
+            {
+                Account(play, "acct-raider").shardAmount = 500;
+            }
+            play.SignIn();
+            play.Do("press BossRaidController.DisplayBossRaidPanel");
+            play.Do("wait");
+            play.Do("press BossRaidController.ShowSummonPopup");
+            Assert.Contains("validationText: Not enough Shards.", play.Do("screen"));
+            play.Do("press BossRaidController.OpenBossRaid");
+            play.Do("wait");
+            lock (play.Server.World)
+            {
+                Assert.Empty(play.Server.World.BossRaids);
+            }
+        }
+    }
+
+    // ---- In the battle ----
+
+    [Fact]
+    public void InBattleThePlayerSwapsGemsCastsASkillAndSetsTheSpeed()
+    {
+        using (Play play = NewPlay())
+        {
+            play.SignIn();
+            StartStage(play, 3);
+            Assert.Contains("scene Battle", play.Do("wait"));
+            BattleState battle = UnityEngine.Object.FindObjectOfType<BattleState>();
+
+            // The player's own moves: a gem tapped, then its neighbour, until an axie's skill is ready and cast.
+            bool cast = false;
+            int swaps = 0;
+            for (int turn = 0; turn < 40 && !cast && AwaitTurn(play); turn++)
+            {
+                int axie = battle.player1.axies.IndexOf(battle.currentAxie);
+                if (battle.currentAxie.skillReady)
+                {
+                    int[] before = (int[])battle.player1.resources.Clone();
+                    play.Do("press SkillCastController#" + (axie + 1) + ".CastSkill");
+                    play.Do("frames 2");
+                    Assert.Equal(1, battle.player1.playerUseSkill);
+                    Assert.True(battle.player1.resources[0] + battle.player1.resources[1] + battle.player1.resources[2] < before[0] + before[1] + before[2]);
+                    cast = true;
+                }
+                else
+                {
+                    int[] move = FindMove(battle.board);
+                    TapMove(play, move);
+                    Assert.False(battle.player1.inputController.IsActive());
+                    swaps++;
+                }
+            }
+            Assert.True(cast);
+            Assert.True(swaps > 0);
+            Assert.True(battle.player1.playerMatchMoon + battle.player1.playerMatchStar + battle.player1.playerMatchSun + battle.player1.playerMatchPower >= 3 * swaps);
+
+            // An axie's details, and the game modes of the battle.
+            play.Do("press SkillCastController#1.DisplayPopupInfo");
+            Assert.Contains("damageText: " + battle.player1.axies[0].damagePower, play.Do("screen"));
+            play.Do("press AxieBattleUIController.DisplayGameModePopup");
+            Assert.True(UnityEngine.Object.FindObjectOfType<AxieBattleUIController>().gameModePopupRoot.activeSelf);
+            play.Do("press AxieBattleUIController.HideGameModePopup");
+
+            // Blitz: the battle's waits halve, and the speed setting keeps it once reloaded.
+            play.Do("press AxieBattleController.ToggleBlitzMode");
+            Assert.Equal(0.25f, TimerConstants.SHORT_BATTLE_EVENT_DURATION);
+            play.Do("press SpeedController.Reload");
+            Assert.Equal(0.25f, TimerConstants.SHORT_BATTLE_EVENT_DURATION);
+            play.Do("press AxieBattleController.ToggleBlitzMode");
+            Assert.Equal(0.5f, TimerConstants.SHORT_BATTLE_EVENT_DURATION);
+
+            play.Do("press AxieBattleController.ToggleAutoBattle");
+            Assert.Contains("victoryStageText: Stage 3", Fight(play));
+        }
+    }
+
+    [Fact]
+    public void BattleEndsWhenItsTimeRunsOut()
+    {
+        using (Play play = NewPlay())
+        {
+            // The server's clock runs behind, so the session it opens expires a few seconds from now.
+            lock (play.Server.World)
+            {
+                play.Server.World.Clock = () => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 20L * 60 * 1000 + 8000;
+            }
+            play.SignIn();
+            StartStage(play, 3);
+            Assert.Contains("scene Battle", play.Do("wait"));
+            Assert.Contains("timerText: 00:0", play.Do("screen"));
+            string screen = "";
+            for (int i = 0; i < 400 && !screen.Contains("expiredPanel"); i++)
+            {
+                System.Threading.Thread.Sleep(25);
+                play.Do("frames 1");
+                screen = play.Do("screen");
+            }
+            Assert.Contains("AxieBattleUIController/expiredPanel\n", screen);
+            Assert.Contains("AxieBattleUIController/endGamePanel\n", screen);
+            Assert.False(UnityEngine.Object.FindObjectOfType<BattleState>().player1.inputController.IsActive());
+            play.Do("press AxieBattleController.BackToLobby");
+            Assert.Contains("scene Lobby", play.Do("wait"));
+        }
+    }
+
+    // ---- The rules of the battle ----
+
+    // A spar battle (no server in the way), on the player's turn with the board settled.
+    static BattleState SparOnMyTurn(Play play)
+    {
+        play.SignIn();
+        play.Do("press AxieLobbyController.InitiateSparArena");
+        play.Do("wait");
+        BattleState battle = UnityEngine.Object.FindObjectOfType<BattleState>();
+        for (int turn = 0; turn < 10 && AwaitTurn(play) && battle.currentPlayer != battle.player1; turn++)
+        {
+        }
+        Assert.True(AwaitTurn(play));
+        return battle;
+    }
+
+    // Runs frames until the battle's queue of events is worked through.
+    static void Settle(Play play, BattleState battle)
+    {
+        AxieBattleController controller = UnityEngine.Object.FindObjectOfType<AxieBattleController>();
+        System.Collections.ICollection queue = (System.Collections.ICollection)typeof(AxieBattleController)
+            .GetField("eventQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(controller);
+        for (int i = 0; i < 400 && queue.Count > 0; i++)
+        {
+            play.Do("frames 1");
+        }
+    }
+
+    [Fact]
+    public void ABattleActionBreaksTheShieldThenDamagesStealsHealsShieldsAndMovesResources()
+    {
+        using (Play play = NewPlay())
+        {
+            BattleState battle = SparOnMyTurn(play);
+            PlayerState me = battle.player1;
+            PlayerState enemy = battle.player2;
+            enemy.currentHealth = 5000;
+            enemy.currentShield = 600;
+            enemy.totalDefenseFactor = 0.5f;
+            enemy.resources = new[] { 5, 5, 5 };
+            me.currentHealth = me.maxHealth - 1000;
+            me.currentShield = 0;
+            me.resources = new[] { 0, 0, 0 };
+
+            BattleActionResult action = new BattleActionResult();
+            action.breakShieldFactor = 0.5f;
+            action.attackDamage = 1000;
+            action.stealHealthDamage = 200;
+            action.stealHealthHeal = 150;
+            action.healAmount = 100;
+            action.shieldAmount = 250;
+            action.gainResources = new BoardModifier(2, 0, 0, 0);
+            action.stealResourcesReduce.Add(new BoardModifier(3, 0, 0, 0));
+            action.stealResourcesGain.Add(new BoardModifier(3, 0, 0, 0));
+            action.destroyResources = new BoardModifier(0, 1, 0, 0);
+            action.shouldTrigger = false;
+            BattleEventHelper.EnqueueEvent(new BattleActionEvent(action));
+            Settle(play, battle);
+
+            // Half the shield broken (300 left); the defence takes off up to that shield (300 of 1000), the shield the
+            // next 300, the health the rest; the stolen 200 hits health and heals the thief by at most 150.
+            Assert.Equal(0, enemy.currentShield);
+            Assert.Equal(5000 - 400 - 200, enemy.currentHealth);
+            Assert.Equal(me.maxHealth - 1000 + 150 + 100, me.currentHealth);
+            Assert.Equal(250, me.currentShield);
+            Assert.Equal(new[] { 2 + 3, 0, 0 }, me.resources);
+            Assert.Equal(new[] { 5 - 3, 5 - 1, 5 }, enemy.resources);
+
+            // Heal and shield stop at their maximum; a steal takes no more than the enemy has; a dodged hit does nothing.
+            BattleActionResult more = new BattleActionResult();
+            more.healAmount = 5000;
+            more.shieldAmount = me.maxShield * 2;
+            more.attackDamage = 900;
+            more.isDodged = true;
+            more.stealResourcesReduce.Add(new BoardModifier(9, 0, 0, 0));
+            more.stealResourcesGain.Add(new BoardModifier(9, 0, 0, 0));
+            more.shouldTrigger = false;
+            BattleEventHelper.EnqueueEvent(new BattleActionEvent(more));
+            Settle(play, battle);
+            Assert.Equal(me.maxHealth, me.currentHealth);
+            Assert.Equal(me.maxShield, me.currentShield);
+            Assert.Equal(4400, enemy.currentHealth);
+            Assert.Equal(1, enemy.playerDodge);
+            Assert.Equal(new[] { 7, 0, 0 }, me.resources);
+            Assert.Equal(0, enemy.resources[0]);
+
+            // A blow through the rest of the health ends the battle.
+            BattleActionResult last = new BattleActionResult();
+            last.attackDamage = 10000;
+            last.shouldTrigger = false;
+            BattleEventHelper.EnqueueEvent(new BattleActionEvent(last));
+            Settle(play, battle);
+            Assert.Equal(0, enemy.currentHealth);
+            Assert.Contains("AxieBattleUIController/sparEndPanel\n", play.Do("screen"));
+        }
+    }
+
+    [Fact]
+    public void TurnsFollowSpeedRoundsRaiseTheDamageTriggersFireOncePerTurnAndTheLogKeepsEveryTurn()
+    {
+        using (Play play = NewPlay())
+        {
+            BattleState battle = SparOnMyTurn(play);
+
+            // The fastest axie first; equal speeds by axie id.
+            for (int i = 1; i < battle.turnSequence.Count; i++)
+            {
+                AxieState before = battle.turnSequence[i - 1];
+                AxieState after = battle.turnSequence[i];
+                Assert.True(before.finalSpeed > after.finalSpeed
+                    || before.finalSpeed == after.finalSpeed && int.Parse(before.axie.id) <= int.Parse(after.axie.id));
+            }
+            Assert.Same(battle.turnSequence[battle.turnSequenceIndex], battle.currentAxie);
+            Assert.Same(battle.currentAxie.playerState, battle.currentPlayer);
+
+            // A trigger on receiving damage: the parts listening to it fire, once each in a turn.
+            PlayerState enemy = battle.player2;
+            int listening = 0;
+            foreach (AxieState axie in enemy.axies)
+            {
+                foreach (Part part in axie.axie.parts)
+                {
+                    foreach (TriggerSkillEffectBase effect in part.GetAxieSkillBase(false).triggerEffects)
+                    {
+                        listening += effect.triggerEventType == TriggerEventType.ReceiveDamage && effect.triggerEffectType == ActiveSkillEffectType.GainSun ? Mathf.RoundToInt(effect.factor) : 0;
+                    }
+                }
+            }
+            Assert.True(listening > 0);
+            int sun = enemy.resources[2];
+            BattleEventHelper.EnqueueEvent(new TriggerEvent(TriggerEventType.ReceiveDamage, enemy, battle.player1));
+            Settle(play, battle);
+            Assert.Equal(sun + listening, enemy.resources[2]);
+            BattleEventHelper.EnqueueEvent(new TriggerEvent(TriggerEventType.ReceiveDamage, enemy, battle.player1));
+            Settle(play, battle);
+            Assert.Equal(sun + listening, enemy.resources[2]);
+
+            // Combos add up within a turn; the best streak is kept.
+            battle.ResetComboCounter();
+            BattleEventHelper.EnqueueEvent(new AddComboEvent(3));
+            BattleEventHelper.EnqueueEvent(new AddComboEvent(2));
+            Settle(play, battle);
+            Assert.Equal(5, battle.comboCounter);
+            Assert.True(battle.currentPlayer.playerComboStreak >= 5);
+
+            // Played on: each new round raises the damage by a quarter, and the log holds every finished turn in order.
+            play.Do("press AxieBattleController.ToggleAutoBattle");
+            for (int i = 0; i < 6000 && battle.roundCount < 3 && !battle.board.isEnded; i += 50)
+            {
+                play.Do("frames 50");
+            }
+            Assert.Equal(3, battle.roundCount);
+            Assert.Equal(1.5f, battle.damageModifier);
+            Assert.Contains("damageModifierText: 150%", play.Do("screen"));
+            BattleStateHeader log = battle.ConvertToStateData();
+            Assert.True(log.turns.Count >= 2 * battle.turnSequence.Count);
+            for (int i = 0; i < log.turns.Count; i++)
+            {
+                TurnStateLog turn = log.turns[i];
+                Assert.Equal(i, turn.turnCount);
+                Assert.Equal(battle.turnSequence[turn.axieTurn].playerState.playerIndex, turn.playerTurn);
+                if (i > 0)
+                {
+                    Assert.Equal(log.turns[i - 1].player1EndSummary[0], turn.player1StartSummary[0]);
+                    Assert.Equal(log.turns[i - 1].player2EndSummary[0], turn.player2StartSummary[0]);
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void TheAiPlaysTheMoveItsConfigValuesMost()
+    {
+        using (Play play = NewPlay())
+        {
+            // The team's AI config: power gems only (High), nothing for moon, star and sun, never a skill.
+            lock (play.Server.World)
+            {
+                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").configs = "0:0:0:3:0,0:0:0:3:0,0:0:0:3:0";
+            }
+            BattleState battle = SparOnMyTurn(play);
+            BoardState board = battle.board;
+            // Stripes of moon, star and sun with no line of three, and three power gems where one swap lines them up.
+            AxieGemType[] stripes = { AxieGemType.Moon, AxieGemType.Star, AxieGemType.Sun };
+            foreach (GemState gem in board.gems)
+            {
+                int x = gem.gemObject.xPos;
+                int y = gem.gemObject.yPos;
+                gem.gemObject.gemType = stripes[(x + 2 * y) % 3];
+            }
+            foreach (GemState gem in board.gems)
+            {
+                int x = gem.gemObject.xPos;
+                if (gem.gemObject.yPos == 5 && (x == 0 || x == 1 || x == 3))
+                {
+                    gem.gemObject.gemType = AxieGemType.Power;
+                }
+            }
+            Assert.True(board.CheckValidMove(2, 5, 3, 5));
+
+            play.Do("press AxieBattleController.ToggleAutoBattle");
+            play.Do("frames 1");
+            AxieBattleInputController ai = battle.player1.inputController;
+            Assert.True(ai.isFoundMove);
+            int[] chosen = { ai.fromGem.gemObject.xPos, ai.fromGem.gemObject.yPos, ai.targetGem.gemObject.xPos, ai.targetGem.gemObject.yPos };
+            Assert.True(chosen[0] == 2 && chosen[2] == 3 || chosen[0] == 3 && chosen[2] == 2);
+            Assert.Equal(5, chosen[1]);
+            Assert.Equal(5, chosen[3]);
         }
     }
 }

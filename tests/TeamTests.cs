@@ -1,28 +1,13 @@
 // The team jobs of the Lobby: edit and save the current team, create, switch, rename, delete and reorder teams, the arena
 // defence team, and taking an equipped item off its teams.
-using System.Threading;
 using Xunit;
 
 public class TeamTests
 {
-    // Play.SignIn, waiting for the store's page: on the first sign-in of a run the game may open it only after the fast
-    // clock's "wait" has settled.
-    static void SignIn(Play play)
-    {
-        play.Do("press LoginController.SignInSSO");
-        play.Do("wait");
-        for (int i = 0; i < 50 && play.Do("follow").StartsWith("the game has opened no URL"); i++)
-        {
-            Thread.Sleep(100);
-            play.Do("frames 1");
-        }
-        play.Do("wait");
-    }
-
     // The lobby's team button: the current team in the edit screen.
     static void OpenEditTeam(Play play)
     {
-        SignIn(play);
+        play.SignIn();
         play.Do("press EditTeamController.LoadCurrentEditAxiesAndDisplayUI");
     }
 
@@ -268,7 +253,7 @@ public class TeamTests
     {
         using (Play play = new Play())
         {
-            SignIn(play);
+            play.SignIn();
             play.Do("press ArenaArmoryController.DisplayArenaArmory");
             Assert.Contains("ArenaArmoryController/arenaArmoryRoot/axieMixers[0]: axie 1001 Brutus", play.Do("screen"));
             play.Do("press ArenaArmoryController.ChangeTeam");
