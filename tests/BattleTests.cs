@@ -7,7 +7,6 @@ using Xunit;
 
 public class BattleTests
 {
-
     // ---- The player's hands ----
 
     // The game on a fast clock of a quarter second a frame, the physics stepping once a frame (the falling gems are swept,
@@ -101,7 +100,9 @@ public class BattleTests
                     battles.Add(battle);
                 }
             }
-            battles.Sort((a, b) => a.Session.startDate.CompareTo(b.Session.startDate));
+            // In the order they were opened.
+            battles.Sort((a, b) => a.Session.startDate != b.Session.startDate ? a.Session.startDate.CompareTo(b.Session.startDate)
+                : string.CompareOrdinal(a.Session.id.PadLeft(32), b.Session.id.PadLeft(32)));
             return battles;
         }
     }
@@ -187,6 +188,37 @@ public class BattleTests
             Assert.Contains("shardCount: 25330", lobby);
             Assert.Contains("energyCount: 19/20", lobby);
             Assert.Contains("axieMixers[2]: axie 1003 Thorn level 11", lobby);
+        }
+    }
+
+    [Fact]
+    public void WildHuntFavouriteStagesMakeTheirOwnGroup()
+    {
+        using (Play play = NewPlay())
+        {
+            play.SignIn();
+            play.Do("press AxieStageSelectController.DisplayStageSelect");
+            play.Do("press AxieStageNodeController#2.SelectStage");
+            play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
+            play.Do("press AxieStageNodeController#5.SelectStage");
+            play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AxieStageGroupNodeController>(), group => group.stageStart < 0);
+
+            // The favourites' group shows those stages only, the first one selected.
+            play.Do("press AxieStageSelectController.SelectStageGroup -1");
+            string favourites = play.Do("screen");
+            Assert.Contains("stageName: STAGE 2", favourites);
+            Assert.Contains("stageNodePrefab(Clone)#2/activeStageRoot/activeStageText: 2", favourites);
+            Assert.Contains("stageNodePrefab(Clone)#5/activeStageRoot/activeStageText: 5", favourites);
+            Assert.DoesNotContain("stageNodePrefab(Clone)#3/", favourites);
+
+            // Unmarked, a favourite leaves the group (the next one is selected); the last one takes the group away.
+            play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
+            Assert.Contains("stageName: STAGE 5", play.Do("screen"));
+            play.Do("press AxieStageSelectController.ToggleFavouriteSelectedStage");
+            play.Do("frames 1");
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<AxieStageGroupNodeController>(), group => group.stageStart < 0);
+            Assert.Contains("stageNodePrefab(Clone)#3/activeStageRoot/activeStageText: 3", play.Do("screen"));
         }
     }
 
