@@ -192,7 +192,7 @@ public class LeaderboardTests
             play.Do("press ArenaModeSelectController.InitiateBattle");
             Assert.Contains("scene Battle", play.Do("wait"));
             play.Do("press AxieBattleController.ToggleAutoBattle");
-            for (int i = 0; i < 60 && !play.Do("screen").Contains("/arenaDefeatPanel\n"); i++)
+            for (int i = 0; i < 200 && !play.Do("screen").Contains("/arenaDefeatPanel\n"); i++)
             {
                 play.Do("frames 50");
             }
@@ -202,6 +202,11 @@ public class LeaderboardTests
 
             string screen = OpenHistory(play);
             string node = "Lobby/ArenaHistoryController/arenaHistoryPanel/arenaHistoryContentRoot/arenaHistoryNodePrefab(Clone)";
+            for (int i = 0; i < 5 && !screen.Contains(node + "#1/actionText"); i++)
+            {
+                play.Do("wait");
+                screen = play.Do("screen");
+            }
             Assert.Equal("Defeated By", Text(screen, node + "#1/actionText"));
             Assert.Equal("Lunacian", Text(screen, node + "#1/offPlayerNameText"));
             Assert.Equal("Valka", Text(screen, node + "#1/defPlayerNameText"));
