@@ -629,9 +629,16 @@ namespace GameStart
                     idleSince = now;
                     realIdleSince = real.Elapsed.TotalSeconds;
                 }
-                else if (now - idleSince >= SettleSeconds && real.Elapsed.TotalSeconds - realIdleSince >= SettleRealSeconds)
+                else if (now - idleSince >= SettleSeconds)
                 {
-                    return "waited " + frames + " frame(s), " + (now - start).ToString("0.##", CultureInfo.InvariantCulture) + " s; scene " + SceneManager.GetActiveScene().name;
+                    if (real.Elapsed.TotalSeconds - realIdleSince >= SettleRealSeconds)
+                    {
+                        return "waited " + frames + " frame(s), " + (now - start).ToString("0.##", CultureInfo.InvariantCulture) + " s; scene " + SceneManager.GetActiveScene().name;
+                    }
+                    // Quiet in game time: give the other threads their wall-clock moment without running more of the game.
+                    Thread.Sleep(2);
+                    m_Sync.Run();
+                    continue;
                 }
                 if (now - start >= limitSeconds || real.Elapsed.TotalSeconds > Math.Max(limitSeconds, 30) || HasQuit)
                 {
