@@ -281,6 +281,16 @@ namespace GameStart
             // The mana forge shows and hides each badge through its text's parent.
             { "ManaForgeController.manaChargeTierBadgeText", "forgePanel/manaCoreDetailsRoot" }, { "ManaForgeController.manaActiveTierBadgeText", "forgePanel/manaCoreDetailsRoot" },
             { "ManaForgeController.manaColorBadgeText", "forgePanel/manaCoreDetailsRoot" },
+            // Texts inside what the code shows and hides: the upload modal, a board's panel, the raid's buttons, a slot's equipment effects.
+            { "DesktopQrLoginImporter.statusText", "importModal" },
+            { "ValorLeaderboardController.selfNode", "leaderboardRoot" }, { "ValorLeaderboardController.totalRewardText", "leaderboardRoot" },
+            { "AirdropLeaderboardController.selfNode", "leaderboardRoot" }, { "AirdropLeaderboardController.totalRewardText", "leaderboardRoot" },
+            { "WildHuntLeaderboardController.selfNode", "leaderboardRoot" }, { "HunterLeaderboardController.selfNode", "leaderboardRoot" },
+            { "ArenaLeaderboardController.selfNode", "leaderboardRoot" }, { "DojoChallengeLeaderboardController.selfNode", "leaderboardRoot" },
+            { "WildExploreLeaderboardController.selfNode", "leaderboardRoot" },
+            { "BossRaidDetailView.battleButtonText", "battleButton" }, { "BossRaidDetailView.endedButtonText", "endedButton" },
+            { "AxieSelectedController.primalCoreFactorTexts[]", "primalCoreEffectRoots[]" }, { "AxieSelectedController.manaCoreFactorTexts[]", "manaCoreEffectRoots[]" },
+            { "AxieSelectedController.enchantFactorText", "enchantRoot" },
         };
 
         // What a panel controller keeps outside its first panel, on the scene's face: the badges of the lobby's buttons, popups.
@@ -706,7 +716,10 @@ namespace GameStart
                     {
                         return owner.gameObject;
                     }
-                    GameObject go = NewChild(ParentFor(owner, name), name);
+                    // The object that UI named under it (UnderNamed) was put in before its own field came.
+                    GameObject parent = ParentFor(owner, name);
+                    Transform madeBefore = parent.transform.Find(name);
+                    GameObject go = madeBefore != null ? madeBefore.gameObject : NewChild(parent, name);
                     AddExtras(key, go);
                     // A scene controller's panels start hidden: the code shows them when wanted.
                     if (!inCollection && IsPanel(key) && m_Objects.ContainsKey(owner.GetType()) || StartHidden.Contains(key))

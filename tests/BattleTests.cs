@@ -563,6 +563,8 @@ public class BattleTests
             string detail = play.Do("screen");
             Assert.Contains("detailView/ownerNameText: Valka", detail);
             Assert.Contains("detailView/hpText: 50,000 / 50,000", detail);
+            Assert.Contains("detailView/battleButton/battleButtonText: BATTLE", detail);
+            Assert.DoesNotContain("endedButtonText", detail);
             // One raid of one's own at a time.
             play.Do("press BossRaidController.ShowSummonPopup");
             Assert.Contains("validationText: A summoned raid must expire or be completed first.", play.Do("screen"));
@@ -582,7 +584,7 @@ public class BattleTests
             play.Do("press AxieBattleController.BackToLobby");
             Assert.Contains("scene Lobby", play.Do("wait"));
             string cleared = play.Do("screen");
-            Assert.Contains("detailView/endedButtonText: CLEARED", cleared);
+            Assert.Contains("detailView/endedButton/endedButtonText: CLEARED", cleared);
             Assert.Contains("RaidRankNode_0/damageText: 50,000", cleared);
             play.Do("press BossRaidController.ClaimBossRaidReward");
             play.Do("wait");

@@ -245,23 +245,23 @@ public class DojoTests
             Assert.Contains("partLevelTexts[1]: Lv 3", next);
             Assert.Contains("shardCount: 50", next);
 
-            // Level 3 -> 5: 1200 skill exp, 600 shards; 550 missing, topped up with a gem.
+            // Level 3 -> 4: 400 skill exp, 200 shards; 150 missing, topped up with a gem. The top-up buys that level only
+            // (the 2100 skill exp of the shards and the top-up would reach level 5): the other 850 shards stay.
             play.Do("press DojoResultController.HideDojoResult");
-            play.Do("press PartSelectController.SelectTrainingTargetLevel 5");
             play.Do("press PartSelectController.InitiateNextPartTraining");
             Assert.Contains("popupText: Exchange 1 Gem for Shards?", play.Do("screen"));
             play.Do("press ConfirmationController.ConfirmYes");
             play.Do("wait");
             string topUp = play.Do("screen");
-            Assert.Contains("partLevelTexts[1]: Lv 5", topUp);
-            Assert.Contains("shardCount: 450", topUp);
+            Assert.Contains("partLevelTexts[1]: Lv 4", topUp);
+            Assert.Contains("shardCount: 850", topUp);
             Assert.Contains("gemCount: 299", topUp);
             lock (world)
             {
                 Part horn = PartOf(world, "1001", "beast-horn-twig-horn");
-                Assert.Equal(5, horn.level);
+                Assert.Equal(4, horn.level);
                 Assert.Equal(0, horn.exp);
-                Assert.Equal(450, world.Player.shardAmount);
+                Assert.Equal(850, world.Player.shardAmount);
                 Assert.Equal(299, world.Player.gemAmount);
             }
         }

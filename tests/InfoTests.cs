@@ -155,7 +155,7 @@ public class InfoTests
             play.Do("press AxieDetailsController.SetEquipmentView 1");
             string equipment = play.Do("screen");
             Assert.Contains(Details + "equipmentView/manaCoreDetailNode/nameText: Ember Mana", equipment);
-            Assert.Contains(Details + "equipmentView/manaCoreDetailNode/effectTexts[0]: +500%", equipment);
+            Assert.Contains(Details + "equipmentView/manaCoreDetailNode/effectTexts[0]: +5%", equipment);
             Assert.Equal(12, Read(play, w => w.Player.accountAxies.Find(a => a.id == "1001").level));
         }
     }

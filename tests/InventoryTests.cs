@@ -100,6 +100,11 @@ public class InventoryTests
     {
         using (Play play = new Play())
         {
+            Before(play, (world, account) =>
+            {
+                AddCore(world, account, "item-test-frost-on-sale", "item-frost-mana", 0);
+                Item(account, "item-test-frost-on-sale").quantityOnSale = 1;
+            });
             play.SignIn();
             OpenInventoryTab(play, ChestTab);
             play.Do("press InventoryNodeController#1.SelectItem");
@@ -137,13 +142,15 @@ public class InventoryTests
             Assert.Equal(1, Count(play, "item-blaze-core"));
             Assert.Equal(540, Quantity(play, "item-player-primal-dust"));
 
-            // Salvage all: the two new grade 0 mana cores of the selected one's rank (the seeded Ember Mana is graded).
+            // Salvage all: the two new grade 0 mana cores of the selected one's rank (the seeded Ember Mana is graded, the
+            // Frost Mana on sale stays).
             play.Do("press ObtainedController.CloseObtainedPanel");
             play.Do("press InventoryController.SelectFilterIndex " + ManaCoreTab);
             play.Do("press InventoryNodeController#1.SelectItem");
             Act(play, "press InventoryController.SalvageAllItem");
             Assert.Contains("itemQuantityText[0]: 100", play.Do("screen"));
-            Assert.Equal(1, Count(play, "item-ember-mana") + Count(play, "item-frost-mana"));
+            Assert.Equal(2, Count(play, "item-ember-mana") + Count(play, "item-frost-mana"));
+            Assert.Equal(1, Quantity(play, "item-test-frost-on-sale"));
             Assert.Equal(400, Quantity(play, "item-player-mana-dust"));
         }
     }
@@ -322,7 +329,11 @@ public class InventoryTests
     {
         using (Play play = new Play())
         {
-            Before(play, (world, account) => Item(account, "item-player-prime").quantity = 3);
+            Before(play, (world, account) =>
+            {
+                Item(account, "item-player-prime").quantity = 3;
+                AddCore(world, account, "item-test-tide", "item-tide-core", 0);
+            });
             play.SignIn();
             play.Do("press ForgeModeSelectController.DisplayPrimalForge");
             play.Do("press PrimalForgeNodeController#1.SelectPrimal");
@@ -356,6 +367,13 @@ public class InventoryTests
             Confirm(play, "press PrimalForgeController.InitiateSalvageItem");
             Assert.Null(Server(play, (world, account) => Item(account, "item-player-blaze")));
             Assert.Equal(535, Quantity(play, "item-player-primal-dust"));
+
+            // Salvage all of the Tide Cores' rank: the new one; the seeded one on sale stays.
+            play.Do("press PrimalForgeNodeController#1.SelectPrimal");
+            Confirm(play, "press PrimalForgeController.InitiateSalvageAllItem");
+            Assert.Null(Server(play, (world, account) => Item(account, "item-test-tide")));
+            Assert.Equal(1, Quantity(play, "item-player-tide"));
+            Assert.Equal(585, Quantity(play, "item-player-primal-dust"));
         }
     }
 

@@ -35,7 +35,8 @@ public class LeaderboardTests
             string path = node.Value.Substring(0, node.Value.IndexOf("/nicknameText", StringComparison.Ordinal) + 1);
             rows.Add(Text(screen, path + "rankText") + " " + node.Groups[2].Value + " " + Text(screen, path + figure));
         }
-        rows.Add("self: " + Text(screen, root + "selfNode/rankText") + " " + Text(screen, root + "selfNode/nicknameText") + " " + Text(screen, root + "selfNode/" + figure));
+        string self = root + "leaderboardRoot/selfNode/";
+        rows.Add("self: " + Text(screen, self + "rankText") + " " + Text(screen, self + "nicknameText") + " " + Text(screen, self + figure));
         return rows;
     }
 
@@ -144,8 +145,8 @@ public class LeaderboardTests
                 Rows(screen, "ValorLeaderboardController", "rewardText"));
             Assert.Equal(new[] { "1 Kaito 100", "2 Mira 50", "3 Lunacian 25", "4 Odin -", "self: 3 Lunacian 25" },
                 Rows(screen, "ValorLeaderboardController", "gemRewardText"));
-            Assert.Contains("ValorLeaderboardController/selfNode/itemQuantityText: 1\n", screen);
-            Assert.Contains("ValorLeaderboardController/totalRewardText: 1000\n", screen);
+            Assert.Contains("ValorLeaderboardController/leaderboardRoot/selfNode/itemQuantityText: 1\n", screen);
+            Assert.Contains("ValorLeaderboardController/leaderboardRoot/totalRewardText: 1000\n", screen);
             lock (play.Server.World)
             {
                 Assert.Equal(150, play.Server.World.Player.AccountStat.seasonValor);
@@ -165,8 +166,8 @@ public class LeaderboardTests
                 Rows(screen, "AirdropLeaderboardController", "valorText"));
             Assert.Equal(new[] { "1 Kaito 277.78", "2 Lunacian 166.67", "3 Odin 55.56", "self: 2 Lunacian 166.67" },
                 Rows(screen, "AirdropLeaderboardController", "rewardText"));
-            Assert.Contains("AirdropLeaderboardController/selfNode/gemRewardText: 20\n", screen);
-            Assert.Contains("AirdropLeaderboardController/totalRewardText: 500\n", screen);
+            Assert.Contains("AirdropLeaderboardController/leaderboardRoot/selfNode/gemRewardText: 20\n", screen);
+            Assert.Contains("AirdropLeaderboardController/leaderboardRoot/totalRewardText: 500\n", screen);
             Assert.DoesNotContain("Lobby/ValorLeaderboardController/", screen);
             lock (play.Server.World)
             {
@@ -178,7 +179,19 @@ public class LeaderboardTests
                     held += world.ItemBase(item.GetItemBaseId()).type == airdrop ? item.quantity : 0;
                 }
                 Assert.Equal(3, held);
+                world.Player.accountItems.RemoveAll(item => world.ItemBase(item.GetItemBaseId()).type == airdrop);
             }
+
+            // Holding none (after a refresh), the player is off the board: the own row shows no rank and none held, not the valor.
+            play.Do("press AxieLobbyController.RefreshAccountAndSyncLobby");
+            play.Do("wait");
+            screen = Open(play, "InitiateGetAirdropLeaderboard");
+            Assert.Equal(new[] { "1 Kaito 5", "2 Odin 1", "self: ? Lunacian 0" }, Rows(screen, "AirdropLeaderboardController", "valorText"));
+
+            // Closed, the board takes its own row and total with it.
+            play.Do("press AirdropLeaderboardController.HideLeaderboard");
+            play.Do("wait");
+            Assert.DoesNotContain("AirdropLeaderboardController/", play.Do("screen"));
         }
     }
 

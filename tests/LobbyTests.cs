@@ -93,11 +93,17 @@ public class LobbyTests
         }
     }
 
+    // A streak of 5 broken three days ago starts again at day 1; a blessing on the next day goes on to day 2.
     [Fact]
     public void BlessingPaysShardsAndAnItemThenCoolsDown()
     {
         using (Play play = new Play())
         {
+            const long Day = 86400000L;
+            Account(play, a => a.blessingStatus = new AtiaBlessingStatusObj
+            {
+                streak = 5, currentlyActivated = true, lastBlessingDate = play.Server.World.Now - 3 * Day, nextBlessingDate = play.Server.World.Now - 2 * Day
+            });
             EnterLobby(play);
             int shards = Read(play, a => a.shardAmount);
             int packs = Read(play, a => Items(a, "item-energy-pack"));
@@ -117,6 +123,16 @@ public class LobbyTests
             Press(play, "AxieLobbyController.InitiateReceiveBlessing");
             Assert.Contains("errorText: Atia's Blessing is not ready yet.", play.Do("screen"));
             Assert.Equal(shards + 200, Read(play, a => a.shardAmount));
+
+            Account(play, a =>
+            {
+                a.blessingStatus.lastBlessingDate -= Day;
+                a.blessingStatus.nextBlessingDate = play.Server.World.Now - 1;
+            });
+            Press(play, "AxieLobbyController.RefreshAccountAndSyncLobby");
+            Press(play, "AxieLobbyController.InitiateReceiveBlessing");
+            Assert.Contains("blessingCountText: 2", play.Do("screen"));
+            Assert.Equal(shards + 450, Read(play, a => a.shardAmount));
         }
     }
 

@@ -256,6 +256,9 @@ public class SignInTests
                     Assert.Contains("importModal", screen);
                 }
             }
+            play.Do("press DesktopQrLoginImporter.Close");
+            play.Do("wait");
+            Assert.DoesNotContain("DesktopQrLoginImporter/", play.Do("screen"));
             lock (play.Server.World)
             {
                 Assert.Empty(play.Server.World.Sessions);

@@ -101,7 +101,7 @@ public class TeamTests
             string saved = play.Do("screen");
             Assert.DoesNotContain("errorPanel", saved);
             Assert.Contains("AxieLobbyController/axieMixers[0]: axie 1004 Zephyr", saved);
-            Assert.Contains(Slot + "[0]/manaCoreFactorTexts[0]: 10 Mana: +500% Damage", saved);
+            Assert.Contains(Slot + "[0]/manaCoreEffectRoots[0]/manaCoreFactorTexts[0]: 10 Mana: +5% Damage", saved);
             Assert.Equal("Main Team #1 1004,1002,1003 primal item-player-blaze,, meta null,item-player-swift, mana item-player-ember,null,null"
                 + " configs 3:2:2:2:0,2:2:2:2:1,2:2:2:2:1 skills 12:00:00:00:00:00,00:00:00:00:00:00,00:00:00:00:00:00", ServerTeam(play, "team-player-1"));
 
@@ -111,7 +111,14 @@ public class TeamTests
             OpenEditTeam(play);
             string reloaded = play.Do("screen");
             Assert.Contains("AxieLobbyController/axieMixers[0]: axie 1004 Zephyr", reloaded);
-            Assert.Contains(Slot + "[0]/manaCoreFactorTexts[0]: 10 Mana: +500% Damage", reloaded);
+            Assert.Contains(Slot + "[0]/manaCoreEffectRoots[0]/manaCoreFactorTexts[0]: 10 Mana: +5% Damage", reloaded);
+
+            // The mana rune taken off again: its effect leaves the slot.
+            play.Do("press AxieSelectedController#1.ViewEquipment");
+            play.Do("press AxieEquipmentController.OpenManaCoreSelection");
+            play.Do("press ManaCoreSelectNodeController#1.Remove");
+            play.Do("press ManaCoreSelectController.CloseManaCoreSelect");
+            Assert.DoesNotContain("manaCoreFactorTexts", play.Do("screen"));
         }
     }
 
@@ -304,7 +311,7 @@ public class TeamTests
             Assert.Contains("no active object", play.Do(Unequip));
             play.Do("press InventoryController.CloseInventoryPanel");
             play.Do("press EditTeamController.LoadCurrentEditAxiesAndDisplayUI");
-            Assert.Contains(Slot + "[0]/primalCoreFactorTexts[0]: 30%", play.Do("screen"));
+            Assert.Contains(Slot + "[0]/primalCoreEffectRoots[0]/primalCoreFactorTexts[0]: 30%", play.Do("screen"));
         }
     }
 

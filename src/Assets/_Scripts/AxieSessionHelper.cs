@@ -2444,6 +2444,7 @@ public class AxieSessionHelper : MonoBehaviour
       foreach (PrimalCoreObj primalCoreObj in fullPrimalCoreList)
       {
          if (primalCoreObj.grade == 0 &&
+            !primalCoreObj.accountItemObj.IsOnSale() &&
             primalCoreObj.accountItemObj.ItemBase.rank == rankIndex &&
             !equippedPrimalCoreIdList.Contains(primalCoreObj.accountItemObj.id))
          {
@@ -2462,6 +2463,7 @@ public class AxieSessionHelper : MonoBehaviour
       foreach (ManaCoreObj manaCoreObj in fullManaCoreList)
       {
          if (manaCoreObj.grade == 0 &&
+            !manaCoreObj.accountItemObj.IsOnSale() &&
             manaCoreObj.accountItemObj.ItemBase.rank == rankIndex &&
             !equippedManaCoreIdList.Contains(manaCoreObj.accountItemObj.id))
          {

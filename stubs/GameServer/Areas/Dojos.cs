@@ -137,8 +137,9 @@ public sealed partial class GameServer
     // Trains one part of an enlisted axie. The request names no dojo: gemAmount 0 and shardAmount equal to a dojo level's
     // shard cost is training at a dojo of that level (under the trainer of the most stars that is not the axie itself), for
     // the dojo's exp reward, unless those shards are exactly what some higher level of the part costs in the upgrade;
-    // anything else is the skill training upgrade, whose shards and gem top-up (1000 shards a gem) become skill exp at
-    // 2 a shard, spent on as many whole levels as they reach, the rest of the shards staying.
+    // anything else is the skill training upgrade, whose shards become skill exp at 2 a shard, spent on as many whole levels
+    // as they reach; a gem top-up (1000 shards a gem) buys the first level that the owned shards could not reach (what the
+    // game's quote names), the rest of the top-up staying in the balance.
     [Service("POST", "INITIATE_TRAINING_SERVICE_NAME")]
     object InitiateTraining(Request request)
     {
@@ -279,6 +280,10 @@ public sealed partial class GameServer
                 expUsed += needed;
                 level++;
                 levelExp = 0;
+                if (expUsed > data.shardAmount * PartTrainingUpgradePreview.ShardToSkillExpRate)
+                {
+                    break;
+                }
             }
             if (level == part.level)
             {

@@ -120,7 +120,10 @@ public static class LobbyMutationHelper
         {
             blessingStatus.blessingAvailable = false;
             blessingStatus.currentlyActivated = true;
-            blessingStatus.streak++;
+            // The streak goes on from a blessing on the day before; after a missed day it starts again at 1.
+            bool streakContinued = blessingStatus.lastBlessingDate > 0
+                && DateUtil.UnixTimeStampToDateTimeUtc(blessingStatus.lastBlessingDate).Date == DateUtil.GetStartOfDayUTCWithDayOffSet(-1);
+            blessingStatus.streak = streakContinued ? blessingStatus.streak + 1 : 1;
             blessingStatus.lastBlessingDate = blessingDate;
             blessingStatus.nextBlessingDate = nextBlessingDate;
         }
