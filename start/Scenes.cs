@@ -291,6 +291,22 @@ namespace GameStart
             { "BossRaidDetailView.battleButtonText", "battleButton" }, { "BossRaidDetailView.endedButtonText", "endedButton" },
             { "AxieSelectedController.primalCoreFactorTexts[]", "primalCoreEffectRoots[]" }, { "AxieSelectedController.manaCoreFactorTexts[]", "manaCoreEffectRoots[]" },
             { "AxieSelectedController.enchantFactorText", "enchantRoot" },
+            // The primal forge's core details in the panel that it shows and hides; each action's texts in the buttons it toggles,
+            // all inside the manage buttons that it hides after a salvage.
+            { "PrimalForgeController.rankBorderImage", "forgePanel/primalDetailsPanel" }, { "PrimalForgeController.primalImage", "forgePanel/primalDetailsPanel" },
+            { "PrimalForgeController.primalNameText", "forgePanel/primalDetailsPanel" }, { "PrimalForgeController.primalGradeText", "forgePanel/primalDetailsPanel" },
+            { "PrimalForgeController.primalCoreEffectRoots[]", "forgePanel/primalDetailsPanel" }, { "PrimalForgeController.enchantRoot", "forgePanel/primalDetailsPanel" },
+            { "PrimalForgeController.effectTypeImages[]", "forgePanel/primalDetailsPanel/primalCoreEffectRoots[]" },
+            { "PrimalForgeController.primalCoreFactorTexts[]", "forgePanel/primalDetailsPanel/primalCoreEffectRoots[]" },
+            { "PrimalForgeController.enchantTypeImage", "forgePanel/primalDetailsPanel/enchantRoot" }, { "PrimalForgeController.enchantFactorText", "forgePanel/primalDetailsPanel/enchantRoot" },
+            { "PrimalForgeController.upgradeButtonRoot", "forgePanel/manageButtonRoot" }, { "PrimalForgeController.resetButtons", "forgePanel/manageButtonRoot" },
+            { "PrimalForgeController.salvageButtons", "forgePanel/manageButtonRoot" }, { "PrimalForgeController.salvageAllButtons", "forgePanel/manageButtonRoot" },
+            { "PrimalForgeController.salvageXButton", "forgePanel/manageButtonRoot" },
+            { "PrimalForgeController.upgradeQuantityText", "forgePanel/manageButtonRoot/upgradeButtonRoot" }, { "PrimalForgeController.upgradeCostText", "forgePanel/manageButtonRoot/upgradeButtonRoot" },
+            { "PrimalForgeController.resetReturnText", "forgePanel/manageButtonRoot/resetButtons" }, { "PrimalForgeController.salvageReturnText", "forgePanel/manageButtonRoot/salvageButtons" },
+            { "PrimalForgeController.salvageAllActionText", "forgePanel/manageButtonRoot/salvageAllButtons" }, { "PrimalForgeController.salvageAllReturnText", "forgePanel/manageButtonRoot/salvageAllButtons" },
+            { "PrimalForgeController.salvageXPrimalDustText", "forgePanel/manageButtonRoot/salvageXButton" }, { "PrimalForgeController.salvageXPrimeCrystalText", "forgePanel/manageButtonRoot/salvageXButton" },
+            { "PrimalForgeController.salvageXPrimeCrystalImage", "forgePanel/manageButtonRoot/salvageXButton" },
         };
 
         // What a panel controller keeps outside its first panel, on the scene's face: the badges of the lobby's buttons, popups.
@@ -839,8 +855,11 @@ namespace GameStart
                     || bracket > 0 && UnderNamed.TryGetValue(owner.GetType().Name + "." + fieldName.Substring(0, bracket) + "[]", out under))
                 {
                     under = bracket > 0 ? under.Replace("[]", fieldName.Substring(bracket)) : under;
+                    // Not made yet: the last name in the path, under the object that the rest names (the owner when it names none).
                     Transform named = owner.transform.Find(under);
-                    return named != null ? named.gameObject : NewChild(owner.gameObject, under);
+                    int slash = under.LastIndexOf('/');
+                    Transform above = slash > 0 ? owner.transform.Find(under.Substring(0, slash)) : null;
+                    return named != null ? named.gameObject : above != null ? NewChild(above.gameObject, under.Substring(slash + 1)) : NewChild(owner.gameObject, under);
                 }
                 if (OnFace.Contains(owner.GetType().Name + "." + fieldName))
                 {

@@ -264,6 +264,19 @@ public class DojoTests
                 Assert.Equal(850, world.Player.shardAmount);
                 Assert.Equal(299, world.Player.gemAmount);
             }
+
+            // A chosen level further ahead: 4 -> 7 costs 2800 shards, 1950 missing, 2 gems. The top-up buys up to the
+            // chosen level: 50 shards stay.
+            play.Do("press DojoResultController.HideDojoResult");
+            play.Do("press PartSelectController.SelectTrainingTargetLevel 7");
+            play.Do("press PartSelectController.InitiateNextPartTraining");
+            Assert.Contains("popupText: Exchange 2 Gem for Shards?", play.Do("screen"));
+            play.Do("press ConfirmationController.ConfirmYes");
+            play.Do("wait");
+            string ahead = play.Do("screen");
+            Assert.Contains("partLevelTexts[1]: Lv 7", ahead);
+            Assert.Contains("shardCount: 50", ahead);
+            Assert.Contains("gemCount: 297", ahead);
         }
     }
 

@@ -364,13 +364,17 @@ public class InventoryTests
             Assert.Null(Server(play, (world, account) => Item(account, "item-player-blaze").ItemMetadatas.GetMetadataByName("Enchant")));
 
             play.Do("press ObtainedController.CloseObtainedPanel");
-            Confirm(play, "press PrimalForgeController.InitiateSalvageItem");
+            string salvaged = Confirm(play, "press PrimalForgeController.InitiateSalvageItem");
+            Assert.DoesNotContain("primalNameText", salvaged);
+            Assert.DoesNotContain("ReturnText", salvaged);
             Assert.Null(Server(play, (world, account) => Item(account, "item-player-blaze")));
             Assert.Equal(535, Quantity(play, "item-player-primal-dust"));
 
             // Salvage all of the Tide Cores' rank: the new one; the seeded one on sale stays.
             play.Do("press PrimalForgeNodeController#1.SelectPrimal");
-            Confirm(play, "press PrimalForgeController.InitiateSalvageAllItem");
+            string salvagedAll = Confirm(play, "press PrimalForgeController.InitiateSalvageAllItem");
+            Assert.DoesNotContain("primalNameText", salvagedAll);
+            Assert.DoesNotContain("salvageAllActionText", salvagedAll);
             Assert.Null(Server(play, (world, account) => Item(account, "item-test-tide")));
             Assert.Equal(1, Quantity(play, "item-player-tide"));
             Assert.Equal(585, Quantity(play, "item-player-primal-dust"));
@@ -403,7 +407,7 @@ public class InventoryTests
 
             // The buttons a graded or equipped core hides; the server refuses them as well.
             play.Do("press PrimalForgeNodeController#1.SelectPrimal");
-            Assert.Contains("forgePanel/primalGradeText: +2", play.Do("screen"));
+            Assert.Contains("primalDetailsPanel/primalGradeText: +2", play.Do("screen"));
             Act(play, "press PrimalForgeController.SalvageItem");
             Assert.Contains("errorText: Reset graded cores before salvaging them", play.Do("screen"));
             Assert.Equal(1, Quantity(play, "item-test-graded"));

@@ -138,8 +138,9 @@ public sealed partial class GameServer
     // shard cost is training at a dojo of that level (under the trainer of the most stars that is not the axie itself), for
     // the dojo's exp reward, unless those shards are exactly what some higher level of the part costs in the upgrade;
     // anything else is the skill training upgrade, whose shards become skill exp at 2 a shard, spent on as many whole levels
-    // as they reach; a gem top-up (1000 shards a gem) buys the first level that the owned shards could not reach (what the
-    // game's quote names), the rest of the top-up staying in the balance.
+    // as they reach; a gem top-up (1000 shards a gem) is exactly what the chosen level lacks, so it buys up to the first level
+    // whose price passes the owned shards plus all the gems but one (what the game's quote names), the rest of the top-up
+    // staying in the balance.
     [Service("POST", "INITIATE_TRAINING_SERVICE_NAME")]
     object InitiateTraining(Request request)
     {
@@ -280,7 +281,7 @@ public sealed partial class GameServer
                 expUsed += needed;
                 level++;
                 levelExp = 0;
-                if (expUsed > data.shardAmount * PartTrainingUpgradePreview.ShardToSkillExpRate)
+                if (expUsed > (data.shardAmount + Math.Max(0, data.gemAmount - 1) * PartTrainingUpgradePreview.GemToShardRate) * PartTrainingUpgradePreview.ShardToSkillExpRate)
                 {
                     break;
                 }
