@@ -106,7 +106,11 @@ public class QuestHelper
     /// </summary>
     public static int GetCurrentProgress(string questBaseTypeString, AccountStatObj accountStat)
     {
-        QuestBaseType questBaseType = (QuestBaseType)Enum.Parse(typeof(QuestBaseType), questBaseTypeString, true);
+        QuestBaseType questBaseType;
+        if (!Enum.TryParse(questBaseTypeString, true, out questBaseType))
+        {
+            return 0;
+        }
         switch (questBaseType)
         {
             case QuestBaseType.DailyLoginStreak: return accountStat.dailyLoginStreak;
