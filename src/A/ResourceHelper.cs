@@ -230,7 +230,7 @@ public class ResourceHelper : MonoBehaviour
         var landIconName = resourcePath.Replace(toRemove, "");
         var endpoint = subPath + "/" + landIconName + ".png";
 
-        APIHelper.DownloadImage(endpoint, LoadRemoteSpriteFinish);
+        APIHelper.DownloadImage(endpoint, (name, sprite) => { if (callbackAction != null) callbackAction.Invoke(sprite); });
     }
 
 
@@ -245,7 +245,7 @@ public class ResourceHelper : MonoBehaviour
         instance.callbackAction = callbackAction;
         var resourceAssets = RESOURCE_ASSETS + "/";
         var toLoadTargetPath = resourcePath.Replace(resourceAssets, "");
-        APIHelper.DownloadImage(toLoadTargetPath, LoadRemoteSpriteFinish);
+        APIHelper.DownloadImage(toLoadTargetPath, (name, sprite) => { if (callbackAction != null) callbackAction.Invoke(sprite); });
     }
 
     private static void LoadRemoteSpriteFinish(string resourceName, Sprite loadedSprite)
