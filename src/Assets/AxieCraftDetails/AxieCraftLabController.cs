@@ -154,6 +154,10 @@ public class AxieCraftLabController : MonoBehaviour
 				BackToLogin();
 			}
 		}
+		else
+		{
+			DisplayErrorPanel("Something went wrong.", true);
+		}
 	}
 
 	void Start()
