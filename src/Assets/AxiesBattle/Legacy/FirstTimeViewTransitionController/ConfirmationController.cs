@@ -72,11 +72,12 @@ public class ConfirmationController : MonoBehaviour
     {
         CloseConfirmationPanel();
 
-        if (callbackYes != null)
-            callbackYes();
-
+        UnityAction yes = callbackYes;
         callbackYes = null;
         callbackNo = null;
+
+        if (yes != null)
+            yes();
     }
 
     public RectTransform GetGuidanceYesTarget()
