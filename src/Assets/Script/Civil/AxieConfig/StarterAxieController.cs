@@ -17,6 +17,10 @@ public class StarterAxieController : MonoBehaviour
         {
             PlayerPrefs.SetInt("STARTERAXIE", 1);
         }
+        if (axieLobbyController == null)
+        {
+            axieLobbyController = FindObjectOfType<AxieLobbyController>();
+        }
         axieLobbyController.SyncLobbyUI();
     }
 }
