@@ -120,7 +120,10 @@ public class DojoManageController : MonoBehaviour
         {
             foreach (DojoManageNodeController controller in dojoManageNodeControllers)
             {
-                GameObject.DestroyImmediate(controller.gameObject);
+                if (controller != null)
+                {
+                    GameObject.DestroyImmediate(controller.gameObject);
+                }
             }
         }
     }
