@@ -373,7 +373,7 @@ public class SpiritTempleController : MonoBehaviour
 		else
 		{
 			lobbyController.EndInlineRequest(SpiritTempleRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.refineSpiritResponse.resultMessage);
+			lobbyController.DisplayErrorPanel((APIHelper.instance.refineSpiritResponse != null) ? APIHelper.instance.refineSpiritResponse.resultMessage : "Request failed");
 		}
 		pendingRefineAxie = null;
 		pendingSpiritStoneRequired = 0;
