@@ -292,11 +292,15 @@ public partial class APIHelper : MonoBehaviour {
                             eventRequest.events = new List<EventHolder>();
                             eventRequest.events.Add(APIHelper.instance.getAccountTokenResponse.eventHolder);
                         }
-                        AxieSessionHelper.SetLoggedIn(true);
-                        AxieSessionHelper.SetAccountWallet(payload.data);
-                        AxieSessionHelper.SetAccessToken(payload.token);
-                        AxieSessionHelper.SetSessionId(payload.session.id);
-                        success = true;
+                        if (payload != null && payload.resultCode == "0") {
+                            AxieSessionHelper.SetLoggedIn(true);
+                            AxieSessionHelper.SetAccountWallet(payload.data);
+                            AxieSessionHelper.SetAccessToken(payload.token);
+                            if (payload.session != null) {
+                                AxieSessionHelper.SetSessionId(payload.session.id);
+                            }
+                            success = true;
+                        }
                     }
                     catch (Exception exception) {
                         var payload = new GetAccountTokenResponse {
