@@ -2325,6 +2325,9 @@ public class AxieBattleController : MonoBehaviour {
 				BackToLogin();
 			}
 
+		} else {
+			stopAPI = false;
+			postCallback = null;
 		}
 	}
 
