@@ -106,7 +106,7 @@ public class EnlistAxieController : MonoBehaviour
         else
         {
             // Display error message
-            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.getEnlistedAxieListResponse.resultMessage, false);
+            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.getEnlistedAxieListResponse?.resultMessage ?? "Unable to get enlisted axies", false);
         }
     }
 
@@ -145,7 +145,7 @@ public class EnlistAxieController : MonoBehaviour
         else
         {
             // Display error message
-            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.getAxieBriefListResponse.resultMessage, false);
+            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.getAxieBriefListResponse?.resultMessage ?? "Unable to get axies", false);
         }
     }
 
@@ -563,7 +563,7 @@ public class EnlistAxieController : MonoBehaviour
         else
         {
             // Display error message
-            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.updateEnlistAxieResponse.resultMessage, false);
+            axieCraftLabController.DisplayErrorPanel(APIHelper.instance.updateEnlistAxieResponse?.resultMessage ?? "Unable to update enlisted axies", false);
         }
     }
 
