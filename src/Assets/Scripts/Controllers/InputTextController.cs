@@ -48,12 +48,13 @@ public class InputTextController : MonoBehaviour
     public void ConfirmYes()
     {
         CloseInputTextPanel();
-        if (callbackYes != null)
-        {
-            callbackYes.Invoke(inputField.text);
-        }
+        UnityAction<string> yes = callbackYes;
         callbackYes = null;
         callbackNo = null;
+        if (yes != null)
+        {
+            yes.Invoke(inputField.text);
+        }
     }
 
     public void ConfirmNo()
