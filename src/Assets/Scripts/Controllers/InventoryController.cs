@@ -495,7 +495,7 @@ public class InventoryController : MonoBehaviour {
         {
             pendingUnequipItemRef = null;
 			lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse?.resultMessage ?? "Request failed");
         }
     }
 
@@ -605,7 +605,7 @@ public class InventoryController : MonoBehaviour {
         {
             pendingUseItemId = null;
 			lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse.resultMessage);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse?.resultMessage ?? "Request failed");
         }
     }
 
@@ -677,7 +677,7 @@ public class InventoryController : MonoBehaviour {
         else
         {
 			lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse.resultMessage);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse?.resultMessage ?? "Request failed");
         }
     }
 
@@ -778,7 +778,7 @@ public class InventoryController : MonoBehaviour {
         else
         {
 			lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse.resultMessage);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse?.resultMessage ?? "Request failed");
         }
     }
 
@@ -895,7 +895,7 @@ public class InventoryController : MonoBehaviour {
                 AccountItemMetadataObj grade = accountItem.ItemMetadatas.GetMetadataByName(
                     ItemMetadataName.Grade.ToString()
                 );
-                if (grade.factor > 0)
+                if (grade != null && grade.factor > 0)
                 {
                     itemQuantityText.text = grade.value;
                 }
