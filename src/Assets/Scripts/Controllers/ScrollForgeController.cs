@@ -550,7 +550,7 @@ public class ScrollForgeController : MonoBehaviour
         else 
         {
             lobbyController.EndInlineRequest(ScrollForgeMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.mergeScrollResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.mergeScrollResponse != null ? APIHelper.instance.mergeScrollResponse.resultMessage : "Request failed. Please try again.");
         }
     }
 
@@ -600,7 +600,7 @@ public class ScrollForgeController : MonoBehaviour
         else 
         {
             lobbyController.EndInlineRequest(ScrollForgeMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageScrollResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageScrollResponse != null ? APIHelper.instance.salvageScrollResponse.resultMessage : "Request failed. Please try again.");
         }
     }
 
