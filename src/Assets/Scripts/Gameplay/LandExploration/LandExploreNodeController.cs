@@ -455,16 +455,23 @@ public class LandExploreNodeController : MonoBehaviour
             isScouting = false;
 
             var landBaseObj = AxieDatabaseHelper.GetLandBaseByKey(sessionRef.landKeys);
-            SetLandImage(ResourceHelper.LoadLandSprite(landBaseObj.imageUrl), landBaseObj.imageUrl);
+            if (landBaseObj != null)
+            {
+                SetLandImage(ResourceHelper.LoadLandSprite(landBaseObj.imageUrl), landBaseObj.imageUrl);
+            }
+            else
+            {
+                ClearLandImage();
+            }
             SetDropRateInfoButtonVisible(landBaseObj != null);
 
             statusRoot.SetActive(true);
             timerRoot.SetActive(false);
 
-            mapSizeStatText.text = landBaseObj.xCount.ToString() + "x" + landBaseObj.yCount.ToString();
+            mapSizeStatText.text = landBaseObj != null ? landBaseObj.xCount.ToString() + "x" + landBaseObj.yCount.ToString() : "?";
             mapStatsRoot.SetActive(true);
 
-            statusText.text = landBaseObj.name;
+            statusText.text = landBaseObj != null ? landBaseObj.name : string.Empty;
 
             selectButton.SetActive(false);
             scoutButton.SetActive(false);
