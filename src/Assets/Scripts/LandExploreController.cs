@@ -312,7 +312,7 @@ public class LandExploreController : MonoBehaviour
             ClearPendingMassSpeedScoutFollowUp();
             if (showErrorOnExploreRefresh)
             {
-                lobbyController.DisplayErrorPanel(APIHelper.instance.getExploreSessionsResponse.resultMessage);
+                lobbyController.DisplayErrorPanel(APIHelper.instance.getExploreSessionsResponse != null ? APIHelper.instance.getExploreSessionsResponse.resultMessage : "Unable to load explore sessions.");
             }
         }
 
