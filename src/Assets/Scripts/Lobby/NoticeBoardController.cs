@@ -109,6 +109,8 @@ public class NoticeBoardController : MonoBehaviour
 
     public void SetNewsSequenceToCurrNews()
     {
+        if (newsEntries == null || newsIndex < 0 || newsIndex >= newsEntries.Count)
+            return;
         var currentSequence = AxieSessionHelper.GetNewsSequence();
         if (newsEntries[newsIndex].sequence > currentSequence) {
             AxieSessionHelper.SetNewsSequence(newsEntries[newsIndex].sequence);
