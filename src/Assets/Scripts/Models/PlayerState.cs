@@ -247,6 +247,7 @@ public class PlayerState : MonoBehaviour {
 
 	public void ResetSkill() {
 		foreach(AxieState axieState in axies) {
+			if (axieState == null || axieState.axie == null) continue;
 			foreach(Part part in axieState.axie.parts) {
 				part.axieSkill.onCooldown = false;
 			}
@@ -256,6 +257,7 @@ public class PlayerState : MonoBehaviour {
 	public void CooldownSkill()
     {
 		foreach (AxieState axieState in axies) {
+			if (axieState == null || axieState.axie == null) continue;
 			foreach (Part part in axieState.axie.parts) {
 				part.axieSkill.onCooldown = true;
 			}
@@ -537,7 +539,7 @@ public class PlayerState : MonoBehaviour {
 	public void SetMaxHealthFactor(float maxHealthFactor) {
 		int newMaxHealth = Mathf.Max(2, Mathf.RoundToInt(originalMaxHealth * maxHealthFactor));
 		int newCurrentHealth = Mathf.Max(2, Mathf.RoundToInt(currentHealth * maxHealthFactor));
-		int newMaxShield = Mathf.Max(1, Mathf.RoundToInt(this.maxHealth * 0.5f));
+		int newMaxShield = Mathf.Max(1, Mathf.RoundToInt(newMaxHealth * 0.5f));
 		int newCurrentShield = currentShield >= newMaxShield ? newMaxShield : currentShield;
 
 		maxHealth = newMaxHealth;
