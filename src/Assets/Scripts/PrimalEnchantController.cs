@@ -302,7 +302,7 @@ public class PrimalEnchantController : MonoBehaviour
             this.lobbyController.MarkDirty(LobbyUiScope.Forge);
         } else {
             this.lobbyController.EndInlineRequest(PrimalEnchantRequestKey);
-            this.lobbyController.DisplayErrorPanel(APIHelper.instance.enchantItemResponse.resultMessage);
+            this.lobbyController.DisplayErrorPanel(APIHelper.instance.enchantItemResponse != null ? APIHelper.instance.enchantItemResponse.resultMessage : "Enchant failed. Please try again.");
         }
 
         this.pendingPrimeCrystalRef = null;
