@@ -841,7 +841,7 @@ public class PrimalForgeController : MonoBehaviour
 		else
 		{
 			lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse != null ? APIHelper.instance.upgradeItemResponse.resultMessage : "Upgrade Failed", false);
 		}
 	}
 
@@ -983,7 +983,7 @@ public class PrimalForgeController : MonoBehaviour
 		else
 		{
 			lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.resetItemResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.resetItemResponse != null ? APIHelper.instance.resetItemResponse.resultMessage : "Reset Failed", false);
 		}
 	}
 
@@ -1074,7 +1074,7 @@ public class PrimalForgeController : MonoBehaviour
 		else
 		{
 			lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse != null ? APIHelper.instance.salvageItemResponse.resultMessage : "Salvage Failed", false);
 		}
 	}
 
@@ -1101,7 +1101,7 @@ public class PrimalForgeController : MonoBehaviour
 		else
 		{
 			lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse != null ? APIHelper.instance.salvageItemResponse.resultMessage : "Salvage Failed", false);
 		}
 	}
 	
@@ -1469,7 +1469,7 @@ public class PrimalForgeController : MonoBehaviour
 		{
 			pendingUnequipItemRef = null;
 			lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Unequip Failed", false);
 		}
 	}
 
