@@ -1758,6 +1758,7 @@ public class AxieBattleUIController : MonoBehaviour
                 player1PanelPrimal2Roots[i].SetActive(false);
 
                 if (axieState.axie.primalCore != null
+                 && axieState.axie.primalCore.primalCoreObj != null
                  && axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases().Count > 0)
                 {
                     List<PrimalEffectBaseObj> primalEffectBases = axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases();
@@ -1974,6 +1975,7 @@ public class AxieBattleUIController : MonoBehaviour
                 player2PanelPrimal2Roots[i].SetActive(false);
 
                 if (axieState.axie.primalCore != null
+                 && axieState.axie.primalCore.primalCoreObj != null
                  && axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases().Count > 0)
                 {
                     List<PrimalEffectBaseObj> primalEffectBases = axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases();
@@ -2070,6 +2072,7 @@ public class AxieBattleUIController : MonoBehaviour
                     player2PanelPrimal2Roots[i].SetActive(false);
 
                     if (axieState.axie.primalCore != null
+                     && axieState.axie.primalCore.primalCoreObj != null
                      && axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases().Count > 0)
                     {
                         List<PrimalEffectBaseObj> primalEffectBases = axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases();
@@ -2165,6 +2168,7 @@ public class AxieBattleUIController : MonoBehaviour
                     player2PanelPrimal2Roots[i].SetActive(false);
 
                     if (axieState.axie.primalCore != null
+                     && axieState.axie.primalCore.primalCoreObj != null
                      && axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases().Count > 0)
                     {
                         List<PrimalEffectBaseObj> primalEffectBases = axieState.axie.primalCore.primalCoreObj.GetPrimalEffectBases();
