@@ -1275,7 +1275,7 @@ public class AxieDatabaseHelper : MonoBehaviour
             instance.database.ResyncChimeraMap();
         }
 
-        if (instance.database.chimeraMap.ContainsKey(monsterId))
+        if (monsterId != null && instance.database.chimeraMap.ContainsKey(monsterId))
         {
             res = instance.database.chimeraMap[monsterId];
         }
