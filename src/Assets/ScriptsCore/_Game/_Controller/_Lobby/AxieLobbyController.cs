@@ -1251,6 +1251,9 @@ public class AxieLobbyController : MonoBehaviour {
 
             return;
         }
+        else {
+            BackToLogin();
+        }
     }
 
     public void InitiateGetAll() {
@@ -2382,7 +2385,7 @@ public class AxieLobbyController : MonoBehaviour {
         }
         else {
             SetBlessingBusy(false);
-            DisplayErrorPanel(APIHelper.instance.receiveBlessingResponse.resultMessage, false);
+            DisplayErrorPanel(APIHelper.instance.receiveBlessingResponse != null ? APIHelper.instance.receiveBlessingResponse.resultMessage : "Unable to connect. Please try again.", false);
         }
     }
 
