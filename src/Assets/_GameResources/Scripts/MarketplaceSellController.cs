@@ -279,7 +279,7 @@ public class MarketplaceSellController : MonoBehaviour {
                 if (type.Contains(ItemBaseType.PrimalCore.ToString())) {
                     if(AxieSessionHelper.IsPrimalCoreBeingUsed(accountItem.id)) {
                         ShowUnequipButton();
-                    } else if (accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString()).factor > 0) {
+                    } else if (accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString()) != null && accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString()).factor > 0) {
                         ShowDisabledSellButton("NEEDS RESET");
                     } else {
                         ShowListButton();
