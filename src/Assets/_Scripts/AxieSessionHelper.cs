@@ -1966,7 +1966,7 @@ public class AxieSessionHelper : MonoBehaviour
       List<string> equippedMetaIdList = new List<string>();
       foreach (TeamSetupObj team in instance.teamList)
       {
-         string[] metaIds = team.metaIds.Split(",");
+         string[] metaIds = team.metaIds != null ? team.metaIds.Split(",") : new string[0];
          foreach (string metaId in metaIds)
          {
             if (metaId != null &&
@@ -2246,8 +2246,7 @@ public class AxieSessionHelper : MonoBehaviour
 
    public static void AddAccountItem(List<AccountItemObj> accountItemList)
    {
-      if (instance.accountItemsList != null &&
-         instance.accountItemsList.Count > 0)
+      if (instance.accountItemsList != null)
       {
          instance.accountItemsList.AddRange(accountItemList);
          SetAccountItemsList(instance.accountItemsList);
@@ -2502,7 +2501,7 @@ public class AxieSessionHelper : MonoBehaviour
             RetrievePlayerPrefsAxieIds();
          }
          //If the account has no default team, use the list id stored locally
-         return instance.playerPrefsAxieIds;
+         return instance.playerPrefsAxieIds ?? new string[] {"null", "null", "null"};
       }
 
    }
@@ -3729,7 +3728,7 @@ public class AxieSessionHelper : MonoBehaviour
       bool isSameManaCoreIds = NormalizeThreeSlotCsv(currentTeam.manaCoreIds).Equals(NormalizeThreeSlotCsv(revertTeam.manaCoreIds));
       bool isSameConfigs = currentTeam.configs.Equals(revertTeam.configs);
       bool isSameSkills = currentTeam.skills.Equals(revertTeam.skills);
-      bool isSameMetaIds = currentTeam.metaIds.Equals(revertTeam.metaIds);
+      bool isSameMetaIds = string.Equals(currentTeam.metaIds, revertTeam.metaIds);
 
       if (isSameAxieIds && isSamePrimalCoreIds && isSameManaCoreIds && isSameConfigs && isSameSkills && isSameMetaIds)
       {
