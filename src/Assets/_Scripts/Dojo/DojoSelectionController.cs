@@ -193,7 +193,7 @@ public class DojoSelectionController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(DojoSelectionRefreshRequestKey, null);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse?.resultMessage ?? "Unable to load dojo list.", false);
         }
     }
 
@@ -238,9 +238,12 @@ public class DojoSelectionController : MonoBehaviour
 
     public void RemoveSelection()
     {
-        foreach (DojoNodeController node in dojoNodeControllers)
+        if (dojoNodeControllers != null)
         {
-            node.SetSelected(false);
+            foreach (DojoNodeController node in dojoNodeControllers)
+            {
+                node.SetSelected(false);
+            }
         }
         SelectGym(null);
     }
@@ -410,7 +413,7 @@ public class DojoSelectionController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(DojoTrainingRequestKey, activeTrainBusyTarget);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.initiateTrainingResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.initiateTrainingResponse?.resultMessage ?? "Training failed.", false);
         }
 
         activeTrainBusyTarget = null;
