@@ -187,6 +187,8 @@ public class SkillSelectNodeController : MonoBehaviour
             lockedButton.SetActive(true);
         } else
         {
+            canvasGroup.interactable = true;
+            canvasGroup.alpha = 1f;
             SetSelected(isSelected);
         }
     }
