@@ -263,7 +263,8 @@ public class EditTeamController : MonoBehaviour
 
                     if (axieIndex > -1)
                     {
-                        SelectAxie(axie, axieIndex, false);
+                        axieController.SetSelection(axie, axieIndex);
+                        axieSelectionControllers[axieIndex].SetSelected(true);
                     }
                     else
                     {
@@ -1041,7 +1042,7 @@ public class EditTeamController : MonoBehaviour
         else
         {
             axieLobbyController.EndInlineRequest(TeamNameRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setTeamNameResponse.resultMessage, false);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setTeamNameResponse?.resultMessage, false);
         }
     }
 
@@ -1060,7 +1061,7 @@ public class EditTeamController : MonoBehaviour
         else
         {
             axieLobbyController.EndInlineRequest(TeamDefaultRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setDefaultTeamResponse.resultMessage, false);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setDefaultTeamResponse?.resultMessage, false);
         }
     }
 
@@ -1138,7 +1139,7 @@ public class EditTeamController : MonoBehaviour
         else
         {
             axieLobbyController.EndInlineRequest(TeamSaveRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.updateTeamResponse.resultMessage, false);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.updateTeamResponse?.resultMessage, false);
         }
     }
 
@@ -1162,7 +1163,7 @@ public class EditTeamController : MonoBehaviour
         else
         {
             axieLobbyController.EndInlineRequest(TeamSaveRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.createTeamResponse.resultMessage, false);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.createTeamResponse?.resultMessage, false);
         }
     }
 
@@ -1185,7 +1186,7 @@ public class EditTeamController : MonoBehaviour
         {
             pendingCreatedTeam = null;
             axieLobbyController.EndInlineRequest(TeamSaveRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setDefaultTeamResponse.resultMessage, false);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setDefaultTeamResponse?.resultMessage, false);
         }
     }
 
