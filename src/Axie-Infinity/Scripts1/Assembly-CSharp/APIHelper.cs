@@ -517,7 +517,7 @@ public partial class APIHelper : MonoBehaviour
                             getAccountPvpInfoResponse.resultMessage = "Success";
                             APIHelper.instance.getAccountPvpInfoResponse = getAccountPvpInfoResponse;
 
-                            if(getAccountPvpInfoResponse.accountPvpInfo.versusApexGraphUrl == null) {
+                            if(getAccountPvpInfoResponse.accountPvpInfo.versusApexGraphUrl != null) {
                                 string fullCoinSpriteFileName = Utilities.GetFullSpriteFileName("Valor");
                                 Sprite nativeTokenSprite = ImageScript.GetSpriteFromPool(fullCoinSpriteFileName, "local");
                                 if(nativeTokenSprite == null) {
