@@ -93,7 +93,7 @@ public class ArenaArmoryController : MonoBehaviour {
         } else
         {
             axieLobbyController.EndInlineRequest(ArenaArmoryTeamNameRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setTeamNameResponse.resultMessage);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setTeamNameResponse?.resultMessage ?? "Request failed.");
         }
     }
     public void HandleChangeTeamSelected ()
@@ -124,7 +124,7 @@ public class ArenaArmoryController : MonoBehaviour {
         else
         {
             axieLobbyController.EndInlineRequest(ArenaArmoryDefTeamRequestKey);
-            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setArenaDefTeamResponse.resultMessage);
+            axieLobbyController.DisplayErrorPanel(APIHelper.instance.setArenaDefTeamResponse?.resultMessage ?? "Request failed.");
         }
     }
 }
