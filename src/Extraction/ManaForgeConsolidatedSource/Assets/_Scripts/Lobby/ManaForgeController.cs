@@ -449,11 +449,11 @@ public class ManaForgeController : MonoBehaviour
 			manaColorIconImage.gameObject.SetActive(selectedManaTypeIconSprite != null);
 			RestoreManaColorIconSceneLayout();
 		}
+		RefreshDetailBadges(GetActiveSelectedManaCoreEffectBases().Count);
 		if (manaColorIconRoots == null || manaColorIconRoots.Count <= 0)
 		{
 			if (manaColorIconImage == null)
 			{
-				RefreshDetailBadges(GetActiveSelectedManaCoreEffectBases().Count);
 				return;
 			}
 		}
@@ -1279,7 +1279,10 @@ public class ManaForgeController : MonoBehaviour
 	{
 		GetAccountItemsResponseWrapper wrapper = APIHelper.instance.getAccountItemsResponseWrapper;
 		AccountItemObjList accountItemObjList = wrapper != null && wrapper.response != null && wrapper.response.data != null ? wrapper.response.data.listAccountItems : null;
-		AxieSessionHelper.SetAccountItemsList(accountItemObjList != null && accountItemObjList.items != null ? accountItemObjList.items : new List<AccountItemObj>());
+		if (accountItemObjList != null && accountItemObjList.items != null)
+		{
+			AxieSessionHelper.SetAccountItemsList(accountItemObjList.items);
+		}
 		pendingMutationType = null;
 		lobbyController.EndInlineRequest(ManaForgeMutationRequestKey, null);
 		lobbyController.RefreshUi(LobbyUiScope.Header | LobbyUiScope.Team | LobbyUiScope.Items | LobbyUiScope.Forge, false);
