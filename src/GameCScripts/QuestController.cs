@@ -520,7 +520,7 @@ public class QuestController : MonoBehaviour
         }
 
         lobbyController.EndInlineRequest(ClaimAllQuestsRequestKey);
-        lobbyController.DisplayErrorPanel(APIHelper.instance.claimAllQuestsResponse.resultMessage);
+        lobbyController.DisplayErrorPanel(APIHelper.instance.claimAllQuestsResponse?.resultMessage);
     }
 
     private void FinalizeClaimAllQuestRefresh() {
@@ -617,7 +617,7 @@ public class QuestController : MonoBehaviour
             pendingQuestNodeController = null;
         }
         lobbyController.EndInlineRequest(ClaimQuestRequestKey);
-        lobbyController.DisplayErrorPanel(APIHelper.instance.claimQuestResponse.resultMessage);
+        lobbyController.DisplayErrorPanel(APIHelper.instance.claimQuestResponse?.resultMessage);
     }
 
     public void ForceContentCalculate(){
