@@ -96,6 +96,16 @@ public class SpiritForgeController : MonoBehaviour
 			}
 		}
 
+		if (axieList.Count <= selectedAxieIndex)
+		{
+			selectedAxieIndex = 0;
+		}
+
+		if (axieList.Count == 0)
+		{
+			return;
+		}
+
 		selectedAxie = axieList[selectedAxieIndex];
 
 		RefreshSpiritForgePanel();
@@ -416,7 +426,7 @@ public class SpiritForgeController : MonoBehaviour
         else
         {
 			lobbyController.EndInlineRequest(SpiritForgeMutationRequestKey, null);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.craftScrollResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.craftScrollResponse?.resultMessage ?? "Request failed.", false);
 		}
     }
 
