@@ -156,10 +156,6 @@ public class SSOController : MonoBehaviour
                 result
             );
         }, desktopHttpListener);
-
-        if (!Application.runInBackground) {
-            asyncResult.AsyncWaitHandle.WaitOne ();
-        }
     }
 
     void HandleHttpListenerCallback(System.Object state)
@@ -336,6 +332,7 @@ public class SSOController : MonoBehaviour
             return true;
         }
 
+        Application.OpenURL(BuildExternalAuthLaunchUrl(decodedAuthUrl));
         return true;
     }
 
