@@ -561,7 +561,7 @@ public class SpiritMorphController : MonoBehaviour
             lobbyController.MarkDirty(LobbyUiScope.Forge);
 	}else{
             lobbyController.EndInlineRequest(SpiritMorphRequestKey, null);
-	    lobbyController.DisplayErrorPanel(APIHelper.instance.morphPartResponse.resultMessage);
+	    lobbyController.DisplayErrorPanel(APIHelper.instance.morphPartResponse != null ? APIHelper.instance.morphPartResponse.resultMessage : "Morph failed. Please try again.");
 	}
         pendingMorphAxie = null;
         pendingMorphScroll = null;
