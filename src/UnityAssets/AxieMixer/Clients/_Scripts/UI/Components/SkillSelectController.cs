@@ -173,6 +173,7 @@ public class SkillSelectController : MonoBehaviour
         int skillValue = selectionToken.skillIndex;
         int levelValue = selectionToken.levelIndex;
 
+        useMorphPart = StringUtil.IsNotBlank(partRef.morphPartId) && (skillValue == 0 || skillValue == 4);
         selectedSkillIndex = skillValue > 0 ? skillValue : partRef.evoLevel;
         selectedLevelIndex = SkillSelectionCodec.ResolveLevelIndex(levelValue, partRef, axieRef);
 
