@@ -54,13 +54,16 @@ public class MetaSelectNodeController : MonoBehaviour
             return;
         }
 
-        ItemBaseObj metaItem = meta.accountItemObj.ItemBase;
+        ItemBaseObj metaItem = meta.accountItemObj?.ItemBase;
         MetaBaseObj metaBase = meta.metaBaseObj;
         bool isFavourite = meta.accountItemObj != null && MetaCrystalFavouriteHelper.IsFavourite(meta.accountItemObj.id);
 
-        nameText.text = metaItem.name;
-        rankText.text = AxieDatabaseHelper.GetItemRankName(metaItem.rank);
-        metaImage.sprite = ResourceHelper.LoadMetaSprite(metaItem.name);
+        if (metaItem != null)
+        {
+            nameText.text = metaItem.name;
+            rankText.text = AxieDatabaseHelper.GetItemRankName(metaItem.rank);
+            metaImage.sprite = ResourceHelper.LoadMetaSprite(metaItem.name);
+        }
         affinityImage.sprite = ResourceHelper.LoadGemSprite(metaBase.affinity);
         if (favouriteIconRoot != null)
         {
