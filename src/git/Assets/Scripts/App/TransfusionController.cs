@@ -119,7 +119,7 @@ public class TransfusionController : MonoBehaviour
         //Init Default Selected Axie
         selectedFromAxieIndex = 0;
         selectedFromAxie = axieList[selectedFromAxieIndex];
-        selectedToAxieIndex = 1;
+        selectedToAxieIndex = axieList.Count > 1 ? 1 : 0;
         selectedToAxie = axieList[selectedToAxieIndex];
 
         //Init Trans Cristal
@@ -521,7 +521,7 @@ public class TransfusionController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(TransfusionRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.transferExpResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.transferExpResponse?.resultMessage);
         }
 
         pendingFromAxie = null;
