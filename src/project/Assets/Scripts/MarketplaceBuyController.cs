@@ -143,7 +143,7 @@ public class MarketplaceBuyController : MonoBehaviour {
             }
 
         } else if (showErrorOnAuctionRefresh) {
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse?.resultMessage ?? string.Empty);
             stickyPlaceBidMarketplaceItemId = null;
         }
     }
@@ -231,7 +231,7 @@ public class MarketplaceBuyController : MonoBehaviour {
         }
 
         if (showErrorOnBidsRefresh) {
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse?.resultMessage ?? string.Empty);
         }
     }
 
@@ -303,7 +303,7 @@ public class MarketplaceBuyController : MonoBehaviour {
 
         } else {
             lobbyController.EndInlineRequest(MarketplaceBidHistoryRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse?.resultMessage ?? string.Empty);
         }
     }
 
@@ -345,7 +345,7 @@ public class MarketplaceBuyController : MonoBehaviour {
 
         } else {
             lobbyController.EndInlineRequest(MarketplaceBuyMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.bidItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.bidItemResponse?.resultMessage ?? string.Empty);
             bidPlacerController.DisableBid();
         }
     }
@@ -405,7 +405,7 @@ public class MarketplaceBuyController : MonoBehaviour {
         } else {
             pendingMarketplaceItemBidRef = null;
             lobbyController.EndInlineRequest(MarketplaceBuyMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemBidSalesResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemBidSalesResponse?.resultMessage ?? string.Empty);
         }
     }
 
@@ -441,7 +441,7 @@ public class MarketplaceBuyController : MonoBehaviour {
         } else {
             pendingMarketplaceItemBidRef = null;
             lobbyController.EndInlineRequest(MarketplaceBuyMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemBidReturnResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemBidReturnResponse?.resultMessage ?? string.Empty);
         }
     }
 
