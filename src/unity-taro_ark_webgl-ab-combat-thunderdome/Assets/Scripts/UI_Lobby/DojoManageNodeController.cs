@@ -87,7 +87,7 @@ public class DojoManageNodeController : MonoBehaviour
         System.DateTime elapsedTo = gymOwnerSessionRef.endDate > 0 ? end : now;
         System.TimeSpan duration = elapsedTo - elapsedSince;
 
-        hours = duration.Hours;
+        hours = (int)duration.TotalHours;
         minutes = duration.Minutes;
         seconds = duration.Seconds;
     }
