@@ -625,7 +625,7 @@ public class SeasonRewardController : MonoBehaviour {
                 pendingSeasonRewardNodeController = null;
             }
             lobbyController.EndInlineRequest(ClaimSeasonQuestRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.claimQuestResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.claimQuestResponse?.resultMessage);
         }
     }
 

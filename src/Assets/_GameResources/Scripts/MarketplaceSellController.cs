@@ -175,7 +175,7 @@ public class MarketplaceSellController : MonoBehaviour {
             RenderMarketplaceItemList(openListingPanelAfterRefresh);
         } else {
             if (showErrorOnListingRefresh) {
-                lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse.resultMessage, false);
+                lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse?.resultMessage ?? string.Empty, false);
             }
         }
     }
@@ -1123,7 +1123,7 @@ public class MarketplaceSellController : MonoBehaviour {
             marketplaceBidHistoryController.DisplayPopup(APIHelper.instance.getMarketplaceItemBidsResponse.data, selectedMarketplaceItemRef);
         } else {
             lobbyController.EndInlineRequest(MarketplaceSellBidHistoryRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse?.resultMessage ?? string.Empty, false);
         }
     }
 
@@ -1162,7 +1162,7 @@ public class MarketplaceSellController : MonoBehaviour {
             });
         } else {
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse?.resultMessage ?? "Request failed", false);
         }
     }
 

@@ -1564,7 +1564,7 @@ public class ForgeController : MonoBehaviour
 		{
 			this.pendingUnequipItemRef = null;
 			this.lobbyController.EndInlineRequest(ForgeController.ForgeMutationRequestKey);
-			this.lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+			this.lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse?.resultMessage ?? "Request failed");
 		}
 	}
 

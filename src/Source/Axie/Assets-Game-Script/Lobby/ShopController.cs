@@ -497,7 +497,7 @@ public class ShopController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(UseItemRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse?.resultMessage ?? "Request failed");
         }
 
     }

@@ -103,7 +103,7 @@ public class DojoChallengeController : MonoBehaviour {
             APIHelper.GetGymOwnerSessionsService(AxieSessionHelper.GetAccountWallet().id, CheckGetGymOwnerSessionsResponseAndRefreshDojoList);
         } else {
             lobbyController.EndInlineRequest(DojoChallengeRefreshRequestKey, null);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse?.resultMessage ?? "Unable to load dojo list.", false);
         }
     }
 
@@ -224,7 +224,7 @@ public class DojoChallengeController : MonoBehaviour {
             APIHelper.GetGymOwnerSessionsService(AxieSessionHelper.GetAccountWallet().id, CheckGetGymOwnerSessionsResponseAndInitializeDojoList);
         } else {
             lobbyController.EndInlineRequest(DojoChallengeRefreshRequestKey, null);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse.resultMessage, false);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getGymListResponse?.resultMessage ?? "Unable to load dojo list.", false);
         }
     }
 
