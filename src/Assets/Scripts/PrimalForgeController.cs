@@ -623,7 +623,7 @@ public class PrimalForgeController : MonoBehaviour
 		AccountItemObj accountItemObj = selectedPrimalCoreRef.accountItemObj;
 
 		AccountItemMetadataObj gradeMetadata = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
-		int grade =  (int) gradeMetadata.factor;
+		int grade = gradeMetadata != null ? (int) gradeMetadata.factor : 0;
 		int maxGrade = AxieDatabaseHelper.GetMaxPrimalGrade();
 
 		int remainingPrimalDustInSession = AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.PrimalDust);

@@ -179,7 +179,8 @@ public class PrimalCoreObj
         if (itemBaseObj.type.Equals(ItemBaseType.PrimalCore.ToString()))
         {
             this.accountItemObj = accountItemObj;
-            grade = Mathf.RoundToInt(accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString()).factor);
+            AccountItemMetadataObj gradeAccountItemMetadataObj = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
+            grade = gradeAccountItemMetadataObj != null ? Mathf.RoundToInt(gradeAccountItemMetadataObj.factor) : 0;
             AccountItemMetadataObj enhancedAccountItemMetadataObj = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Enchant.ToString());
             if (enhancedAccountItemMetadataObj != null)
             {

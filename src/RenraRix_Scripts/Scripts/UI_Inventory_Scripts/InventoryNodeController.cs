@@ -40,7 +40,7 @@ public class InventoryNodeController : MonoBehaviour
             if (itemBaseRef.type.Equals(ItemBaseType.PrimalCore.ToString()))
             {
                 AccountItemMetadataObj gradeMD = accountItemRef.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
-                if (gradeMD.factor > 0)
+                if (gradeMD != null && gradeMD.factor > 0)
                 {
                     itemCount.text = gradeMD.value;
                 }
