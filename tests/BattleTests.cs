@@ -825,6 +825,11 @@ public class BattleTests
             Assert.Equal(new[] { 7, 0, 0 }, me.resources);
             Assert.Equal(0, enemy.resources[0]);
 
+            // A Bloodmoon round halves the maximum health: the shield's cap follows the new maximum.
+            me.SetMaxHealthFactor(0.5f);
+            Assert.Equal(UnityEngine.Mathf.RoundToInt(me.maxHealth * 0.5f), me.maxShield);
+            Assert.Equal(me.maxShield, me.currentShield);
+
             // A blow through the rest of the health ends the battle.
             BattleActionResult last = new BattleActionResult();
             last.attackDamage = 10000;

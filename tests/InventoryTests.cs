@@ -428,7 +428,9 @@ public class InventoryTests
         {
             play.SignIn();
             play.Do("press ForgeModeSelectController.DisplayManaForge");
-            Assert.Contains("manaCoreNameText: Ember Mana", play.Do("screen"));
+            string selected = play.Do("screen");
+            Assert.Contains("manaCoreNameText: Ember Mana", selected);
+            Assert.Contains("manaActiveTierBadgeText: 1 Active Tier", selected);
             play.Do("press ManaForgeController.AddQuantity 1");
             Assert.Contains("upgradeCostText: 300/20", play.Do("screen"));
             Act(play, "press ManaForgeController.UpgradeItem");

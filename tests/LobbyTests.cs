@@ -569,5 +569,17 @@ public class LobbyTests
             Assert.Contains("scene MainMenu", play.Do("wait"));
             Assert.Contains("https://www.enlist-portal.example/", play.Do("screen"));
         }
+
+        // With no news the board opens on its empty page.
+        using (Play play = new Play())
+        {
+            lock (play.Server.World)
+            {
+                play.Server.World.Base.newsEntriesByTypeAndSequence.items = new NewsEntryObj[0];
+            }
+            EnterLobby(play);
+            Assert.DoesNotContain("threw", Press(play, "NoticeBoardController.DisplayNoticeBoardPanel"));
+            Assert.Contains("noticeBoardPanel/noNewsPanel", play.Do("screen"));
+        }
     }
 }

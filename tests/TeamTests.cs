@@ -148,6 +148,18 @@ public class TeamTests
             Assert.Contains("no active object", play.Do(Confirm));
             Assert.Contains("no active object", play.Do(Revert));
             Assert.StartsWith("Main Team #1 1001,1002,1003 ", ServerTeam(play, "team-player-1"));
+
+            // A team saved with its first slot empty keeps the others in their own slots.
+            lock (play.Server.World)
+            {
+                play.Server.World.Team(play.Server.World.Player, "team-player-1").axieIds = "null,1002,1003";
+            }
+            play.Do("press AxieSettingController.Logout");
+            play.Do("wait");
+            OpenEditTeam(play);
+            string emptyFirst = play.Do("screen");
+            Assert.Contains(Slot + "[0]/axieEmptyPanel", emptyFirst);
+            Assert.Contains(Slot + "[1]/axieRootPanel/axieName: Marina", emptyFirst);
         }
     }
 
