@@ -150,7 +150,7 @@ public class SSOController : MonoBehaviour
         desktopHttpListener.Start();
 
         var sync = SynchronizationContext.Current;
-        var asyncResult = desktopHttpListener.BeginGetContext(result => {
+        desktopHttpListener.BeginGetContext(result => {
             sync.Send(
                 HandleHttpListenerCallback,
                 result
