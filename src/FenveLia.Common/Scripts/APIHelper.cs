@@ -15,7 +15,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + DELETE_TEAM_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -101,7 +101,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + REORDER_TEAM_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -187,7 +187,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_TEAM_LIST_SERVICE_NAME + "?accountWalletId=" + accountWalletId))
 			{
@@ -274,7 +274,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_ARENA_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -365,7 +365,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_TRAINING_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -451,7 +451,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + END_BATTLE_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -545,7 +545,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + END_ARENA_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST))
 			{
@@ -659,7 +659,7 @@ public partial class APIHelper : MonoBehaviour
 		do
 		{
 			tryCount++;
-			if (tryCount > 1) yield return new WaitForSecondsRealtime(3f);
+			if (tryCount > 1) yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
 			using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ARENA_HISTORY_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&size=" + MAX_HISTORY))
 			{

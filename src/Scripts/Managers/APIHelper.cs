@@ -18,7 +18,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = UnityWebRequest.Get((GetBaseGameServicesUrl() + GET_EXPLORE_SESSIONS_SERVICE_NAME + "?accountWalletId=" + accountWalletId)))
             {
@@ -147,7 +147,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             string url = GetBaseGameServicesUrl();
             if (full)
@@ -257,7 +257,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = UnityWebRequest.Get((GetBaseGameServicesUrl() + GET_ACCOUNT_ITEMS_SERVICE_NAME + "?id=" + accountWalletId)))
             {
@@ -347,7 +347,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest((GetBaseGameServicesUrl() + CHALLENGE_DOJO_SERVICE_NAME), "POST")) {
                 SetRequestHeaders(webRequest);
@@ -434,7 +434,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest((GetBaseGameServicesUrl() + SET_DOJO_MASTER_SERVICE_NAME), "POST"))
             {
@@ -516,7 +516,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest((GetBaseGameServicesUrl() + MERGE_SCROLL_SERVICE_NAME), "POST"))
             {
@@ -600,7 +600,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest((GetBaseGameServicesUrl() + CRAFT_META_SERVICE_NAME), "POST"))
             {
@@ -684,7 +684,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest((GetBaseGameServicesUrl() + RELIST_ITEM_SERVICE_NAME), "POST"))
             {

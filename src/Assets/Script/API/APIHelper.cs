@@ -25,7 +25,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount = num + 1;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             if (isCurrent != null && !isCurrent())
             {
@@ -201,7 +201,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount = num + 1;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + WALLET_AUTH_CHALLENGE_SERVICE_NAME, "POST");
             byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
@@ -269,7 +269,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount = num + 1;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + WALLET_AUTH_COMPLETE_SERVICE_NAME, "POST");
             byte[] bodyRaw = Encoding.UTF8.GetBytes(payload);
@@ -797,7 +797,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount = num + 1;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_AXIE_DETAIL_SERVICE_NAME + "?axieId=" + axieId))
             {
@@ -878,7 +878,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount = num + 1;
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             string url = GetBaseGameServicesUrl() + GET_AXIE_BRIEF_LIST_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&from=" + from.ToString() + "&size=" + size.ToString() + ((!isDelegated) ? "" : "&delegated=true");
             if (StringUtil.IsNotBlank(axieClass))

@@ -20,7 +20,7 @@ public partial class APIHelper : MonoBehaviour {
 		do {
 			tryCount++;
 			if (tryCount > 1) {
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + UPDATE_PROFILE_ICON_ID_SERVICE_NAME + "?id=" + walletId + "&iconId=" + iconId)){
 				SetRequestHeaders(webRequest);
@@ -101,7 +101,7 @@ public partial class APIHelper : MonoBehaviour {
 		do{
 			tryCount++;
 			if(tryCount > 1){
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + REFINE_SPIRIT_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST)){
 				SetRequestHeaders(webRequest);
@@ -186,7 +186,7 @@ public partial class APIHelper : MonoBehaviour {
 		do{
 			tryCount++;
 			if(tryCount > 1){
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CRAFT_SCROLL_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST)){
 				SetRequestHeaders(webRequest);
@@ -271,7 +271,7 @@ public partial class APIHelper : MonoBehaviour {
 		do{
 			tryCount++;
 			if(tryCount > 1){
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + TRANSFER_EXP_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST)){
 				SetRequestHeaders(webRequest);
@@ -355,7 +355,7 @@ public partial class APIHelper : MonoBehaviour {
 		do{
 			tryCount++;
 			if(tryCount > 1){
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + MORPH_PART_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST)){
 				SetRequestHeaders(webRequest);
@@ -440,7 +440,7 @@ public partial class APIHelper : MonoBehaviour {
 		do{
 			tryCount++;
 			if(tryCount > 1){
-				yield return new WaitForSecondsRealtime(3);
+				yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 			}
 			using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + DISENCHANT_ITEM_SERVICE_NAME, UnityWebRequest.kHttpVerbPOST)){
 				SetRequestHeaders(webRequest);

@@ -14,7 +14,7 @@ public partial class APIHelper : MonoBehaviour {
 
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             accountWalletId ??= string.Empty;
@@ -93,7 +93,7 @@ public partial class APIHelper : MonoBehaviour {
 
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string API = GetBaseGameServicesUrl() + GET_LEADERBOARD_SERVICE_NAME
@@ -171,7 +171,7 @@ public partial class APIHelper : MonoBehaviour {
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(jsonString);
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
 
@@ -261,7 +261,7 @@ public partial class APIHelper : MonoBehaviour {
 
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
 
@@ -353,7 +353,7 @@ public partial class APIHelper : MonoBehaviour {
 
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string API = GetBaseGameServicesUrl() + GET_VALOR_LEADERBOARD_SERVICE_NAME
@@ -429,7 +429,7 @@ public partial class APIHelper : MonoBehaviour {
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(jsonString);
         do {
             if (++numRetry > 1) {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
 

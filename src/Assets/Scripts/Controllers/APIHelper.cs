@@ -17,7 +17,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             yield return WaitForCollectAllGymEarningToFinish();// Waits until gym earnings is collected
 
@@ -116,7 +116,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             yield return WaitForCollectAllGymEarningToFinish();
 
@@ -215,7 +215,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CLAIM_PROGRESSION_QUEST_SERVICE_NAME, "POST"))
             {
@@ -300,7 +300,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + COLLECT_MAIL_SERVICE_NAME + "?id=" + accountWalletId + "&accountMailId=" + accountMailId))
             {
@@ -381,7 +381,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + COLLECT_ALL_MAIL_SERVICE_NAME + "?id=" + UnityWebRequest.EscapeURL(accountWalletId)))
             {
@@ -461,7 +461,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + REMOVE_MAIL_SERVICE_NAME + "?id=" + accountWalletId + "&accountMailId=" + accountMailId))
             {
@@ -541,7 +541,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + CLAIM_ALL_QUESTS_SERVICE_NAME + "?id=" + accountWalletId))
             {
@@ -621,7 +621,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + CLAIM_ALL_SEASON_QUESTS_SERVICE_NAME + "?id=" + accountWalletId))
             {
@@ -706,7 +706,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + UPGRADE_ITEM_SERVICE_NAME + "?id=" + accountItemId + "&accountWalletId=" + accountWalletId + "&count=" + count))
             {
@@ -786,7 +786,7 @@ public partial class APIHelper : MonoBehaviour
         do
         {
             if (++tryCount > 1)
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + ENCHANT_ITEM_SERVICE_NAME + "?id=" + accountItemId + "&accountWalletId=" + accountWalletId + "&enchantItemBaseId=" + enchantItemBaseId))
             {

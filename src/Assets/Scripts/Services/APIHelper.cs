@@ -17,7 +17,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + RESET_ITEM_SERVICE_NAME + "?id="+ accountItemId + "&accountWalletId=" + accountWalletId)) {
@@ -86,7 +86,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + SALVAGE_ITEM_SERVICE_NAME + "?id="+ accountItemId + "&accountWalletId=" + accountWalletId)) {
@@ -154,7 +154,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + SALVAGE_SCROLL_SERVICE_NAME + "?id="+ accountItemId + "&accountWalletId=" + accountWalletId)) {
@@ -223,7 +223,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ITEMS_BY_LIST_TYPE_SERVICE_NAME + "?listType="+ listType)) {
@@ -292,7 +292,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ITEMS_BY_ACCOUNT_SERVICE_NAME + "?accountWalletId=" + accountWalletId)) {
@@ -362,7 +362,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ITEMS_BY_TYPE_SERVICE_NAME + "?itemType="+ itemType)) {
@@ -431,7 +431,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ITEMS_BY_BASE_SERVICE_NAME + "?itemBaseId="+ itemBaseId)) {
@@ -500,7 +500,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_BIDS_BY_ACCOUNT_SERVICE_NAME + "?accountWalletId=" + accountWalletId)) {
@@ -569,7 +569,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 second
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_BIDS_BY_ITEM_SERVICE_NAME + "?marketplaceItemId=" + marketplaceItemId)) {
@@ -638,7 +638,7 @@ public partial class APIHelper : MonoBehaviour {
             tryCount++;
             if(tryCount > 1) {
                 // Wait 3 seconds
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             
 

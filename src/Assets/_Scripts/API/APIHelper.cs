@@ -22,7 +22,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + END_CHALLENGE_SERVICE_NAME, "POST"))
@@ -135,7 +135,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + UPDATE_ENLIST_AXIE_SERVICE_NAME, "POST"))
@@ -242,7 +242,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_BATTLE_SERVICE_NAME, "POST"))
@@ -350,7 +350,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_SCOUTING_SERVICE_NAME, "POST"))
@@ -449,7 +449,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CANCEL_SESSION_SERVICE_NAME, "POST"))
@@ -548,7 +548,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_SPEED_SCOUT_SERVICE_NAME, "POST"))
@@ -647,7 +647,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_MASS_SPEED_SCOUT_SERVICE_NAME, "POST"))
@@ -746,7 +746,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_RESCOUTING_SERVICE_NAME, "POST"))
@@ -845,7 +845,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_MASS_RESCOUTING_SERVICE_NAME, "POST"))

@@ -13,7 +13,7 @@ public partial class APIHelper : MonoBehaviour
         EventRequest eventRequest = null;
         while(i < MAX_RETRY) {
             if(i > 0) {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ACCOUNT_BY_ACCESS_TOKEN_SERVICE_NAME + "?accessToken=" + accessToken)) {
@@ -105,7 +105,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (i > 0)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_AIRDROP_LEADERBOARD_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&size=" + MAX_AIRDROP_LEADERBOARD))
@@ -180,7 +180,7 @@ public partial class APIHelper : MonoBehaviour
         bool success = false;
         while(i < MAX_RETRY) {
             if(i > 0) {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ALL_SERVICE_NAME)) {
@@ -264,7 +264,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (i > 0)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ARENA_LEADERBOARD_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&size=" + MAX_LEADERBOARD))
@@ -340,7 +340,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (i > 0)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_DOJO_LEADERBOARD_SERVICE_NAME + "?id=" + accountWalletId + "&size=" + MAX_LEADERBOARD))
@@ -416,7 +416,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (i > 0)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_EXPLORE_LEADERBOARD_SERVICE_NAME + "?id=" + accountWalletId + "&size=" + MAX_LEADERBOARD))
@@ -492,7 +492,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (i > 0)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest GetRequest = UnityWebRequest.Get(GetBaseGameServicesUrl() + GET_ACCOUNT_PVP_INFO_SERVICE_NAME + "/" + accountWalletId + "?force=" + force))

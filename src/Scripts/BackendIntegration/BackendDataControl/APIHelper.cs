@@ -21,7 +21,7 @@ public partial class APIHelper : MonoBehaviour
             // wait 3 seconds after the first failed attempt
             if (retryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var request = UnityWebRequest.Get(this.GetBaseGameServicesUrl() + LIST_SETTINGS_SERVICE_NAME))

@@ -16,7 +16,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + LIST_ITEM_SERVICE_NAME, "POST"))
@@ -117,7 +117,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + BID_ITEM_SERVICE_NAME, "POST"))
@@ -217,7 +217,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + COLLECT_ITEM_RETURN_SERVICE_NAME, "POST"))
@@ -318,7 +318,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + COLLECT_ITEM_SALES_SERVICE_NAME, "POST"))
@@ -419,7 +419,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + COLLECT_BID_RETURN_SERVICE_NAME, "POST"))
@@ -520,7 +520,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + COLLECT_BID_SALES_SERVICE_NAME, "POST"))
@@ -621,7 +621,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + UPGRADE_META_SERVICE_NAME, "POST"))
@@ -722,7 +722,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SALVAGE_META_SERVICE_NAME, "POST"))
@@ -823,7 +823,7 @@ public partial class APIHelper : MonoBehaviour
         {
             if (++tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (var webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + PURCHASE_OFFER_SERVICE_NAME, "POST"))

@@ -19,7 +19,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + INITIATE_EXPLORE_SERVICE_NAME, "POST"))
@@ -104,7 +104,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + MOVE_EXPLORE_SERVICE_NAME, "POST"))
             {
@@ -188,7 +188,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CAMP_EXPLORE_SERVICE_NAME, "POST"))
@@ -273,7 +273,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + HARVEST_EXPLORE_SERVICE_NAME, "POST"))
@@ -358,7 +358,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + REMOVE_EQUIP_SERVICE_NAME, "POST"))
@@ -443,7 +443,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + CREATE_TEAM_SERVICE_NAME, "POST"))
@@ -528,7 +528,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + UPDATE_TEAM_SERVICE_NAME, "POST"))
@@ -613,7 +613,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_DEFAULT_TEAM_SERVICE_NAME, "POST"))
@@ -698,7 +698,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_ARENA_DEF_TEAM_SERVICE_NAME, "POST"))
@@ -783,7 +783,7 @@ public partial class APIHelper : MonoBehaviour
 
             if (tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             using (UnityWebRequest webRequest = new UnityWebRequest(GetBaseGameServicesUrl() + SET_TEAM_NAME_SERVICE_NAME, "POST"))

@@ -19,7 +19,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + GET_AXIE_LIST_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&onlyEnlisted=true" + "&starter=false";
@@ -105,7 +105,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + GET_AXIE_LIST_SERVICE_NAME + "?accountWalletId=" + accountWalletId + "&onlyEnlisted=true" + "&starter=true";
@@ -193,7 +193,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + GET_GYM_OWNER_SESSIONS_SERVICE_NAME + "?id=" + accountWalletId;
@@ -279,7 +279,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + ABANDON_GYM_SERVICE_NAME + "?id=" + gymOwnerSessionId + "&accountWalletId=" + accountWalletId;
@@ -365,7 +365,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + COLLECT_GYM_EARNING_SERVICE_NAME + "?id=" + gymOwnerSessionId + "&accountWalletId=" + accountWalletId;
@@ -452,7 +452,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             string url = GetBaseGameServicesUrl() + COLLECT_ALL_GYM_EARNING_SERVICE_NAME + "?accountWalletId=" + accountWalletId;
@@ -543,7 +543,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             string url = GetBaseGameServicesUrl() + RECEIVE_BLESSING_SERVICE_NAME + "?id=" + accountWalletId;
 
@@ -627,7 +627,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             string url = GetBaseGameServicesUrl() + USE_ITEM_SERVICE_NAME + "?id=" + accountItemId + "&accountWalletId=" + accountWalletId + "&quantity=" + quantity;
 
@@ -711,7 +711,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
             string url = GetBaseGameServicesUrl() + CLAIM_QUEST_SERVICE_NAME + "?id=" + accountWalletId + "&questBaseId=" + questBaseId;
 
@@ -795,7 +795,7 @@ public partial class APIHelper : MonoBehaviour
             tryCount++;
             if(tryCount > 1)
             {
-                yield return new WaitForSecondsRealtime(3f);
+                yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
             yield return WaitForCollectAllGymEarningToFinish();
