@@ -70,7 +70,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (deleteTeamResponse != null &&
 							deleteTeamResponse.resultCode != null &&
-							deleteTeamResponse.resultCode.Equals("4"))
+							deleteTeamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -156,7 +156,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (reorderTeamResponse != null &&
 							reorderTeamResponse.resultCode != null &&
-							reorderTeamResponse.resultCode.Equals("4"))
+							reorderTeamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -238,7 +238,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (getTeamListResponse != null &&
 							getTeamListResponse.resultCode != null &&
-							getTeamListResponse.resultCode.Equals("4"))
+							getTeamListResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -334,7 +334,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (initiateArenaResponse != null &&
 							initiateArenaResponse.resultCode != null &&
-							initiateArenaResponse.resultCode.Equals("4"))
+							initiateArenaResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -420,7 +420,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (initiateTrainingResponse != null &&
 							initiateTrainingResponse.resultCode != null &&
-							initiateTrainingResponse.resultCode.Equals("4"))
+							initiateTrainingResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -514,7 +514,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (endBattleResponse != null &&
 							endBattleResponse.resultCode != null &&
-							endBattleResponse.resultCode.Equals("4"))
+							endBattleResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -608,7 +608,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (endArenaResponse != null &&
 							endArenaResponse.resultCode != null &&
-							endArenaResponse.resultCode.Equals("4"))
+							endArenaResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();
@@ -710,7 +710,7 @@ public partial class APIHelper : MonoBehaviour
 
 						if (getArenaHistoryResponse != null &&
 							getArenaHistoryResponse.resultCode != null &&
-							getArenaHistoryResponse.resultCode.Equals("4"))
+							getArenaHistoryResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
 						{
 							success = false;
 							yield return RefreshSessionIfExpired();

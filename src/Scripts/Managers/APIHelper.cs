@@ -63,7 +63,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.getExploreSessionsResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -223,7 +223,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.getAccountWalletResponseWrapper = wrapper;
                         }
 
-                        if(wrapper != null && wrapper.response != null && wrapper.resultCode != null && wrapper.resultCode.Equals("4"))
+                        if(wrapper != null && wrapper.response != null && wrapper.resultCode != null && wrapper.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -306,7 +306,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.getAccountItemsResponseWrapper = wrapper;
                         }
 
-                        if (wrapper != null && wrapper.response != null && wrapper.response.resultCode != null && wrapper.response.resultCode.Equals("4"))
+                        if (wrapper != null && wrapper.response != null && wrapper.response.resultCode != null && wrapper.response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -400,7 +400,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.challengeDojoResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -482,7 +482,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.setDojoMasterResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -564,7 +564,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.mergeScrollResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -648,7 +648,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.craftMetaResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -732,7 +732,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.relistItemResponse = response;
                         }
 
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();

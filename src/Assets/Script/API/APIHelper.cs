@@ -843,7 +843,7 @@ public partial class APIHelper : MonoBehaviour
                             response.resultMessage = "Exception [" + e.Message + "]";
                             instance.getAxieDetailResponse = response;
                         }
-                        if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                        if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -931,7 +931,7 @@ public partial class APIHelper : MonoBehaviour
                         response.resultMessage = "Exception [" + e.Message + "]";
                         instance.getAxieBriefListResponse = response;
                     }
-                    if (response != null && response.resultCode != null && response.resultCode.Equals("4"))
+                    if (response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                     {
                         success = false;
                         yield return RefreshSessionIfExpired();

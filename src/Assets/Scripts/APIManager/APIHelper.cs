@@ -70,7 +70,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.updateProfileIconIdResponse = response;
 						}
 
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -155,7 +155,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.refineSpiritResponse = response;
 						}
 
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -240,7 +240,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.craftScrollResponse = response;
 						}
 
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -324,7 +324,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.transferExpResponse = response;
 						}
 						
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -409,7 +409,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.morphPartResponse = response;
 						}
 
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -493,7 +493,7 @@ public partial class APIHelper : MonoBehaviour {
 							instance.disenchantItemResponse = response;
 						}
 
-						if(response != null && response.resultCode != null && response.resultCode.Equals("4")){
+						if(response != null && response.resultCode != null && response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)){
 							success = false;
 							yield return RefreshSessionIfExpired();
 						}
@@ -529,7 +529,7 @@ public partial class APIHelper : MonoBehaviour {
 				} catch (Exception) {
 					result = null;
 				}
-				if (result != null && result.resultCode == "4") {
+				if (result != null && result.resultCode == SESSION_EXPIRED_RESULT_CODE) {
 					yield return RefreshSessionIfExpired();
 				}
 			}

@@ -266,7 +266,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.progressionClaimResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -348,7 +348,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.collectMailResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -428,7 +428,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.collectAllMailResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -509,7 +509,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.removeMailResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -589,7 +589,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.claimAllQuestsResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -669,7 +669,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.claimAllSeasonQuestsResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -754,7 +754,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.upgradeItemResponse = returnResponse;
                         }
 
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -834,7 +834,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.enchantItemResponse = returnResponse;
                         }
             
-                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals("4"))
+                        if (returnResponse != null && returnResponse.resultCode != null && returnResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {// result code 4 session expired
                             success = false;
                             yield return RefreshSessionIfExpired();

@@ -59,7 +59,7 @@ public partial class APIHelper : MonoBehaviour {
                             genericItemResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.resetItemResponse = genericItemResponse;
                         }
-                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals("4")) {
+                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -128,7 +128,7 @@ public partial class APIHelper : MonoBehaviour {
                             genericItemResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.salvageItemResponse = genericItemResponse;
                         }
-                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals("4")) {
+                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -196,7 +196,7 @@ public partial class APIHelper : MonoBehaviour {
                             genericItemResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.salvageScrollResponse = genericItemResponse;
                         }
-                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals("4")) {
+                        if(genericItemResponse != null && genericItemResponse.resultCode != null && genericItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -265,7 +265,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemsResponse = getMarketplaceItemsResponse;
                         }
-                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -334,7 +334,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemsResponse = getMarketplaceItemsResponse;
                         }
-                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -404,7 +404,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemsResponse = getMarketplaceItemsResponse;
                         }
-                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -473,7 +473,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemsResponse = getMarketplaceItemsResponse;
                         }
-                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemsResponse != null && getMarketplaceItemsResponse.resultCode != null && getMarketplaceItemsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -542,7 +542,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemBidsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemBidsResponse = getMarketplaceItemBidsResponse;
                         }
-                        if(getMarketplaceItemBidsResponse != null && getMarketplaceItemBidsResponse.resultCode != null && getMarketplaceItemBidsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemBidsResponse != null && getMarketplaceItemBidsResponse.resultCode != null && getMarketplaceItemBidsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -611,7 +611,7 @@ public partial class APIHelper : MonoBehaviour {
                             getMarketplaceItemBidsResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getMarketplaceItemBidsResponse = getMarketplaceItemBidsResponse;
                         }
-                        if(getMarketplaceItemBidsResponse != null && getMarketplaceItemBidsResponse.resultCode != null && getMarketplaceItemBidsResponse.resultCode.Equals("4")) {
+                        if(getMarketplaceItemBidsResponse != null && getMarketplaceItemBidsResponse.resultCode != null && getMarketplaceItemBidsResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }
@@ -682,7 +682,7 @@ public partial class APIHelper : MonoBehaviour {
                             getGymListResponse.resultMessage = "Exception [" + e.Message + "]";
                             instance.getGymListResponse = getGymListResponse;
                         }
-                        if(getGymListResponse != null && getGymListResponse.resultCode != null && getGymListResponse.resultCode.Equals("4")) {
+                        if(getGymListResponse != null && getGymListResponse.resultCode != null && getGymListResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE)) {
                             success = false;
                             yield return RefreshSessionIfExpired();
                         }

@@ -95,7 +95,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -198,7 +198,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -310,7 +310,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -413,7 +413,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -512,7 +512,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -611,7 +611,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -710,7 +710,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -809,7 +809,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -908,7 +908,7 @@ public partial class APIHelper : MonoBehaviour
 
                         if (response != null &&
                             response.resultCode != null &&
-                            response.resultCode.Equals("4"))
+                            response.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();

@@ -82,7 +82,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.listItemResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -182,7 +182,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.bidItemResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -283,7 +283,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.collectMarketplaceItemReturnResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -384,7 +384,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.collectMarketplaceItemSalesResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -485,7 +485,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.collectMarketplaceItemBidReturnResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -586,7 +586,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.collectMarketplaceItemBidSalesResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -687,7 +687,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.upgradeMetaResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -788,7 +788,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.salvageMetaResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 
@@ -889,7 +889,7 @@ public partial class APIHelper : MonoBehaviour
                             };
                             instance.purchaseOfferResponse = res;
                         }
-                        if (res != null && res.resultCode != null && res.resultCode.Equals("4"))
+                        if (res != null && res.resultCode != null && res.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
 

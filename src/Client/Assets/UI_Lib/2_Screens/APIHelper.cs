@@ -67,7 +67,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.initiateExploreResponse = explorationResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -151,7 +151,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.moveExploreResponse = explorationResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -236,7 +236,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.campExploreResponse = explorationResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -321,7 +321,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.harvestExploreResponse = explorationResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -406,7 +406,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.removeEquipResponse = explorationResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals("4"))
+                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -491,7 +491,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.createTeamResponse = battleItemResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -576,7 +576,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.updateTeamResponse = battleItemResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -661,7 +661,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.setDefaultTeamResponse = battleItemResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -746,7 +746,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.setArenaDefTeamResponse = battleItemResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -831,7 +831,7 @@ public partial class APIHelper : MonoBehaviour
                             instance.setTeamNameResponse = battleItemResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals("4"))
+                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();

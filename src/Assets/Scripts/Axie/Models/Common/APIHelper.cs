@@ -69,7 +69,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.getEnlistedAxieListResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -157,7 +157,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.getAxieListResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -243,7 +243,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.getGymOwnerSessionsResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -329,7 +329,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.abandonGymResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -415,7 +415,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.collectGymEarningResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -592,7 +592,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.receiveBlessingResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -676,7 +676,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.useItemResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -760,7 +760,7 @@ public partial class APIHelper : MonoBehaviour
                             responseModel.resultMessage = "Exception [" + exc.Message + "]";
                             instance.claimQuestResponse = responseModel;
                         }
-                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals("4"))
+                        if(responseModel != null && responseModel.resultCode != null && responseModel.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
