@@ -229,16 +229,16 @@ public class AxieFormulaHelper : MonoBehaviour {
     }
 
     public static int GetMaxSkillLevelForSpiritGrade (int spiritGrade) {
-        if (spiritGrade >= 6) {
-            return 10;
+        if (spiritGrade >= SKILL_LEVEL_10_REQUIRED_SPIRIT_GRADE) {
+            return SUPPORTED_MAX_SKILL_LEVEL;
         }
-        if (spiritGrade >= 4) {
+        if (spiritGrade >= SKILL_LEVEL_9_REQUIRED_SPIRIT_GRADE) {
             return 9;
         }
-        if (spiritGrade >= 2) {
+        if (spiritGrade >= SKILL_LEVEL_8_REQUIRED_SPIRIT_GRADE) {
             return 8;
         }
-        return 7;
+        return DEFAULT_MAX_SKILL_LEVEL;
     }
 
     public static int GetRequiredSpiritGradeForSkillLevel (int skillLevel) {

@@ -616,7 +616,7 @@ private void Awake ()
 			return false;
 		}
 
-		if (PlayerPrefs.GetInt(LOCALHOST_PLAYER_PREFS_KEY, 0) == 1)
+		if (PlayerPrefs.GetInt(LOCALHOST_PLAYER_PREFS_KEY, 0) == LOCALHOST_PLAYER_PREFS_ENABLED_VALUE)
 		{
 			return true;
 		}

@@ -1059,7 +1059,7 @@ public class ScrollForgeController : MonoBehaviour
 
     private int GetMaxScrollPreviewLevel()
     {
-        return Mathf.Clamp(AxieDatabaseHelper.GetMaxPartLevel(), 1, 10);
+        return Mathf.Clamp(AxieDatabaseHelper.GetMaxPartLevel(), 1, AxieFormulaHelper.SUPPORTED_MAX_SKILL_LEVEL);
     }
 
     private void ClampSelectedLevelToMax()

@@ -106,7 +106,7 @@ public class MorphExtractionController : MonoBehaviour {
             ? "Matching scroll unavailable"
             : scrolls < 1
                 ? "Requires 1 Spirit Scroll"
-                : shards < 200000
+                : shards < MorphExtractionHelper.ShardCost
                     ? "Insufficient Shards"
                     : "";
         var available = !submitting &&

@@ -781,7 +781,7 @@ public class MarketplaceSellController : MonoBehaviour {
             return null;
         }
 
-        int maxPartLevel = Mathf.Clamp(AxieDatabaseHelper.GetMaxPartLevel(), 1, 10);
+        int maxPartLevel = Mathf.Clamp(AxieDatabaseHelper.GetMaxPartLevel(), 1, AxieFormulaHelper.SUPPORTED_MAX_SKILL_LEVEL);
         for (int i = maxPartLevel; i >= 1; i--) {
             AxieSkillBase skillBase = AxieDatabaseHelper.GetAxieSkillBase(partBase, i);
             if (skillBase != null) {

@@ -321,7 +321,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour
 
         long currentTimestamp = DateUtil.GetCurrentUnixTimestamp();
         long endDate = marketplaceItemRef.endDate;
-        if (marketplaceItemRef.status == 1 && currentTimestamp >= endDate)
+        if (marketplaceItemRef.status == (int)MarketplaceItemStatus.ONGOING && currentTimestamp >= endDate)
         {
             timerRoot.SetActive(false);
             bidButtonGroup.alpha = .8f;

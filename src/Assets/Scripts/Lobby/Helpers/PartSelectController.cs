@@ -1002,7 +1002,7 @@ public class PartSelectController : MonoBehaviour
         if (pendingTrainingGemTopUpCost > 0) {
             AxieSessionHelper.UpdateGemSpent(pendingTrainingGemTopUpCost);
             // Top-up shards are only a temporary training balance. Keep Shard Collection stat separate.
-            AxieSessionHelper.UpdateShardAmount(pendingTrainingGemTopUpCost * 1000);
+            AxieSessionHelper.UpdateShardAmount(pendingTrainingGemTopUpCost * PartTrainingUpgradePreview.GemToShardRate);
         }
         AxieSessionHelper.UpdateShardSpent(trainingData.trainingSession.shardCost);
     }
@@ -1012,7 +1012,7 @@ public class PartSelectController : MonoBehaviour
             return "";
         }
 
-        return "Next Lv " + preview.targetLevel + " requires " + preview.requiredShardSpend + " Shards (" + 2 + " Skill EXP per Shard).";
+        return "Next Lv " + preview.targetLevel + " requires " + preview.requiredShardSpend + " Shards (" + PartTrainingUpgradePreview.ShardToSkillExpRate + " Skill EXP per Shard).";
     }
 
     private string BuildTrainingButtonText(PartTrainingUpgradePreview preview) {

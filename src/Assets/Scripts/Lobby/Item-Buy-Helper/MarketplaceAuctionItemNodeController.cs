@@ -51,7 +51,7 @@ public class MarketplaceAuctionItemNodeController : MonoBehaviour
 
         long unixTimestamp = DateUtil.GetCurrentUnixTimestamp();
         var endUnixTimestamp = marketplaceItemRef.endDate;
-        if (marketplaceItemRef.status == 1 && unixTimestamp >= endUnixTimestamp)
+        if (marketplaceItemRef.status == (int)MarketplaceItemStatus.ONGOING && unixTimestamp >= endUnixTimestamp)
         {
             timerRoot.SetActive(false);
             placeBidButtonGroup.alpha = 0.8f;

@@ -712,7 +712,7 @@ public class LandExploreMapController : MonoBehaviour
         }
 
         visitedShrineNodeKeys.Add(GetMapNodeKey(mapNode));
-        mapNode.status = 1;
+        mapNode.status = ExploreMapNodeObj.NODE_EXPLORED;
         mapNode.dropType = "None";
         mapNode.itemName = "Shrine";
     }
@@ -767,7 +767,7 @@ public class LandExploreMapController : MonoBehaviour
 
     private bool IsPendingResolveStatus()
     {
-        return pendingMoveStatus == 1 || pendingMoveStatus == 2 || pendingMoveStatus == 3;
+        return pendingMoveStatus == ExploreMapNodeObj.NODE_EXPLORED || pendingMoveStatus == ExploreMapNodeObj.NODE_BLOCKED || pendingMoveStatus == ExploreMapNodeObj.NODE_PENDING;
     }
 
     private void NormalizeClickedSpecialResult(ExploreMapNodeObj mapNode)
