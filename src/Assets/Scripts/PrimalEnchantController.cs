@@ -175,13 +175,13 @@ public class PrimalEnchantController : MonoBehaviour
     public void RefreshPrimalCore()
     {
         ItemBaseObj accItemBase = this.primalCoreRef.accountItemObj.ItemBase;
-        PrimalCoreBaseObj primaCoreBase = this.primalCoreRef.primalCoreBase;
+        PrimalCoreBaseObj primalCoreBase = this.primalCoreRef.primalCoreBase;
         List<PrimalEffectBaseObj> primalEffectBases = this.primalCoreRef.GetPrimalEffectBases();
         int grade = this.primalCoreRef.grade;
 
         //primal stats
         primalCoreFrameImage.sprite = AxieDatabaseHelper.GetItemRankSprite(accItemBase.rank);
-        primalCoreImage.sprite = ResourceHelper.LoadPrimalSprite(primaCoreBase.name);
+        primalCoreImage.sprite = ResourceHelper.LoadPrimalSprite(primalCoreBase.name);
         gradeText.text = grade > 0 ? "+" + grade.ToString() : "0";
 
         // Reset and set the effect roots to false

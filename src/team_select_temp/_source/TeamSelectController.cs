@@ -51,16 +51,16 @@ public class TeamSelectController : MonoBehaviour
 
         this.teamSelectNodeControllers = new List<TeamSelectNodeController>();
 
-        for (int team_ptr = 0; team_ptr < this.teamList.Count; team_ptr++)
+        for (int teamIndex = 0; teamIndex < this.teamList.Count; teamIndex++)
         {
-            TeamSetupObj team = this.teamList[team_ptr];
+            TeamSetupObj team = this.teamList[teamIndex];
             if (team is not null)
             {
                 GameObject teamSelectNode = Instantiate(teamSelectNodePrefab, teamSelectContentRoot.transform.position, teamSelectContentRoot.transform.rotation, teamSelectContentRoot.transform);
                 TeamSelectNodeController teamSelectNodeController = teamSelectNode.GetComponent<TeamSelectNodeController>();
 
                 bool isSelectedTeam = currentSelectedTeam is not null && team is not null && string.Equals(currentSelectedTeam.id, team.id);
-                teamSelectNodeController.SetTeam(this, team, team_ptr, isSelectedTeam, disableInvalid);
+                teamSelectNodeController.SetTeam(this, team, teamIndex, isSelectedTeam, disableInvalid);
 
                 teamSelectNodeControllers.Add(teamSelectNodeController);
                 teamSelectNode.SetActive(true);

@@ -206,75 +206,75 @@ public class SpiritTempleController : MonoBehaviour
 			{
 				ApplyRebornButtonState("REBORN", false, 0.8f);
 			}
-			Axie axie2 = selectedAxie.Clone();
-			Axie axie3 = selectedAxie.Clone();
-			axie3.spiritGrade++;
-			int morphPartCount2 = AxieDatabaseHelper.GetMorphPartCount(axie2.spiritGrade, axie2.tier);
-			int morphPartCount3 = AxieDatabaseHelper.GetMorphPartCount(axie3.spiritGrade, axie3.tier);
-			fromAxieState.axie = axie2;
-			toAxieState.axie = axie3;
+			Axie currentAxie = selectedAxie.Clone();
+			Axie nextGradeAxie = selectedAxie.Clone();
+			nextGradeAxie.spiritGrade++;
+			int currentMorphPartCount = AxieDatabaseHelper.GetMorphPartCount(currentAxie.spiritGrade, currentAxie.tier);
+			int nextMorphPartCount = AxieDatabaseHelper.GetMorphPartCount(nextGradeAxie.spiritGrade, nextGradeAxie.tier);
+			fromAxieState.axie = currentAxie;
+			toAxieState.axie = nextGradeAxie;
 			fromAxieState.CalculateStats(new StatModifier());
 			toAxieState.CalculateStats(new StatModifier());
-			((TMP_Text)fromSpiritGradeText).text = axie2.spiritGrade.ToString();
+			((TMP_Text)fromSpiritGradeText).text = currentAxie.spiritGrade.ToString();
 			((TMP_Text)fromHealthText).text = fromAxieState.finalHealth.ToString();
 			((TMP_Text)fromSpeedText).text = fromAxieState.finalSpeed.ToString();
 			((TMP_Text)fromSkillText).text = fromAxieState.finalSkill.ToString();
 			((TMP_Text)fromMoraleText).text = fromAxieState.finalMorale.ToString();
-			((TMP_Text)fromMorphText).text = morphPartCount2.ToString();
-			int num = toAxieState.finalHealth - fromAxieState.finalHealth;
-			int num2 = toAxieState.finalSkill - fromAxieState.finalSkill;
-			int num3 = toAxieState.finalSpeed - fromAxieState.finalSpeed;
-			int num4 = toAxieState.finalMorale - fromAxieState.finalMorale;
-			int num5 = morphPartCount3 - morphPartCount2;
-			((TMP_Text)toSpiritGradeText).text = axie3.spiritGrade.ToString();
-			if (num > 0)
+			((TMP_Text)fromMorphText).text = currentMorphPartCount.ToString();
+			int healthDelta = toAxieState.finalHealth - fromAxieState.finalHealth;
+			int skillDelta = toAxieState.finalSkill - fromAxieState.finalSkill;
+			int speedDelta = toAxieState.finalSpeed - fromAxieState.finalSpeed;
+			int moraleDelta = toAxieState.finalMorale - fromAxieState.finalMorale;
+			int morphCountDelta = nextMorphPartCount - currentMorphPartCount;
+			((TMP_Text)toSpiritGradeText).text = nextGradeAxie.spiritGrade.ToString();
+			if (healthDelta > 0)
 			{
-				((TMP_Text)toHealthText).text = "+" + num;
+				((TMP_Text)toHealthText).text = "+" + healthDelta;
 				((Graphic)toHealthText).color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toHealthText).text = num.ToString();
+				((TMP_Text)toHealthText).text = healthDelta.ToString();
 				((Graphic)toHealthText).color = normalColor;
 			}
-			if (num2 > 0)
+			if (skillDelta > 0)
 			{
-				((TMP_Text)toSkillText).text = "+" + num2;
+				((TMP_Text)toSkillText).text = "+" + skillDelta;
 				((Graphic)toSkillText).color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toSkillText).text = num2.ToString();
+				((TMP_Text)toSkillText).text = skillDelta.ToString();
 				((Graphic)toSkillText).color = normalColor;
 			}
-			if (num3 > 0)
+			if (speedDelta > 0)
 			{
-				((TMP_Text)toSpeedText).text = "+" + num3;
+				((TMP_Text)toSpeedText).text = "+" + speedDelta;
 				((Graphic)toSpeedText).color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toSpeedText).text = num3.ToString();
+				((TMP_Text)toSpeedText).text = speedDelta.ToString();
 				((Graphic)toSpeedText).color = normalColor;
 			}
-			if (num4 > 0)
+			if (moraleDelta > 0)
 			{
-				((TMP_Text)toMoraleText).text = "+" + num4;
+				((TMP_Text)toMoraleText).text = "+" + moraleDelta;
 				((Graphic)toMoraleText).color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toMoraleText).text = num4.ToString();
+				((TMP_Text)toMoraleText).text = moraleDelta.ToString();
 				((Graphic)toMoraleText).color = normalColor;
 			}
-			if (num5 > 0)
+			if (morphCountDelta > 0)
 			{
-				((TMP_Text)toMorphText).text = "+" + num5;
+				((TMP_Text)toMorphText).text = "+" + morphCountDelta;
 				((Graphic)toMorphText).color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toMorphText).text = num5.ToString();
+				((TMP_Text)toMorphText).text = morphCountDelta.ToString();
 				((Graphic)toMorphText).color = normalColor;
 			}
 			statPanel.SetActive(true);

@@ -19,13 +19,13 @@ public partial class APIHelper : MonoBehaviour {
 
             accountWalletId ??= string.Empty;
             string id = Uri.EscapeDataString(accountWalletId);
-            string API = GetBaseGameServicesUrl() + GET_HUNTER_LEADERBOARD_SERVICE_NAME
+            string url = GetBaseGameServicesUrl() + GET_HUNTER_LEADERBOARD_SERVICE_NAME
                 + "?id=" + id
                 + "&size=" + MAX_LEADERBOARD
                 + "&force=" + force.ToString().ToLowerInvariant();
 
 
-            using var request = UnityWebRequest.Get(API);
+            using var request = UnityWebRequest.Get(url);
             SetRequestHeaders(request);
             LogApiCall(request);
             yield return request.SendWebRequest();
@@ -96,12 +96,12 @@ public partial class APIHelper : MonoBehaviour {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
-            string API = GetBaseGameServicesUrl() + GET_LEADERBOARD_SERVICE_NAME
+            string url = GetBaseGameServicesUrl() + GET_LEADERBOARD_SERVICE_NAME
                 + "?accountWalletId=" + accountWalletId
                 + "&size=" + MAX_LEADERBOARD;
 
 
-            using var request = UnityWebRequest.Get(API);
+            using var request = UnityWebRequest.Get(url);
             SetRequestHeaders(request);
             LogApiCall(request);
             yield return request.SendWebRequest();
@@ -266,12 +266,12 @@ public partial class APIHelper : MonoBehaviour {
 
 
             // add redirect uri for native sdk
-            string API = GetBaseGameServicesUrl() + GET_TOKEN_ACCOUNT_SERVICE_NAME
+            string url = GetBaseGameServicesUrl() + GET_TOKEN_ACCOUNT_SERVICE_NAME
                         + "?code=" + code
                         + "&redirectUri=https://www.quest-game.example/auth/callback";
 
 
-            using var request = UnityWebRequest.Get(API);
+            using var request = UnityWebRequest.Get(url);
             SetRequestHeaders(request);
             LogApiCall(request);
             yield return request.SendWebRequest();
@@ -356,12 +356,12 @@ public partial class APIHelper : MonoBehaviour {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
             }
 
-            string API = GetBaseGameServicesUrl() + GET_VALOR_LEADERBOARD_SERVICE_NAME
+            string url = GetBaseGameServicesUrl() + GET_VALOR_LEADERBOARD_SERVICE_NAME
                 + "?accountWalletId=" + accountWalletId
                 + "&size=" + MAX_VALOR_LEADERBOARD;
 
 
-            using var request = UnityWebRequest.Get(API);
+            using var request = UnityWebRequest.Get(url);
             SetRequestHeaders(request);
             LogApiCall(request);
             yield return request.SendWebRequest();

@@ -305,10 +305,10 @@ public class InventoryController : MonoBehaviour {
 
     public void RefreshButton(AccountItemObj accountItem)
     {
-        var at = accountItem.ItemBase.type;
-        var ac = accountItem.ItemBase.category;
+        var itemType = accountItem.ItemBase.type;
+        var itemCategory = accountItem.ItemBase.category;
 
-		if (IsOpenableInventoryItemType(at))
+		if (IsOpenableInventoryItemType(itemType))
 		{
 			openButton.SetActive(true);
 			if (accountItem.quantity > 1)
@@ -332,7 +332,7 @@ public class InventoryController : MonoBehaviour {
 			useButton.SetActive(false);
 			unequipButton.SetActive(false);
 		}
-		else if (ac.Equals(ItemCategory.Consumable.ToString()))
+		else if (itemCategory.Equals(ItemCategory.Consumable.ToString()))
 		{
 			useButton.SetActive(true);
 			openButton.SetActive(false);
@@ -342,9 +342,9 @@ public class InventoryController : MonoBehaviour {
             upgradeButton.SetActive(false);
             unequipButton.SetActive(false);
         }
-        else if (ac.Equals(ItemCategory.Material.ToString()))
+        else if (itemCategory.Equals(ItemCategory.Material.ToString()))
         {
-            if (at.Equals(ItemBaseType.MorphScroll.ToString()))
+            if (itemType.Equals(ItemBaseType.MorphScroll.ToString()))
             {
                 useButton.SetActive(false);
                 openButton.SetActive(false);
@@ -353,7 +353,7 @@ public class InventoryController : MonoBehaviour {
                 salvageAllButtons.SetActive(false);
                 upgradeButton.SetActive(false);
             }
-            else if (at.EndsWith("Essence"))
+            else if (itemType.EndsWith("Essence"))
             {
                 useButton.SetActive(true);
                 openButton.SetActive(false);
@@ -389,7 +389,7 @@ public class InventoryController : MonoBehaviour {
             }
             unequipButton.SetActive(false);
         }
-        else if (at.Equals(ItemBaseType.MetaCrystal.ToString()))
+        else if (itemType.Equals(ItemBaseType.MetaCrystal.ToString()))
         {
             useButton.SetActive(false);
             openButton.SetActive(false);
@@ -405,7 +405,7 @@ public class InventoryController : MonoBehaviour {
                 unequipButton.SetActive(false);
             }
         }
-        else if (at.Equals(ItemBaseType.PrimalCore.ToString()))
+        else if (itemType.Equals(ItemBaseType.PrimalCore.ToString()))
         {
             useButton.SetActive(false);
             openButton.SetActive(false);
@@ -422,7 +422,7 @@ public class InventoryController : MonoBehaviour {
                 unequipButton.SetActive(false);
             }
         }
-        else if (at.Equals(ItemBaseType.ManaCore.ToString()))
+        else if (itemType.Equals(ItemBaseType.ManaCore.ToString()))
         {
             useButton.SetActive(false);
             openButton.SetActive(false);
@@ -645,28 +645,28 @@ public class InventoryController : MonoBehaviour {
                 | LobbyUiScope.Season,
                 () =>
                 {
-                    List<AccountItemObj> acajs = APIHelper.instance.upgradeItemResponse.data.obtainedItems;
-                    if (acajs != null && acajs.Count > 0)
+                    List<AccountItemObj> obtainedItems = APIHelper.instance.upgradeItemResponse.data.obtainedItems;
+                    if (obtainedItems != null && obtainedItems.Count > 0)
                     {
                         obtainedController.ResetObtainedList();
-                        for (int i = 0; i < acajs.Count; i++)
+                        for (int i = 0; i < obtainedItems.Count; i++)
                         {
-                            ItemBaseObj ibx = AxieDatabaseHelper.GetItemBaseById(acajs[i].accountItemItemBaseId);
-                            if (ibx.type.Equals(ItemBaseType.PrimalCore.ToString()) || ibx.type.Equals(ItemBaseType.ManaCore.ToString()))
+                            ItemBaseObj obtainedItemBase = AxieDatabaseHelper.GetItemBaseById(obtainedItems[i].accountItemItemBaseId);
+                            if (obtainedItemBase.type.Equals(ItemBaseType.PrimalCore.ToString()) || obtainedItemBase.type.Equals(ItemBaseType.ManaCore.ToString()))
                             {
-                                AccountItemMetadataObj gradeMeta = acajs[i].ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
+                                AccountItemMetadataObj gradeMeta = obtainedItems[i].ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
                                 if (gradeMeta != null)
                                 {
-                                    obtainedController.SetEquipObtained(ibx, gradeMeta.value);
+                                    obtainedController.SetEquipObtained(obtainedItemBase, gradeMeta.value);
                                 }
                                 else
                                 {
-                                    obtainedController.SetEquipObtained(ibx, "");
+                                    obtainedController.SetEquipObtained(obtainedItemBase, "");
                                 }
                             }
                             else
                             {
-                                obtainedController.SetItemsObtained(ibx, acajs[i].quantity);
+                                obtainedController.SetItemsObtained(obtainedItemBase, obtainedItems[i].quantity);
                             }
                         }
                         obtainedController.DisplayObtainedPanel();
@@ -754,20 +754,20 @@ public class InventoryController : MonoBehaviour {
                 | LobbyUiScope.Season,
                 () =>
                 {
-                    List<AccountItemObj> acajs = APIHelper.instance.salvageItemResponse.data.obtainedItems;
-                    if (acajs != null && acajs.Count > 0)
+                    List<AccountItemObj> obtainedItems = APIHelper.instance.salvageItemResponse.data.obtainedItems;
+                    if (obtainedItems != null && obtainedItems.Count > 0)
                     {
                         obtainedController.ResetObtainedList();
-                        for (int i = 0; i < acajs.Count; i++)
+                        for (int i = 0; i < obtainedItems.Count; i++)
                         {
-                            ItemBaseObj ibx = AxieDatabaseHelper.GetItemBaseById(acajs[i].accountItemItemBaseId);
-                            if (ibx.type.Equals(ItemBaseType.PrimalCore.ToString()) || ibx.type.Equals(ItemBaseType.ManaCore.ToString()))
+                            ItemBaseObj obtainedItemBase = AxieDatabaseHelper.GetItemBaseById(obtainedItems[i].accountItemItemBaseId);
+                            if (obtainedItemBase.type.Equals(ItemBaseType.PrimalCore.ToString()) || obtainedItemBase.type.Equals(ItemBaseType.ManaCore.ToString()))
                             {
-                                obtainedController.SetEquipObtained(ibx, "");
+                                obtainedController.SetEquipObtained(obtainedItemBase, "");
                             }
                             else
                             {
-                                obtainedController.SetItemsObtained(ibx, acajs[i].quantity);
+                                obtainedController.SetItemsObtained(obtainedItemBase, obtainedItems[i].quantity);
                             }
                         }
                         obtainedController.DisplayObtainedPanel();

@@ -376,20 +376,20 @@ public class SpiritForgeController : MonoBehaviour
 
 							obtainedController.SetItemsObtained(item.ItemBase, part.partName);
 
-							List<AccountItemObj> itemObj = new List<AccountItemObj>();
-							itemObj.Add(item);
+							List<AccountItemObj> obtainedItems = new List<AccountItemObj>();
+							obtainedItems.Add(item);
 
-							AxieSessionHelper.AddAccountItem(itemObj);
+							AxieSessionHelper.AddAccountItem(obtainedItems);
                         }
                     }
                     else if(item.ItemBase.type.Equals(ItemBaseType.SpiritDust.ToString()))
                     {
 						obtainedController.SetItemsObtained(item.ItemBase, item.ItemBase.name);
 
-						List<AccountItemObj> itemObj = new List<AccountItemObj>();
-						itemObj.Add(item);
+						List<AccountItemObj> obtainedItems = new List<AccountItemObj>();
+						obtainedItems.Add(item);
 
-						AxieSessionHelper.AddAccountItemQuantity(itemObj);
+						AxieSessionHelper.AddAccountItemQuantity(obtainedItems);
 					}
 				}
             }
@@ -401,10 +401,10 @@ public class SpiritForgeController : MonoBehaviour
 				AxieSessionHelper.ReduceAccountItemQuantityByType(itemTypeKey, essenceRequiredList[itemTypeKey]);
 			}
 
-			var spiritScrollRequeried = AxieDatabaseHelper.GetScrollCraftSpiritScrollRequired();
-			if (spiritScrollRequeried > 0)
+			var spiritScrollRequired = AxieDatabaseHelper.GetScrollCraftSpiritScrollRequired();
+			if (spiritScrollRequired > 0)
 			{
-				AxieSessionHelper.ReduceAccountItemQuantityByType(ItemBaseType.SpiritScroll, spiritScrollRequeried);
+				AxieSessionHelper.ReduceAccountItemQuantityByType(ItemBaseType.SpiritScroll, spiritScrollRequired);
 			}
 
 			var shardRequired = AxieDatabaseHelper.GetScrollCraftShardRequired();

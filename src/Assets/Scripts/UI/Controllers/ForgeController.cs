@@ -1524,11 +1524,11 @@ public class ForgeController : MonoBehaviour
 
 		this.pendingUnequipItemRef = this.selectedMetaRef.accountItemObj;
 
-		GenericItemRequest requestDataItemClass = new GenericItemRequest();
-		GenericItemRequestData dataClass = new GenericItemRequestData(AxieSessionHelper.GetAccountWallet().id, this.pendingUnequipItemRef.id);
-		requestDataItemClass.data = dataClass;
+		GenericItemRequest request = new GenericItemRequest();
+		GenericItemRequestData requestData = new GenericItemRequestData(AxieSessionHelper.GetAccountWallet().id, this.pendingUnequipItemRef.id);
+		request.data = requestData;
 
-		APIHelper.RemoveEquip(requestDataItemClass, new UnityAction(this.CheckRemoveEquipResponseAndRefresh));
+		APIHelper.RemoveEquip(request, new UnityAction(this.CheckRemoveEquipResponseAndRefresh));
 	}
 
 	public void CheckRemoveEquipResponseAndRefresh()

@@ -172,9 +172,9 @@ public class ShopController : MonoBehaviour
             if (offerBase != null)
             {
                 AccountOfferObj accountOffer = accountWallet.AccountOffers.GetAccountOfferByOfferBaseId(offerBase.id);
-                GameObject so = Instantiate(shopNodePrefab, offerListContentRoot.transform.position, offerListContentRoot.transform.rotation, offerListContentRoot.transform);
+                GameObject shopNode = Instantiate(shopNodePrefab, offerListContentRoot.transform.position, offerListContentRoot.transform.rotation, offerListContentRoot.transform);
 
-                ShopNodeController snc = so.GetComponent<ShopNodeController>();
+                ShopNodeController snc = shopNode.GetComponent<ShopNodeController>();
                 snc.SetOffer(this, offerBase, accountOffer);
                 shopNodeControllers[i] = snc;
             }
@@ -438,13 +438,13 @@ public class ShopController : MonoBehaviour
             return;
         }
 
-        PurchaseOfferRequest pfr = new PurchaseOfferRequest();
+        PurchaseOfferRequest purchaseOfferRequest = new PurchaseOfferRequest();
         PurchaseOfferRequestData data = new PurchaseOfferRequestData(
             AxieSessionHelper.GetAccountWallet().id,
             selectedOfferRef.id,
             quantityMultiplier);
-        pfr.data = data;
-        APIHelper.PurchaseOffer(pfr, CheckPurchaseOfferResponseAndDisplayObtainedResult);
+        purchaseOfferRequest.data = data;
+        APIHelper.PurchaseOffer(purchaseOfferRequest, CheckPurchaseOfferResponseAndDisplayObtainedResult);
     }
 
     public void UsePurchasedItem()

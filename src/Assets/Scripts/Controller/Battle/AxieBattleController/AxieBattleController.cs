@@ -2425,18 +2425,18 @@ public class AxieBattleController : MonoBehaviour {
     public void DebugEvents() {
         Debug.Log(eventQueue.Count);
         if(eventQueue.Count > 0) {
-            bool cont = true;
-            LinkedListNode<BattleEvent> l = eventQueue.First;
-            BattleEvent ba = l.Value;
+            bool hasNext = true;
+            LinkedListNode<BattleEvent> node = eventQueue.First;
+            BattleEvent battleEvent = node.Value;
             do {
-                Debug.Log(ba);
-                Debug.Log(ba.status);
-                cont = l.Next != null;
-                if(cont) {
-                    l = l.Next;
-                    ba = l.Value;
+                Debug.Log(battleEvent);
+                Debug.Log(battleEvent.status);
+                hasNext = node.Next != null;
+                if(hasNext) {
+                    node = node.Next;
+                    battleEvent = node.Value;
                 }
-            } while(cont);
+            } while(hasNext);
         }
     }
 
