@@ -664,12 +664,12 @@ public class AxieState : MonoBehaviour
                 BoardModifier destroyResources1 = new BoardModifier(Mathf.RoundToInt(processedFactor), 0, 0, 0);
                 destroyResources.MergeModifier(destroyResources1);
             } else if(activeEffect.activeEffectType == ActiveSkillEffectType.DestroyStar) {
-                int gainResAmount = Mathf.RoundToInt(processedFactor);
-                BoardModifier destroyResources1 = new BoardModifier(0, gainResAmount, 0, 0);
+                int destroyAmount = Mathf.RoundToInt(processedFactor);
+                BoardModifier destroyResources1 = new BoardModifier(0, destroyAmount, 0, 0);
                 destroyResources.MergeModifier(destroyResources1);
             } else if(activeEffect.activeEffectType == ActiveSkillEffectType.DestroySun) {
-                int gainResAmount = Mathf.RoundToInt(processedFactor);
-                BoardModifier destroyResources1 = new BoardModifier(0, 0, gainResAmount, 0);
+                int destroyAmount = Mathf.RoundToInt(processedFactor);
+                BoardModifier destroyResources1 = new BoardModifier(0, 0, destroyAmount, 0);
                 destroyResources.MergeModifier(destroyResources1);
             } else if(activeEffect.activeEffectType == ActiveSkillEffectType.DestroyRandom) {
                 int randomResult = UnityEngine.Random.Range(0, 3);

@@ -196,9 +196,9 @@ public class InlineBusyTarget : MonoBehaviour
             if (isBusy)
             {
                 targetCanvasGroup.alpha = busyAlpha;
-                bool shouldLock = !hardLock;
-                targetCanvasGroup.interactable = shouldLock;
-                targetCanvasGroup.blocksRaycasts = shouldLock;
+                bool interactableWhileBusy = !hardLock;
+                targetCanvasGroup.interactable = interactableWhileBusy;
+                targetCanvasGroup.blocksRaycasts = interactableWhileBusy;
             }
             else
             {

@@ -137,14 +137,14 @@ public class AxieSessionHelper : MonoBehaviour
    //COLLECT
    public static bool IsAllowedToCollect()
    {
-      long currentTimestampInSeconds = DateUtil.GetCurrentUnixTimestamp();
+      long currentTimestampMs = DateUtil.GetCurrentUnixTimestamp();
       long lastCollectTimestamp = AxieSessionHelper.GetLastCollectTimestamp();
 
       // Add 5 minutes to the last collect timestamp
       long lastCollectTimestampPlus5Mins = DateUtil.AddMinutesToUnixTimestamp(lastCollectTimestamp, AxieSessionHelper.MANUAL_COLLECT_DELAY_MINS);
 
       // Check if the current time is equal to or after the last collect timestamp + 5 minutes
-      if (currentTimestampInSeconds >= lastCollectTimestampPlus5Mins)
+      if (currentTimestampMs >= lastCollectTimestampPlus5Mins)
       {
          return true;
       }
@@ -155,14 +155,14 @@ public class AxieSessionHelper : MonoBehaviour
    //COLLECT
    public static bool IsTimeToCollect()
    {
-      long currentTimestampInSeconds = DateUtil.GetCurrentUnixTimestamp();
+      long currentTimestampMs = DateUtil.GetCurrentUnixTimestamp();
       long lastCollectTimestamp = AxieSessionHelper.GetLastCollectTimestamp();
 
       // Add 4 hours to the last collect timestamp
       long lastCollectTimestampPlus240Mins = DateUtil.AddMinutesToUnixTimestamp(lastCollectTimestamp, AxieSessionHelper.AUTO_COLLECT_DELAY_MINS);
 
       // Check if the current time is equal to or after the last collect timestamp + 240 minutes
-      if (currentTimestampInSeconds >= lastCollectTimestampPlus240Mins)
+      if (currentTimestampMs >= lastCollectTimestampPlus240Mins)
       {
          return true;
       }
@@ -527,9 +527,9 @@ public class AxieSessionHelper : MonoBehaviour
 
       if (eventStart >= 0 && eventEnd >= 0)
       {
-         long currentTimestampInSeconds = DateUtil.GetCurrentUnixTimestamp();
+         long currentTimestampMs = DateUtil.GetCurrentUnixTimestamp();
 
-         if (currentTimestampInSeconds >= eventStart && eventEnd > currentTimestampInSeconds)
+         if (currentTimestampMs >= eventStart && eventEnd > currentTimestampMs)
          {
             return true;
          }

@@ -271,11 +271,11 @@ public static class MetaCrystalFavouriteHelper
 	}
 	private static void SaveFavouriteIds(List<string> favouriteIds, string reason)
 	{
-		string previousFavouriteIdsKey = GetPlayerPrefsKey();
-		string previousFavouriteIds = PlayerPrefs.GetString(previousFavouriteIdsKey, "");
-		bool hadPreviousFavouriteIds = PlayerPrefs.HasKey(previousFavouriteIdsKey);
+		string playerPrefsKey = GetPlayerPrefsKey();
+		string previousFavouriteIds = PlayerPrefs.GetString(playerPrefsKey, "");
+		bool hadPreviousFavouriteIds = PlayerPrefs.HasKey(playerPrefsKey);
 		bool isCleanupInitiatedSave = !string.IsNullOrEmpty(reason) && reason.StartsWith("CleanupUnavailableFavourites");
-		bool isWalletScopedKey = !previousFavouriteIdsKey.Equals(PLAYER_PREFS_KEY);
+		bool isWalletScopedKey = !playerPrefsKey.Equals(PLAYER_PREFS_KEY);
 
 		if (favouriteIds == null || favouriteIds.Count == 0)
 		{
@@ -284,12 +284,12 @@ public static class MetaCrystalFavouriteHelper
 				Debug.LogWarning(
 					$"{LOG_PREFIX} Deleting favourites PlayerPrefs key.\n" +
 					$"Reason: {reason}\n" +
-					$"Key: {previousFavouriteIdsKey}\n" +
+					$"Key: {playerPrefsKey}\n" +
 					$"WalletScopedKey: {isWalletScopedKey}\n" +
 					$"PreviousValue: {previousFavouriteIds}\n" +
 					$"StackTrace:\n{UnityEngine.StackTraceUtility.ExtractStackTrace()}");
 			}
-			PlayerPrefs.DeleteKey(previousFavouriteIdsKey);
+			PlayerPrefs.DeleteKey(playerPrefsKey);
 			PlayerPrefs.Save();
 			return;
 		}
@@ -300,14 +300,14 @@ public static class MetaCrystalFavouriteHelper
 			Debug.LogWarning(
 				$"{LOG_PREFIX} Saving favourites PlayerPrefs during cleanup.\n" +
 				$"Reason: {reason}\n" +
-				$"Key: {previousFavouriteIdsKey}\n" +
+				$"Key: {playerPrefsKey}\n" +
 				$"WalletScopedKey: {isWalletScopedKey}\n" +
 				$"PreviousValue: {previousFavouriteIds}\n" +
 				$"NewValue: {newFavouriteIds}\n" +
 				$"StackTrace:\n{UnityEngine.StackTraceUtility.ExtractStackTrace()}");
 		}
 
-		PlayerPrefs.SetString(previousFavouriteIdsKey, newFavouriteIds);
+		PlayerPrefs.SetString(playerPrefsKey, newFavouriteIds);
 		PlayerPrefs.Save();
 	}
 	#endregion

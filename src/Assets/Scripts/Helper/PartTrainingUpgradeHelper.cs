@@ -91,10 +91,10 @@ public static class PartTrainingUpgradeHelper {
         }
 
         int currentExp = Mathf.Max(0, part.exp);
-        int shardsLeft = Mathf.Max(0, shardBalance) * PartTrainingUpgradePreview.ShardToSkillExpRate;
+        int skillExpLeft = Mathf.Max(0, shardBalance) * PartTrainingUpgradePreview.ShardToSkillExpRate;
         int reachableLevel = currentLevel;
 
-        while (reachableLevel < maxTrainingLevel && shardsLeft > 0) {
+        while (reachableLevel < maxTrainingLevel && skillExpLeft > 0) {
             int expRequired = GetExpRequiredForLevel(reachableLevel);
             int expNeeded = Mathf.Max(0, expRequired - currentExp);
             if (expNeeded <= 0) {
@@ -103,11 +103,11 @@ public static class PartTrainingUpgradeHelper {
                 continue;
             }
 
-            if (shardsLeft < expNeeded) {
+            if (skillExpLeft < expNeeded) {
                 break;
             }
 
-            shardsLeft -= expNeeded;
+            skillExpLeft -= expNeeded;
             reachableLevel++;
             currentExp = 0;
         }

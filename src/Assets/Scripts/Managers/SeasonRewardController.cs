@@ -382,16 +382,16 @@ public class SeasonRewardController : MonoBehaviour {
     {
         int minReward = 999;
         int countClaim = 0;
-        string prefix = QuestBaseType.PremiumSeasonLevel.ToString();
-        string seasonPrefix = QuestBaseType.SeasonLevel.ToString();
+        string premiumQuestType = QuestBaseType.PremiumSeasonLevel.ToString();
+        string seasonQuestType = QuestBaseType.SeasonLevel.ToString();
         AccountWalletObj accountWallet = AxieSessionHelper.GetAccountWallet();
-        int seasonLevelClaimSequence = AxieSessionHelper.GetSequenceClaimByType(seasonPrefix);
-        int premiumSeasonLevelClaimSequence = AxieSessionHelper.GetSequenceClaimByType(prefix);
-        int currSeasonLevel = QuestHelper.GetCurrentProgress(seasonPrefix, accountWallet.AccountStat);
-        int premiumLevel = QuestHelper.GetCurrentProgress(prefix, accountWallet.AccountStat);
+        int seasonLevelClaimSequence = AxieSessionHelper.GetSequenceClaimByType(seasonQuestType);
+        int premiumSeasonLevelClaimSequence = AxieSessionHelper.GetSequenceClaimByType(premiumQuestType);
+        int currSeasonLevel = QuestHelper.GetCurrentProgress(seasonQuestType, accountWallet.AccountStat);
+        int premiumLevel = QuestHelper.GetCurrentProgress(premiumQuestType, accountWallet.AccountStat);
         bool hasPremiumPass = accountWallet.AccountStat.seasonPassEnabled > 0;
-        List<QuestBaseObj> regularQuestBaseObjs = AxieDatabaseHelper.GetQuestBaseListByType(seasonPrefix);
-        List<QuestBaseObj> premiumQuestBaseObjs = AxieDatabaseHelper.GetQuestBaseListByType(prefix);
+        List<QuestBaseObj> regularQuestBaseObjs = AxieDatabaseHelper.GetQuestBaseListByType(seasonQuestType);
+        List<QuestBaseObj> premiumQuestBaseObjs = AxieDatabaseHelper.GetQuestBaseListByType(premiumQuestType);
 
         seasonRewardNodeControllers = new List<SeasonRewardNodeController>();
         premiumSeasonRewardNodeControllers = new List<SeasonRewardNodeController>();

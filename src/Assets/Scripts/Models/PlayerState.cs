@@ -384,15 +384,15 @@ public class PlayerState : MonoBehaviour {
 	}
 
 	public int CalculateDefenseNegation(int damage, float defenseIgnored) {
-		float defenseMultiplier = Mathf.RoundToInt(damage);
+		float damageAmount = Mathf.RoundToInt(damage);
 		int defenseNegatedAmount = 0;
 		float totalDefenseMultiplier = this.totalDefenseFactor * (1-defenseIgnored);
 
 		if (ModeHelper.HasMode(gameModes, ModeType.MetalArmor)) {
-			defenseNegatedAmount = Mathf.RoundToInt(defenseMultiplier * totalDefenseMultiplier);
+			defenseNegatedAmount = Mathf.RoundToInt(damageAmount * totalDefenseMultiplier);
 		}
 		else {
-			defenseNegatedAmount = Mathf.Clamp(Mathf.RoundToInt(defenseMultiplier * totalDefenseMultiplier), 0, currentShield);
+			defenseNegatedAmount = Mathf.Clamp(Mathf.RoundToInt(damageAmount * totalDefenseMultiplier), 0, currentShield);
 		}
 
 		return defenseNegatedAmount;

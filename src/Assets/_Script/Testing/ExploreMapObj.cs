@@ -33,7 +33,7 @@ public class ExploreMapObj
 
     public float GetExploredPercentage() {
         int totalNum = mapData.Count;
-        int exploredNum = 0;
+        int unexploredNum = 0;
 
         var newNodeMap = GetNodeMap();
 
@@ -42,12 +42,12 @@ public class ExploreMapObj
         for (int x = newNodeMap.GetLowerBound(0); x <= length1; ++x) {
             for (int y = newNodeMap.GetLowerBound(1); y <= length2; ++y) {
                 if (newNodeMap[x, y].status == ExploreMapNodeObj.NODE_UNEXPLORED) {
-                    exploredNum ++;
+                    unexploredNum ++;
                 }
             }
         }
 
-        return 1 - (float) exploredNum / (float) totalNum;
+        return 1 - (float) unexploredNum / (float) totalNum;
     }
 
     public bool IsFirstTurn() {

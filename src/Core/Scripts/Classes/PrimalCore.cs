@@ -181,10 +181,10 @@ public class PrimalCoreObj
             this.accountItemObj = accountItemObj;
             AccountItemMetadataObj gradeAccountItemMetadataObj = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
             grade = gradeAccountItemMetadataObj != null ? Mathf.RoundToInt(gradeAccountItemMetadataObj.factor) : 0;
-            AccountItemMetadataObj enhancedAccountItemMetadataObj = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Enchant.ToString());
-            if (enhancedAccountItemMetadataObj != null)
+            AccountItemMetadataObj enchantAccountItemMetadataObj = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Enchant.ToString());
+            if (enchantAccountItemMetadataObj != null)
             {
-                primalEnchantBase = AxieDatabaseHelper.GetPrimalEnchantBaseByEnchantMetadata(enhancedAccountItemMetadataObj);
+                primalEnchantBase = AxieDatabaseHelper.GetPrimalEnchantBaseByEnchantMetadata(enchantAccountItemMetadataObj);
             }
             primalCoreBase = AxieDatabaseHelper.GetPrimalCoreBase(itemBaseObj.name);
             GetPrimalEffectBases();

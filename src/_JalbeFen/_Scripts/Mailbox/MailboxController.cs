@@ -362,12 +362,12 @@ public class MailboxController : MonoBehaviour
             List<AccountItemObj> accountItemList = data.obtainedItems;
             if (accountItemList != null && accountItemList.Count > 0)
             {
-                int halfCap = 3 - activeCurrencyObtained;
+                int itemSlotCount = 3 - activeCurrencyObtained;
                 int itemCap = 2 - activeCurrencyObtained;
 
                 for (int i = 0; i < accountItemList.Count; i++)
                 {
-                    if ((i < itemCap) || ((accountItemList.Count == halfCap) && (i == itemCap)))
+                    if ((i < itemCap) || ((accountItemList.Count == itemSlotCount) && (i == itemCap)))
                     {
                         ItemBaseObj itemBase = AxieDatabaseHelper.GetItemBaseById(accountItemList[i].accountItemItemBaseId);
 

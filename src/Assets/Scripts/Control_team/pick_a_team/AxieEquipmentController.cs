@@ -510,14 +510,14 @@ public class AxieEquipmentController : MonoBehaviour
 
         int blockAiCount = AxieDatabaseHelper.GetBlockAITypeCount();
         
-        int nextMoonPriorityIndex = this.moonPriorityIndex - 1;
+        int prevMoonPriorityIndex = this.moonPriorityIndex - 1;
 
-        if (nextMoonPriorityIndex < 0)
+        if (prevMoonPriorityIndex < 0)
         {
-            nextMoonPriorityIndex = blockAiCount - 1;
+            prevMoonPriorityIndex = blockAiCount - 1;
         }
 
-        this.moonPriorityIndex = nextMoonPriorityIndex;
+        this.moonPriorityIndex = prevMoonPriorityIndex;
         this.RefreshPriorityText();
         this.SaveIntoSessionPriority ();
     }
@@ -544,14 +544,14 @@ public class AxieEquipmentController : MonoBehaviour
         MasterAudio.PlaySoundAndForget("ButtonClick");
 
         int blockAiCount = AxieDatabaseHelper.GetBlockAITypeCount();
-        int nextStarPriorityIndex = this.starPriorityIndex - 1;
+        int prevStarPriorityIndex = this.starPriorityIndex - 1;
 
-        if (nextStarPriorityIndex < 0)
+        if (prevStarPriorityIndex < 0)
         {
-            nextStarPriorityIndex = blockAiCount - 1;
+            prevStarPriorityIndex = blockAiCount - 1;
         }
 
-        this.starPriorityIndex = nextStarPriorityIndex;
+        this.starPriorityIndex = prevStarPriorityIndex;
         this.RefreshPriorityText();
         this.SaveIntoSessionPriority ();
     }
@@ -578,14 +578,14 @@ public class AxieEquipmentController : MonoBehaviour
         MasterAudio.PlaySoundAndForget("ButtonClick");
 
         int blockAiCount = AxieDatabaseHelper.GetBlockAITypeCount();
-        int nextSunPriorityIndex = this.sunPriorityIndex - 1;
+        int prevSunPriorityIndex = this.sunPriorityIndex - 1;
 
-        if (nextSunPriorityIndex < 0)
+        if (prevSunPriorityIndex < 0)
         {
-            nextSunPriorityIndex = blockAiCount - 1;
+            prevSunPriorityIndex = blockAiCount - 1;
         }
 
-        this.sunPriorityIndex = nextSunPriorityIndex;
+        this.sunPriorityIndex = prevSunPriorityIndex;
         this.RefreshPriorityText();
         this.SaveIntoSessionPriority ();
     }
@@ -613,14 +613,14 @@ public class AxieEquipmentController : MonoBehaviour
         MasterAudio.PlaySoundAndForget("ButtonClick");
 
         int blockAiCount = AxieDatabaseHelper.GetBlockAITypeCount();
-        int nextPowerPriorityIndex = this.powerPriorityIndex - 1;
+        int prevPowerPriorityIndex = this.powerPriorityIndex - 1;
 
-        if (nextPowerPriorityIndex < 0)
+        if (prevPowerPriorityIndex < 0)
         {
-            nextPowerPriorityIndex = blockAiCount - 1;
+            prevPowerPriorityIndex = blockAiCount - 1;
         }
 
-        this.powerPriorityIndex = nextPowerPriorityIndex;
+        this.powerPriorityIndex = prevPowerPriorityIndex;
         this.RefreshPriorityText();
         this.SaveIntoSessionPriority ();
     }
@@ -648,14 +648,14 @@ public class AxieEquipmentController : MonoBehaviour
         MasterAudio.PlaySoundAndForget("ButtonClick");
 
         int skillAiCount = AxieDatabaseHelper.GetSkillAITypeCount();
-        int nextSkillPriorityIndex = this.skillPriorityIndex - 1;
+        int prevSkillPriorityIndex = this.skillPriorityIndex - 1;
 
-        if (nextSkillPriorityIndex < 0)
+        if (prevSkillPriorityIndex < 0)
         {
-            nextSkillPriorityIndex = skillAiCount - 1;
+            prevSkillPriorityIndex = skillAiCount - 1;
         }
 
-        this.skillPriorityIndex = nextSkillPriorityIndex;
+        this.skillPriorityIndex = prevSkillPriorityIndex;
         this.RefreshPriorityText();
         this.SaveIntoSessionPriority ();
     }
@@ -710,30 +710,30 @@ public class AxieEquipmentController : MonoBehaviour
     {
         MasterAudio.PlaySoundAndForget("ButtonClick");
 
-        int nextAxieIndex = this.axieIndex - 1;
+        int prevAxieIndex = this.axieIndex - 1;
 
-        if (nextAxieIndex < 0)
+        if (prevAxieIndex < 0)
         {
-            nextAxieIndex = axieStates.Count - 1;
+            prevAxieIndex = axieStates.Count - 1;
         }
 
-        if (axieStates[nextAxieIndex] == null)
-            nextAxieIndex--;
+        if (axieStates[prevAxieIndex] == null)
+            prevAxieIndex--;
 
-        if (nextAxieIndex < 0)
+        if (prevAxieIndex < 0)
         {
-            nextAxieIndex = axieStates.Count - 1;
+            prevAxieIndex = axieStates.Count - 1;
         }
 
-        if (axieStates[nextAxieIndex] == null)
-            nextAxieIndex--;
+        if (axieStates[prevAxieIndex] == null)
+            prevAxieIndex--;
 
-        if (nextAxieIndex < 0)
+        if (prevAxieIndex < 0)
         {
-            nextAxieIndex = axieStates.Count - 1;
+            prevAxieIndex = axieStates.Count - 1;
         }
 
-        this.PopulateAxieUI(nextAxieIndex);
+        this.PopulateAxieUI(prevAxieIndex);
     }
 
     public void ViewDetail ()

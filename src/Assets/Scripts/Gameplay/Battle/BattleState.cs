@@ -141,8 +141,8 @@ public class BattleState : MonoBehaviour
         // Bloodmoon
         if (ModeHelper.HasMode(gameModes, ModeType.Bloodmoon))
         {
-            float maxHealth = ModeHelper.GetModeFactor(gameModes, ModeType.Bloodmoon) * (roundCount - 1);
-            float healthFactor = 1 - maxHealth;
+            float healthLoss = ModeHelper.GetModeFactor(gameModes, ModeType.Bloodmoon) * (roundCount - 1);
+            float healthFactor = 1 - healthLoss;
 
             player1.SetMaxHealthFactor(healthFactor);
             player2.SetMaxHealthFactor(healthFactor);

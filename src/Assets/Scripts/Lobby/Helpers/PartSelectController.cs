@@ -779,27 +779,27 @@ public class PartSelectController : MonoBehaviour
             return;
         }
 
-        Sprite rerollSprite = null;
+        Sprite requirementSprite = null;
         int resourceAmount = 0;
 
         if (skillReq.gemModifiers[0] > 0) {
-            rerollSprite = moonSprite;
+            requirementSprite = moonSprite;
             resourceAmount = skillReq.gemModifiers[0];
         } else if (skillReq.gemModifiers[1] > 0) {
-            rerollSprite = starSprite;
+            requirementSprite = starSprite;
             resourceAmount = skillReq.gemModifiers[1];
         } else if (skillReq.gemModifiers[2] > 0) {
-            rerollSprite = sunSprite;
+            requirementSprite = sunSprite;
             resourceAmount = skillReq.gemModifiers[2];
         }
 
-        bool hasResourceRequirement = rerollSprite != null && resourceAmount > 0;
+        bool hasResourceRequirement = requirementSprite != null && resourceAmount > 0;
         if (root != null) {
             root.SetActive(hasResourceRequirement);
         }
         image.gameObject.SetActive(hasResourceRequirement);
         if (hasResourceRequirement) {
-            image.sprite = rerollSprite;
+            image.sprite = requirementSprite;
             text.text = resourceAmount.ToString();
         } else {
             text.text = "";

@@ -124,9 +124,9 @@ public class ResolveDNSController : MonoBehaviour {
         req.timeout = 10;
         yield return req.SendWebRequest();
         if (req.result == UnityWebRequest.Result.Success) {
-            var json = JsonUtility.FromJson<DNSResponse>(req.downloadHandler.text);
-            if (json != null && json.Answer != null && json.Answer.Count > 0)
-                done?.Invoke(true, "Resolved: " + json.Answer[0].data);
+            var dnsResponse = JsonUtility.FromJson<DNSResponse>(req.downloadHandler.text);
+            if (dnsResponse != null && dnsResponse.Answer != null && dnsResponse.Answer.Count > 0)
+                done?.Invoke(true, "Resolved: " + dnsResponse.Answer[0].data);
         } else {
             done?.Invoke(false, req.error);
         }

@@ -373,19 +373,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericItemResponse explorationResponse = null;
+                GenericItemResponse removeEquipResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        explorationResponse = new GenericItemResponse();
-                        explorationResponse.resultCode = "1";
-                        explorationResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        removeEquipResponse = new GenericItemResponse();
+                        removeEquipResponse.resultCode = "1";
+                        removeEquipResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.removeEquipResponse = explorationResponse;
+                        instance.removeEquipResponse = removeEquipResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -394,19 +394,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            explorationResponse = JsonUtility.FromJson<GenericItemResponse>(result);
-                            instance.removeEquipResponse = explorationResponse;
+                            removeEquipResponse = JsonUtility.FromJson<GenericItemResponse>(result);
+                            instance.removeEquipResponse = removeEquipResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            explorationResponse = new GenericItemResponse();
-                            explorationResponse.resultCode = "1";
-                            explorationResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.removeEquipResponse = explorationResponse;
+                            removeEquipResponse = new GenericItemResponse();
+                            removeEquipResponse.resultCode = "1";
+                            removeEquipResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.removeEquipResponse = removeEquipResponse;
                         }
 
-                        if (explorationResponse != null && explorationResponse.resultCode != null && explorationResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (removeEquipResponse != null && removeEquipResponse.resultCode != null && removeEquipResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -458,19 +458,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericTeamResponse battleItemResponse = null;
+                GenericTeamResponse teamResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        battleItemResponse = new GenericTeamResponse();
-                        battleItemResponse.resultCode = "1";
-                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        teamResponse = new GenericTeamResponse();
+                        teamResponse.resultCode = "1";
+                        teamResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.createTeamResponse = battleItemResponse;
+                        instance.createTeamResponse = teamResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -479,19 +479,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            battleItemResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
-                            instance.createTeamResponse = battleItemResponse;
+                            teamResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
+                            instance.createTeamResponse = teamResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            battleItemResponse = new GenericTeamResponse();
-                            battleItemResponse.resultCode = "1";
-                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.createTeamResponse = battleItemResponse;
+                            teamResponse = new GenericTeamResponse();
+                            teamResponse.resultCode = "1";
+                            teamResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.createTeamResponse = teamResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (teamResponse != null && teamResponse.resultCode != null && teamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -543,19 +543,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericTeamResponse battleItemResponse = null;
+                GenericTeamResponse teamResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        battleItemResponse = new GenericTeamResponse();
-                        battleItemResponse.resultCode = "1";
-                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        teamResponse = new GenericTeamResponse();
+                        teamResponse.resultCode = "1";
+                        teamResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.updateTeamResponse = battleItemResponse;
+                        instance.updateTeamResponse = teamResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -564,19 +564,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            battleItemResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
-                            instance.updateTeamResponse = battleItemResponse;
+                            teamResponse = JsonUtility.FromJson<GenericTeamResponse>(result);
+                            instance.updateTeamResponse = teamResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            battleItemResponse = new GenericTeamResponse();
-                            battleItemResponse.resultCode = "1";
-                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.updateTeamResponse = battleItemResponse;
+                            teamResponse = new GenericTeamResponse();
+                            teamResponse.resultCode = "1";
+                            teamResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.updateTeamResponse = teamResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (teamResponse != null && teamResponse.resultCode != null && teamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -628,19 +628,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericResponse battleItemResponse = null;
+                GenericResponse teamResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        battleItemResponse = new GenericResponse();
-                        battleItemResponse.resultCode = "1";
-                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        teamResponse = new GenericResponse();
+                        teamResponse.resultCode = "1";
+                        teamResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.setDefaultTeamResponse = battleItemResponse;
+                        instance.setDefaultTeamResponse = teamResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -649,19 +649,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
-                            instance.setDefaultTeamResponse = battleItemResponse;
+                            teamResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setDefaultTeamResponse = teamResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            battleItemResponse = new GenericResponse();
-                            battleItemResponse.resultCode = "1";
-                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.setDefaultTeamResponse = battleItemResponse;
+                            teamResponse = new GenericResponse();
+                            teamResponse.resultCode = "1";
+                            teamResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setDefaultTeamResponse = teamResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (teamResponse != null && teamResponse.resultCode != null && teamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -713,19 +713,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericResponse battleItemResponse = null;
+                GenericResponse teamResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        battleItemResponse = new GenericResponse();
-                        battleItemResponse.resultCode = "1";
-                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        teamResponse = new GenericResponse();
+                        teamResponse.resultCode = "1";
+                        teamResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.setArenaDefTeamResponse = battleItemResponse;
+                        instance.setArenaDefTeamResponse = teamResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -734,19 +734,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
-                            instance.setArenaDefTeamResponse = battleItemResponse;
+                            teamResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setArenaDefTeamResponse = teamResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            battleItemResponse = new GenericResponse();
-                            battleItemResponse.resultCode = "1";
-                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.setArenaDefTeamResponse = battleItemResponse;
+                            teamResponse = new GenericResponse();
+                            teamResponse.resultCode = "1";
+                            teamResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setArenaDefTeamResponse = teamResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (teamResponse != null && teamResponse.resultCode != null && teamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();
@@ -798,19 +798,19 @@ public partial class APIHelper : MonoBehaviour
                 LogApiCall(webRequest);
 
                 yield return webRequest.SendWebRequest();
-                GenericResponse battleItemResponse = null;
+                GenericResponse teamResponse = null;
 
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.ConnectionError:
                     case UnityWebRequest.Result.DataProcessingError:
                     case UnityWebRequest.Result.ProtocolError:
-                        battleItemResponse = new GenericResponse();
-                        battleItemResponse.resultCode = "1";
-                        battleItemResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
+                        teamResponse = new GenericResponse();
+                        teamResponse.resultCode = "1";
+                        teamResponse.resultMessage = webRequest.result == UnityWebRequest.Result.ConnectionError ?
                             "ConnectionError" : webRequest.result == UnityWebRequest.Result.DataProcessingError ?
                             "DataProcessingError [" + webRequest.error + "]" : "ProtocolError [" + webRequest.error + "]";
-                        instance.setTeamNameResponse = battleItemResponse;
+                        instance.setTeamNameResponse = teamResponse;
                         break;
 
                     case UnityWebRequest.Result.Success:
@@ -819,19 +819,19 @@ public partial class APIHelper : MonoBehaviour
                             string result = webRequest.downloadHandler.text;
 
                             ReadResponseHeaders(webRequest);
-                            battleItemResponse = JsonUtility.FromJson<GenericResponse>(result);
-                            instance.setTeamNameResponse = battleItemResponse;
+                            teamResponse = JsonUtility.FromJson<GenericResponse>(result);
+                            instance.setTeamNameResponse = teamResponse;
                             success = true;
                         }
                         catch (Exception e)
                         {
-                            battleItemResponse = new GenericResponse();
-                            battleItemResponse.resultCode = "1";
-                            battleItemResponse.resultMessage = "Exception [" + e.Message + "]";
-                            instance.setTeamNameResponse = battleItemResponse;
+                            teamResponse = new GenericResponse();
+                            teamResponse.resultCode = "1";
+                            teamResponse.resultMessage = "Exception [" + e.Message + "]";
+                            instance.setTeamNameResponse = teamResponse;
                         }
 
-                        if (battleItemResponse != null && battleItemResponse.resultCode != null && battleItemResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
+                        if (teamResponse != null && teamResponse.resultCode != null && teamResponse.resultCode.Equals(SESSION_EXPIRED_RESULT_CODE))
                         {
                             success = false;
                             yield return RefreshSessionIfExpired();

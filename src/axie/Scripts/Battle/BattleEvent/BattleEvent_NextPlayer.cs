@@ -33,9 +33,9 @@ public class NextPlayerEvent : BattleEvent
             {
                 if (stage == 0)
                 {
-                    float remainingProgress = Mathf.Clamp(controller.battleTimer.currTimer, 0, controller.battleTimer.timerDuration)
+                    float elapsedProgress = Mathf.Clamp(controller.battleTimer.currTimer, 0, controller.battleTimer.timerDuration)
                         / controller.battleTimer.timerDuration;
-                    controller.uiController.SetTurnIndicatorAlpha(remainingProgress);
+                    controller.uiController.SetTurnIndicatorAlpha(elapsedProgress);
                 }
                 else if (stage == 1)
                 {

@@ -2123,8 +2123,8 @@ public class AxieLobbyController : MonoBehaviour {
 
         GymObj selectedGym = AxieSessionHelper.GetTrainingGym();
         int challengeLockMinute = selectedGym.gymBaseObj.challengeLock;
-        long lockDuration = DateUtil.AddMinutesToUnixTimestamp(DateUtil.ConvertDateTimeToUnixTimestamp(DateTime.UtcNow), challengeLockMinute);
-        selectedGym.nextChallengeDate = lockDuration;
+        long nextChallengeTimestamp = DateUtil.AddMinutesToUnixTimestamp(DateUtil.ConvertDateTimeToUnixTimestamp(DateTime.UtcNow), challengeLockMinute);
+        selectedGym.nextChallengeDate = nextChallengeTimestamp;
 
         AxieSessionHelper.SetBattleSession(null);
         LoadBattle();
@@ -2376,12 +2376,12 @@ public class AxieLobbyController : MonoBehaviour {
     public void ReceiveBlessingAndRefreshAccount() {
         EndInlineRequest(BlessingRequestKey);
         if (APIHelper.instance.receiveBlessingResponse != null && APIHelper.instance.receiveBlessingResponse.resultCode.Equals("0")) {
-            ReceiveBlessingResponseData editData = APIHelper.instance.receiveBlessingResponse.data;
-            LobbyMutationHelper.ApplyBlessingClaim(editData);
+            ReceiveBlessingResponseData blessingData = APIHelper.instance.receiveBlessingResponse.data;
+            LobbyMutationHelper.ApplyBlessingClaim(blessingData);
 
             SetBlessingBusy(false);
             RefreshUi(LobbyUiScope.Header | LobbyUiScope.Quests | LobbyUiScope.Items);
-            DisplayBlessingObtained(editData);
+            DisplayBlessingObtained(blessingData);
         }
         else {
             SetBlessingBusy(false);
