@@ -3678,7 +3678,9 @@ public class AxieSessionHelper : MonoBehaviour
 
    public static void ResetCurrentEditTeamMeta(int slotIndex)
    {
-      string[] metaIds = instance.currentEditTeam.metaIds.Split(",");
+      string[] metaIds = instance.currentEditTeam.metaIds != null
+         ? instance.currentEditTeam.metaIds.Split(",")
+         : "null,null,null".Split(",");
       metaIds[slotIndex] = "null";
       instance.currentEditTeam.metaIds = string.Join(",", metaIds);
    }
