@@ -61,7 +61,7 @@ public class ProfileController : MonoBehaviour
         {
             ProfileIconBaseObj profileIconBaseObj = this.profileIconList[i];
             bool isSelectedIcon = profileIconBaseObj.profileIconId.Equals(AxieSessionHelper.GetProfileIconId());
-            ProfileSelectController profileSelectController = (Instantiate(this.profileSelectPrefab, profileContentRoot.transform.position, profileContentRoot.transform.rotation, profileContentRoot.transform) as GameObject).GetComponent<ProfileSelectController>();
+            ProfileSelectController profileSelectController = Instantiate(this.profileSelectPrefab, profileContentRoot.transform.position, profileContentRoot.transform.rotation, profileContentRoot.transform).GetComponent<ProfileSelectController>();
             profileSelectController.SetProfileIcon(this, profileIconBaseObj, i);
             profileSelectController.SetSelected(isSelectedIcon);
             this.profileSelectControllers.Add(profileSelectController);

@@ -40,8 +40,6 @@ public class TeamSelectNodeController : MonoBehaviour
             }
         }
 
-        string id = team.id;
-
         if (selected)
         {
             selectButtonRoot.SetActive(false);

@@ -21,8 +21,7 @@ public partial class APIHelper : MonoBehaviour
             {
                 yield break;
             }
-            int num = tryCount;
-            tryCount = num + 1;
+            tryCount++;
             if (tryCount > 1)
             {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
@@ -197,8 +196,7 @@ public partial class APIHelper : MonoBehaviour
         string payload = JsonUtility.ToJson(new WalletLoginChallengeRequestObj(roninAddress, requestUrl, "/"));
         do
         {
-            int num = tryCount;
-            tryCount = num + 1;
+            tryCount++;
             if (tryCount > 1)
             {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
@@ -265,8 +263,7 @@ public partial class APIHelper : MonoBehaviour
         string payload = JsonUtility.ToJson(new WalletLoginCompleteRequestObj(roninAddress, message, signature));
         do
         {
-            int num = tryCount;
-            tryCount = num + 1;
+            tryCount++;
             if (tryCount > 1)
             {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
@@ -793,8 +790,7 @@ public partial class APIHelper : MonoBehaviour
         bool success = false;
         do
         {
-            int num = tryCount;
-            tryCount = num + 1;
+            tryCount++;
             if (tryCount > 1)
             {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);
@@ -874,8 +870,7 @@ public partial class APIHelper : MonoBehaviour
         bool success = false;
         do
         {
-            int num = tryCount;
-            tryCount = num + 1;
+            tryCount++;
             if (tryCount > 1)
             {
                 yield return new WaitForSecondsRealtime(API_RETRY_DELAY_SECONDS);

@@ -107,8 +107,8 @@ public partial class APIHelper : MonoBehaviour {
 				SetRequestHeaders(webRequest);
 
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(payload);
-				webRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bytes);
-				webRequest.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+				webRequest.uploadHandler = new UploadHandlerRaw(bytes);
+				webRequest.downloadHandler = new DownloadHandlerBuffer();
 				LogApiCall(webRequest);
 				yield return webRequest.SendWebRequest();
 				
@@ -192,8 +192,8 @@ public partial class APIHelper : MonoBehaviour {
 				SetRequestHeaders(webRequest);
 
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(payload);
-				webRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bytes);
-				webRequest.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+				webRequest.uploadHandler = new UploadHandlerRaw(bytes);
+				webRequest.downloadHandler = new DownloadHandlerBuffer();
 				LogApiCall(webRequest);
 				yield return webRequest.SendWebRequest();
 				
@@ -277,8 +277,8 @@ public partial class APIHelper : MonoBehaviour {
 				SetRequestHeaders(webRequest);
 
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(payload);
-				webRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bytes);
-				webRequest.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+				webRequest.uploadHandler = new UploadHandlerRaw(bytes);
+				webRequest.downloadHandler = new DownloadHandlerBuffer();
 				LogApiCall(webRequest);
 				yield return webRequest.SendWebRequest();
 				
@@ -361,8 +361,8 @@ public partial class APIHelper : MonoBehaviour {
 				SetRequestHeaders(webRequest);
 
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(payload);
-				webRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bytes);
-				webRequest.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+				webRequest.uploadHandler = new UploadHandlerRaw(bytes);
+				webRequest.downloadHandler = new DownloadHandlerBuffer();
 				LogApiCall(webRequest);
 				yield return webRequest.SendWebRequest();
 				
@@ -446,8 +446,8 @@ public partial class APIHelper : MonoBehaviour {
 				SetRequestHeaders(webRequest);
 				
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(payload);
-				webRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bytes);
-				webRequest.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+				webRequest.uploadHandler = new UploadHandlerRaw(bytes);
+				webRequest.downloadHandler = new DownloadHandlerBuffer();
 				LogApiCall(webRequest);
 				yield return webRequest.SendWebRequest();
 				

@@ -108,7 +108,7 @@ public class SpiritTempleController : MonoBehaviour
 		}
 		if (rebornButtonText != null)
 		{
-			((TMP_Text)rebornButtonText).text = label;
+			rebornButtonText.text = label;
 		}
 		if (rebornButtonGroup != null)
 		{
@@ -161,30 +161,30 @@ public class SpiritTempleController : MonoBehaviour
 		int accountItemQuantityByType = AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.SpiritStone);
 		if (spiritGrade >= maxSpiritGrade)
 		{
-			((TMP_Text)spiritStoneCountText).text = accountItemQuantityByType.ToString();
-			((TMP_Text)shardCountText).text = shardAmount.ToString();
+			spiritStoneCountText.text = accountItemQuantityByType.ToString();
+			shardCountText.text = shardAmount.ToString();
 			ApplyRebornButtonState("MAXED", false, 0.8f);
 			Axie axie = selectedAxie.Clone();
 			fromAxieState.axie = axie;
 			int morphPartCount = AxieDatabaseHelper.GetMorphPartCount(axie.spiritGrade, axie.tier);
 			fromAxieState.CalculateStats(new StatModifier());
-			((TMP_Text)fromSpiritGradeText).text = axie.spiritGrade.ToString();
-			((TMP_Text)fromHealthText).text = fromAxieState.finalHealth.ToString();
-			((TMP_Text)fromSpeedText).text = fromAxieState.finalSpeed.ToString();
-			((TMP_Text)fromSkillText).text = fromAxieState.finalSkill.ToString();
-			((TMP_Text)fromMoraleText).text = fromAxieState.finalMorale.ToString();
-			((TMP_Text)fromMorphText).text = morphPartCount.ToString();
-			((TMP_Text)toSpiritGradeText).text = axie.spiritGrade.ToString();
-			((TMP_Text)toHealthText).text = "0";
-			((Graphic)toHealthText).color = normalColor;
-			((TMP_Text)toSkillText).text = "0";
-			((Graphic)toSkillText).color = normalColor;
-			((TMP_Text)toSpeedText).text = "0";
-			((Graphic)toSpeedText).color = normalColor;
-			((TMP_Text)toMoraleText).text = "0";
-			((Graphic)toMoraleText).color = normalColor;
-			((TMP_Text)toMorphText).text = "0";
-			((Graphic)toMorphText).color = normalColor;
+			fromSpiritGradeText.text = axie.spiritGrade.ToString();
+			fromHealthText.text = fromAxieState.finalHealth.ToString();
+			fromSpeedText.text = fromAxieState.finalSpeed.ToString();
+			fromSkillText.text = fromAxieState.finalSkill.ToString();
+			fromMoraleText.text = fromAxieState.finalMorale.ToString();
+			fromMorphText.text = morphPartCount.ToString();
+			toSpiritGradeText.text = axie.spiritGrade.ToString();
+			toHealthText.text = "0";
+			toHealthText.color = normalColor;
+			toSkillText.text = "0";
+			toSkillText.color = normalColor;
+			toSpeedText.text = "0";
+			toSpeedText.color = normalColor;
+			toMoraleText.text = "0";
+			toMoraleText.color = normalColor;
+			toMorphText.text = "0";
+			toMorphText.color = normalColor;
 			statPanel.SetActive(true);
 		}
 		else
@@ -192,8 +192,8 @@ public class SpiritTempleController : MonoBehaviour
 			int tier = selectedAxie.tier;
 			int spiritStoneRequired = AxieDatabaseHelper.GetSpiritStoneRequired(spiritGrade, tier);
 			int spiritShardRequired = AxieDatabaseHelper.GetSpiritShardRequired(spiritGrade);
-			((TMP_Text)spiritStoneCountText).text = accountItemQuantityByType + "/" + spiritStoneRequired;
-			((TMP_Text)shardCountText).text = shardAmount + "/" + spiritShardRequired;
+			spiritStoneCountText.text = accountItemQuantityByType + "/" + spiritStoneRequired;
+			shardCountText.text = shardAmount + "/" + spiritShardRequired;
 			if (level < AxieDatabaseHelper.GetMaxLevel())
 			{
 				ApplyRebornButtonState("Lv 50 Required", false, 0.8f);
@@ -215,67 +215,67 @@ public class SpiritTempleController : MonoBehaviour
 			toAxieState.axie = nextGradeAxie;
 			fromAxieState.CalculateStats(new StatModifier());
 			toAxieState.CalculateStats(new StatModifier());
-			((TMP_Text)fromSpiritGradeText).text = currentAxie.spiritGrade.ToString();
-			((TMP_Text)fromHealthText).text = fromAxieState.finalHealth.ToString();
-			((TMP_Text)fromSpeedText).text = fromAxieState.finalSpeed.ToString();
-			((TMP_Text)fromSkillText).text = fromAxieState.finalSkill.ToString();
-			((TMP_Text)fromMoraleText).text = fromAxieState.finalMorale.ToString();
-			((TMP_Text)fromMorphText).text = currentMorphPartCount.ToString();
+			fromSpiritGradeText.text = currentAxie.spiritGrade.ToString();
+			fromHealthText.text = fromAxieState.finalHealth.ToString();
+			fromSpeedText.text = fromAxieState.finalSpeed.ToString();
+			fromSkillText.text = fromAxieState.finalSkill.ToString();
+			fromMoraleText.text = fromAxieState.finalMorale.ToString();
+			fromMorphText.text = currentMorphPartCount.ToString();
 			int healthDelta = toAxieState.finalHealth - fromAxieState.finalHealth;
 			int skillDelta = toAxieState.finalSkill - fromAxieState.finalSkill;
 			int speedDelta = toAxieState.finalSpeed - fromAxieState.finalSpeed;
 			int moraleDelta = toAxieState.finalMorale - fromAxieState.finalMorale;
 			int morphCountDelta = nextMorphPartCount - currentMorphPartCount;
-			((TMP_Text)toSpiritGradeText).text = nextGradeAxie.spiritGrade.ToString();
+			toSpiritGradeText.text = nextGradeAxie.spiritGrade.ToString();
 			if (healthDelta > 0)
 			{
-				((TMP_Text)toHealthText).text = "+" + healthDelta;
-				((Graphic)toHealthText).color = positiveColor;
+				toHealthText.text = "+" + healthDelta;
+				toHealthText.color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toHealthText).text = healthDelta.ToString();
-				((Graphic)toHealthText).color = normalColor;
+				toHealthText.text = healthDelta.ToString();
+				toHealthText.color = normalColor;
 			}
 			if (skillDelta > 0)
 			{
-				((TMP_Text)toSkillText).text = "+" + skillDelta;
-				((Graphic)toSkillText).color = positiveColor;
+				toSkillText.text = "+" + skillDelta;
+				toSkillText.color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toSkillText).text = skillDelta.ToString();
-				((Graphic)toSkillText).color = normalColor;
+				toSkillText.text = skillDelta.ToString();
+				toSkillText.color = normalColor;
 			}
 			if (speedDelta > 0)
 			{
-				((TMP_Text)toSpeedText).text = "+" + speedDelta;
-				((Graphic)toSpeedText).color = positiveColor;
+				toSpeedText.text = "+" + speedDelta;
+				toSpeedText.color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toSpeedText).text = speedDelta.ToString();
-				((Graphic)toSpeedText).color = normalColor;
+				toSpeedText.text = speedDelta.ToString();
+				toSpeedText.color = normalColor;
 			}
 			if (moraleDelta > 0)
 			{
-				((TMP_Text)toMoraleText).text = "+" + moraleDelta;
-				((Graphic)toMoraleText).color = positiveColor;
+				toMoraleText.text = "+" + moraleDelta;
+				toMoraleText.color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toMoraleText).text = moraleDelta.ToString();
-				((Graphic)toMoraleText).color = normalColor;
+				toMoraleText.text = moraleDelta.ToString();
+				toMoraleText.color = normalColor;
 			}
 			if (morphCountDelta > 0)
 			{
-				((TMP_Text)toMorphText).text = "+" + morphCountDelta;
-				((Graphic)toMorphText).color = positiveColor;
+				toMorphText.text = "+" + morphCountDelta;
+				toMorphText.color = positiveColor;
 			}
 			else
 			{
-				((TMP_Text)toMorphText).text = morphCountDelta.ToString();
-				((Graphic)toMorphText).color = normalColor;
+				toMorphText.text = morphCountDelta.ToString();
+				toMorphText.color = normalColor;
 			}
 			statPanel.SetActive(true);
 		}
@@ -291,11 +291,11 @@ public class SpiritTempleController : MonoBehaviour
 	{
 		axieMixer.axie = selectedAxie;
 		axieMixer.InitiateMix();
-		((Graphic)axieBorderImage).color = selectedAxie.axieBase.baseColor;
+		axieBorderImage.color = selectedAxie.axieBase.baseColor;
 		axieClassImage.sprite = selectedAxie.axieBase.classSprite;
-		((TMP_Text)axieNameText).text = selectedAxie.name;
-		((TMP_Text)axieLevelText).text = selectedAxie.level.ToString();
-		((TMP_Text)axieSpiritGradeText).text = selectedAxie.spiritGrade.ToString();
+		axieNameText.text = selectedAxie.name;
+		axieLevelText.text = selectedAxie.level.ToString();
+		axieSpiritGradeText.text = selectedAxie.spiritGrade.ToString();
 	}
 
 	public void PrevAxie()

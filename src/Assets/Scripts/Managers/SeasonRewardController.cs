@@ -403,7 +403,7 @@ public class SeasonRewardController : MonoBehaviour {
             QuestBaseObj questBase = regularQuestBaseObjs[counter];
             if (questBase != null)
             {
-                GameObject seasonRewardNodeObject = (GameObject)Instantiate(freeRewardNodePrefab, freeRewardsContentRoot.transform.position, freeRewardsContentRoot.transform.rotation, freeRewardsContentRoot.transform);
+                GameObject seasonRewardNodeObject = Instantiate(freeRewardNodePrefab, freeRewardsContentRoot.transform.position, freeRewardsContentRoot.transform.rotation, freeRewardsContentRoot.transform);
                 SeasonRewardNodeController seasonRewardNodeController = seasonRewardNodeObject.GetComponent<SeasonRewardNodeController>();
                 seasonRewardNodeController.SetQuest(this, questBase, currSeasonLevel, seasonLevelClaimSequence, false);
                 seasonRewardNodeControllers.Add(seasonRewardNodeController);
@@ -423,7 +423,7 @@ public class SeasonRewardController : MonoBehaviour {
             QuestBaseObj questBase = premiumQuestBaseObjs[counter];
             if (questBase != null)
             {
-                GameObject seasonRewardNodeObject = (GameObject)Instantiate(eliteRewardNodePrefab, eliteRewardsContentRoot.transform.position, eliteRewardsContentRoot.transform.rotation, eliteRewardsContentRoot.transform);
+                GameObject seasonRewardNodeObject = Instantiate(eliteRewardNodePrefab, eliteRewardsContentRoot.transform.position, eliteRewardsContentRoot.transform.rotation, eliteRewardsContentRoot.transform);
                 SeasonRewardNodeController seasonRewardNodeController = seasonRewardNodeObject.GetComponent<SeasonRewardNodeController>();
                 seasonRewardNodeController.SetQuest(this, questBase, premiumLevel, premiumSeasonLevelClaimSequence, !hasPremiumPass);
                 premiumSeasonRewardNodeControllers.Add(seasonRewardNodeController);
@@ -436,7 +436,7 @@ public class SeasonRewardController : MonoBehaviour {
                     countClaim++;
                 }
 
-                GameObject seasonRewardCountNodeObject = (GameObject)Instantiate(sliderCountNodePrefab, sliderCountContentRoot.transform.position, sliderCountContentRoot.transform.rotation, sliderCountContentRoot.transform);
+                GameObject seasonRewardCountNodeObject = Instantiate(sliderCountNodePrefab, sliderCountContentRoot.transform.position, sliderCountContentRoot.transform.rotation, sliderCountContentRoot.transform);
                 SeasonRewardCountNodeController seasonRewardCountNodeController = seasonRewardCountNodeObject.GetComponent<SeasonRewardCountNodeController>();
                 seasonRewardCountNodeController.SetCount(questBase.required);
                 seasonRewardCountNodeControllers.Add(seasonRewardCountNodeController);

@@ -272,7 +272,6 @@ public class MarketplaceSellController : MonoBehaviour {
             ShowDisabledSellButton("MAXED LISTING");
         } else {
             string type = accountItem.ItemBase.type;
-            string hash = accountItem.ItemBase.category;
             if (accountItem.IsOnSale()) {
                 ShowDisabledSellButton("ON SALE");
             } else {
@@ -434,7 +433,7 @@ public class MarketplaceSellController : MonoBehaviour {
 
     public void CollectMarketplaceItem(MarketplaceItemObj marketplaceItemRef, InlineBusyTarget busyTarget = null) {
         long currentTimestamp = DateUtil.GetCurrentUnixTimestamp();
-        long endTimestamp = (long)marketplaceItemRef.endDate;
+        long endTimestamp = marketplaceItemRef.endDate;
 
         if (marketplaceItemRef.status == (int)MarketplaceItemStatus.ONGOING && (currentTimestamp >= endTimestamp)) {
             if(marketplaceItemRef.latestBid != null && marketplaceItemRef.latestBid.id != null && !marketplaceItemRef.latestBid.id.Equals("")) {

@@ -332,7 +332,6 @@ public class PartSelectController : MonoBehaviour
             Part currPart = currAxie.parts[i];
             bool hasMorph = StringUtil.IsNotBlank(currPart.morphPartId);
             int currEvoLevel = currPart.evoLevel;
-            int currLevel = currPart.level;
             partLevelTexts[i].text = "Lv " + currPart.level.ToString();
             partImages[i].sprite = currPart.partBase.image;
 
