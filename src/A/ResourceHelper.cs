@@ -226,7 +226,6 @@ public class ResourceHelper : MonoBehaviour
             return;
         }
 
-        instance.callbackAction = callbackAction;
         var landIconName = resourcePath.Replace(toRemove, "");
         var endpoint = subPath + "/" + landIconName + ".png";
 
@@ -242,18 +241,9 @@ public class ResourceHelper : MonoBehaviour
             return;
         }
 
-        instance.callbackAction = callbackAction;
         var resourceAssets = RESOURCE_ASSETS + "/";
         var toLoadTargetPath = resourcePath.Replace(resourceAssets, "");
         APIHelper.DownloadImage(toLoadTargetPath, (name, sprite) => { if (callbackAction != null) callbackAction.Invoke(sprite); });
-    }
-
-    private static void LoadRemoteSpriteFinish(string resourceName, Sprite loadedSprite)
-    {
-        if (instance.callbackAction != null)
-        {
-            instance.callbackAction.Invoke(loadedSprite);
-        }
     }
 
     void Awake()

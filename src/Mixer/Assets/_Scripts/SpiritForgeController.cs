@@ -88,13 +88,6 @@ public class SpiritForgeController : MonoBehaviour
         {
 			noRefresh = false;
 		}
-        else
-        {
-			if (axieList.Count <= selectedAxieIndex)
-			{
-				selectedAxieIndex = 0;
-			}
-		}
 
 		if (axieList.Count <= selectedAxieIndex)
 		{
