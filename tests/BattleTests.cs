@@ -919,10 +919,10 @@ public class BattleTests
     {
         using (Play play = NewPlay())
         {
-            // The team's AI config: power gems only (High), nothing for moon, star and sun, never a skill.
+            // The team's AI config: power gems only (High), nothing for moon, star and sun, a skill at random.
             lock (play.Server.World)
             {
-                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").configs = "0:0:0:3:0,0:0:0:3:0,0:0:0:3:0";
+                play.Server.World.Player.accountTeams.Find(t => t.id == "team-player-1").configs = "0:0:0:3:2,0:0:0:3:2,0:0:0:3:2";
             }
             BattleState battle = SparOnMyTurn(play);
             BoardState board = battle.board;
@@ -943,6 +943,16 @@ public class BattleTests
                 }
             }
             Assert.True(board.CheckValidMove(2, 5, 3, 5));
+            // The skill ready, and the turn's one roll for it coming out "not now" (a seed whose first roll is 0).
+            battle.player1.resources[0] = battle.player1.resources[1] = battle.player1.resources[2] = 99;
+            battle.player1.RefreshSkillReady();
+            Assert.True(battle.currentAxie.skillReady);
+            int seed = 0;
+            do
+            {
+                UnityEngine.Random.InitState(++seed);
+            } while (UnityEngine.Random.Range(0, 2) != 0);
+            UnityEngine.Random.InitState(seed);
 
             play.Do("press AxieBattleController.ToggleAutoBattle");
             play.Do("frames 1");
@@ -952,6 +962,14 @@ public class BattleTests
             Assert.True(chosen[0] == 2 && chosen[2] == 3 || chosen[0] == 3 && chosen[2] == 2);
             Assert.Equal(5, chosen[1]);
             Assert.Equal(5, chosen[3]);
+            // The skill is not rolled for again in the same turn: the move is played, and no skill cast.
+            for (int i = 0; i < 40 && ai.IsActive(); i++)
+            {
+                play.Do("frames 1");
+            }
+            play.Do("frames 4");
+            Assert.Equal(0, battle.player1.playerUseSkill);
+            Assert.True(battle.player1.playerMatchPower >= 3);
         }
     }
 }

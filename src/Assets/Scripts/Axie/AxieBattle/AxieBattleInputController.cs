@@ -185,6 +185,7 @@ public class AxieBattleInputController : MonoBehaviour
             fromGem = null;
             targetGem = null;
             isPlayingMove = false;
+            evaluatedSkillThisTurn = false;
         }
     }
 
@@ -201,7 +202,6 @@ public class AxieBattleInputController : MonoBehaviour
         {
             if (isAuto)
             {
-                evaluatedSkillThisTurn = false;
                 CalculateAIPriority();
                 GetCurrentAIPriority();
                 AutoSkill();
