@@ -289,7 +289,10 @@ public class SignInTests
     {
         using (Play play = new Play())
         {
-            play.Do("press MavisIdController.Auth " + Guid.NewGuid());
+            // Not running in the background, the game goes on while the browser login is open.
+            Application.runInBackground = false;
+            System.Threading.Tasks.Task<string> press = System.Threading.Tasks.Task.Run(() => play.Do("press MavisIdController.Auth " + Guid.NewGuid()));
+            Assert.True(press.Wait(TimeSpan.FromSeconds(10)));
             play.Do("wait");
             Assert.Contains("https://athena.skymavis.com/oauth2/auth?response_type=code", play.Do("screen"));
             play.Do("follow");

@@ -123,12 +123,8 @@ public class MavisIdController : MonoBehaviour
         listener.Prefixes.Add(_listenUri);
 		listener.Start();
 		SynchronizationContext synchronizationContext = SynchronizationContext.Current;
-		IAsyncResult result = listener.BeginGetContext(new AsyncCallback((IAsyncResult result) =>
+		listener.BeginGetContext(new AsyncCallback((IAsyncResult result) =>
 			synchronizationContext.Send(new SendOrPostCallback(this.HandleHttpListenerCallback), result)), listener);
-		if (!Application.runInBackground)
-		{
-			result.AsyncWaitHandle.WaitOne();
-		}
 	}
 
 
